@@ -1,0 +1,17 @@
+using System;
+
+namespace Obvilix.Console.Common
+{
+	/// <summary>
+	/// Copying this struct copies the array references, so copies share the same port and address
+	/// arrays.
+	/// </summary>
+	[Serializable]
+	public struct SWolConfig
+	{
+		public	EWolTechnique m_WolTechniquesToUse;
+		public  int           m_WolResends;
+		public	int[]		  m_WolPorts;
+		public	int[]		  m_WolIps;
+	}
+}
