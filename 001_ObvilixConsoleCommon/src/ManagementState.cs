@@ -11,6 +11,10 @@ namespace Obvilix.Console.Common
       /// no bits overlap.
       /// </summary>
       Unmanaged = 0x04 + 0x08,
-      Both = Managed + Unmanaged
+      Both = Managed + Unmanaged,
+      /// <summary>
+      /// Either of the two unmanaged bits.
+      /// </summary>
+      Any = Unmanaged
     }
 }

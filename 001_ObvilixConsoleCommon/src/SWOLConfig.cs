@@ -9,7 +9,7 @@ namespace Obvilix.Console.Common
 	[Serializable]
 	public struct SWolConfig
 	{
-		public	EWolTechnique m_WolTechniquesToUse;
+		public	SDK.WolTechnique m_WolTechniquesToUse;
 		public  int           m_WolResends;
 		public	int[]		  m_WolPorts;
 		public	int[]		  m_WolIps;

@@ -16,6 +16,7 @@ using Obvilix.Server.Common;
 
 namespace Obvilix.Server.DBMaintenance
 {
+    using Server = Microsoft.SqlServer.Management.Smo.Server;
     /// <summary>
     /// Helper functions for database upgrade to modify stored procedures.
     /// </summary>

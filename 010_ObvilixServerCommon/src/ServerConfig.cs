@@ -9,7 +9,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
-using Obvilix.Console.Common.Services;
 using System.Drawing;
 
 namespace Obvilix.Server.Common
@@ -19,7 +18,7 @@ namespace Obvilix.Server.Common
     /// Within this class, other instances are created only as the comparison snapshot and as
     /// temporary copies built while loading.
     /// </summary>
-    public class ServerConfig : ServerConfigXmlBase, IDisposable
+    public partial class ServerConfig : ServerConfigXmlBase, IDisposable
     {
         /// <summary>
         /// Guards the singleton reference, file reads and writes, and the change comparison.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 namespace Obvilix.Server.Common
 {
@@ -33,6 +34,74 @@ namespace Obvilix.Server.Common
                 Directory.CreateDirectory(l_Folder);
                 return l_Folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             }
+        }
+
+        #endregion
+
+        #region Server identity
+
+        /// <summary>
+        /// The server id of an installation that has not been given its own id yet.
+        /// </summary>
+        public const string DefaultServerGuid = "00000000-0000-0000-0000-000000000000";
+
+        /// <summary>
+        /// Version of the assembly that holds the server's code.
+        /// </summary>
+        public static string AssemblyVersion
+        {
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
+        }
+
+        /// <summary>
+        /// Product name of the assembly that holds the server's code; the assembly's name when it
+        /// carries no product attribute.
+        /// </summary>
+        public static string AssemblyProduct
+        {
+            get
+            {
+                Assembly l_Assembly = Assembly.GetExecutingAssembly();
+                var l_Product = (AssemblyProductAttribute)Attribute.GetCustomAttribute(l_Assembly, typeof(AssemblyProductAttribute));
+                return l_Product != null ? l_Product.Product : l_Assembly.GetName().Name;
+            }
+        }
+
+        #endregion
+
+        #region Files beside the binaries and in the data folder
+
+        /// <summary>
+        /// The folder of the running server's binaries, ending with a directory separator.
+        /// </summary>
+        static string BinaryFolder
+        {
+            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar; }
+        }
+
+        /// <summary>
+        /// TaskLauncher.exe, which the scheduler starts when a scheduled task falls due.
+        /// </summary>
+        public static string TaskLauncherExePath
+        {
+            get { return BinaryFolder + "TaskLauncher.exe"; }
+        }
+
+        /// <summary>
+        /// The SQL-CLR assembly with the data store's stored procedures.
+        /// </summary>
+        public static string StoredProceduresFilepath
+        {
+            get { return BinaryFolder + "StoredProcedures.dll"; }
+        }
+
+        /// <summary>
+        /// Second copy of the task data, for recovery after a save broken off half-way; ends with a
+        /// directory separator.
+        /// </summary>
+        public static string BackupDataFolder
+        {
+            get { return ServerConfigPath + "Backup" + Path.DirectorySeparatorChar; }
         }
 
         #endregion

@@ -10,6 +10,9 @@ namespace Obvilix.Console.SDK.UpdateManager
         Failed = 1,
         Pending = 2,
         Installed = 3,
+        InProgress = NowInstalling,
+        Failure = Failed,
+        Success = Installed,
     }
 
     public class UpdateManagerResult

@@ -27,6 +27,9 @@ namespace Obvilix.Server.TaskProcessor
         [Description("tag_tar_AeProtectionMustBeDisabled")]
         AEProtectionMustBeDisabled,
         [Description("tag_tar_DfWorkstationMustBeThawed")]
-        DFWorkstationMustBeThawed
+        DFWorkstationMustBeThawed,
+        ERROR_ENDPOINT_NOT_FOUND = endpointNotFound,
+        [Description("tag_tar_AgentBusy")]
+        AGENT_BUSY = DFWorkstationMustBeThawed + 1
     };
 }

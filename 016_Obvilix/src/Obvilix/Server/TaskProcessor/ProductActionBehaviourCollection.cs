@@ -8,7 +8,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Obvilix.Common.Services;
 using Obvilix.Console.SDK;
 using Obvilix.Server.Common;
-using Obvilix.Console.MMC;
 
 namespace Obvilix.Server.TaskProcessor
 {

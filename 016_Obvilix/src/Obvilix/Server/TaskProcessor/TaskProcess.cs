@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using Obvilix.Console.MMC;
 using Obvilix.Console.SDK.Groups;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Server.Common;

@@ -13,7 +13,6 @@ using Obvilix.Common.Loadins;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
-using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Groups;
 using Obvilix.Server.Common;

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 
 using System.Runtime.InteropServices;
 
-using Obvilix.Common.Service.Messages;
-using Obvilix.Common.Service.Messages.Events;
 
 using Obvilix.Common.ServiceInfrastructure;
 
@@ -16,7 +14,6 @@ using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Groups;
 
-using Obvilix.Console.SDK.Messages;
 
 namespace Obvilix.Server.TaskProcessor
 {
@@ -158,8 +155,8 @@ namespace Obvilix.Server.TaskProcessor
                 {
                     using (TaskSchedulerDlg dlg = new TaskSchedulerDlg(m_OwnerConsole, finalName, m_coreHelpContexts))
                     {
-                        var result = ((m_OwnerConsole != null) ? m_OwnerConsole.ShowDialog(dlg) : dlg.ShowDialog());
-                        if (DialogResult.OK == result)
+                        var r = ((m_OwnerConsole != null) ? m_OwnerConsole.ShowDialog(dlg) : dlg.ShowDialog());
+                        if (DialogResult.OK == r)
                         {
                             finalName = dlg.GetTaskName();
                             task.Schedule = dlg.GetSchedule();
@@ -458,6 +455,15 @@ namespace Obvilix.Server.TaskProcessor
             }
         }
 
+        /// <summary>
+        /// Tells the console's subscribers of every current task again, as the cache
+        /// synchronization does, so that views built after the tasks were created show them.
+        /// </summary>
+        public void SendFakeTaskEvents()
+        {
+            SynchronizeTaskCache(0);
+        }
+
         protected virtual bool ShouldNotifyTask(TaskStatus status)
         {
             if (status == null)
@@ -469,11 +475,11 @@ namespace Obvilix.Server.TaskProcessor
             switch (status.Tense)
             {
                 case ETaskTense.IMMEDIATE:
-                    return (status.DisplayOptions & ETaskDisplay.DisableJobMonitor) == 0;
+                    return (status.DisplayOptions & EDisplayOptions.DisableJobMonitor) == 0;
                 case ETaskTense.SCREENSAVER:
-                    return (status.DisplayOptions & ETaskDisplay.DisableScreenSaverMonitor) == 0;
+                    return (status.DisplayOptions & EDisplayOptions.DisableScreenSaverMonitor) == 0;
                 case ETaskTense.SCHEDULED:
-                    return (status.DisplayOptions & ETaskDisplay.DisableScheduledTask) == 0;
+                    return (status.DisplayOptions & EDisplayOptions.DisableScheduledTask) == 0;
                 default:
                     return false;
             }
@@ -481,7 +487,7 @@ namespace Obvilix.Server.TaskProcessor
 
 
 
-        private void MarkCacheDirty(TaskId taskId)
+        public void MarkCacheDirty(TaskId taskId)
         {
             lock (m_lockTaskStatusCache)
             {

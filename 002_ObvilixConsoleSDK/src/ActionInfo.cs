@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using Obvilix.Console.Common;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// An action that a load-in offers: its id, its text, where the console shows it, what it
+    /// needs, its default behaviour and the privileges needed to run it.
+    /// </summary>
+    [Serializable]
+    public class ActionInfo
+    {
+        #region Fields
+
+        private ProductId m_productId;
+        private ActionId m_actionId;
+        private string m_displayName;
+        private string m_description;
+        private ActionMenu m_actionMenu;
+        private ActionAttributes m_actionAttrs;
+        private ActionBehaviour m_defaultBehaviour;
+        private List<ConsoleNode> m_consoleNodes;
+        private ReportAttributes m_reportAttributes;
+        private string m_iconTag;
+        private List<Privilege> m_requiredPrivileges;
+        private string m_submenuPath;
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// The action keeps the given privilege list itself, so privileges added to it later are
+        /// needed too.
+        /// </summary>
+        public ActionInfo(ProductId productId, ActionId actionId, string displayName, string description,
+            ActionMenu actionMenu, ActionAttributes attributes, ActionBehaviour defaultBehaviour,
+            List<ConsoleNode> consoleNodes, ReportAttributes reportAttributes, string iconTag,
+            List<Privilege> requiredPrivileges)
+        {
+            m_productId = productId;
+            m_actionId = actionId;
+            m_displayName = displayName;
+            m_description = description;
+            m_actionMenu = actionMenu;
+            m_actionAttrs = attributes;
+            m_defaultBehaviour = defaultBehaviour;
+            m_consoleNodes = consoleNodes;
+            m_reportAttributes = reportAttributes;
+            m_iconTag = iconTag;
+            m_requiredPrivileges = requiredPrivileges;
+        }
+
+        public ActionInfo(ProductId productId, ActionId actionId, string displayName, string description,
+            ActionMenu actionMenu, ActionAttributes attributes, ActionBehaviour defaultBehaviour,
+            List<ConsoleNode> consoleNodes, ReportAttributes reportAttributes, string iconTag,
+            params Privilege[] requiredPrivileges)
+            : this(productId, actionId, displayName, description, actionMenu, attributes, defaultBehaviour,
+                   consoleNodes, reportAttributes, iconTag, new List<Privilege>(requiredPrivileges))
+        {
+        }
+
+        #endregion
+
+        #region Properties
+
+        public ProductId ProductId
+        {
+            get { return m_productId; }
+        }
+
+        public ActionId ActionId
+        {
+            get { return m_actionId; }
+        }
+
+        public string DisplayName
+        {
+            get { return m_displayName; }
+        }
+
+        public string Description
+        {
+            get { return m_description; }
+        }
+
+        public ActionMenu ActionMenu
+        {
+            get { return m_actionMenu; }
+        }
+
+        public ActionAttributes Attributes
+        {
+            get { return m_actionAttrs; }
+        }
+
+        public ActionBehaviour DefaultBehaviour
+        {
+            get { return m_defaultBehaviour; }
+        }
+
+        /// <summary>The console nodes the action is offered on.</summary>
+        public List<ConsoleNode> ConsoleNodes
+        {
+            get { return m_consoleNodes; }
+        }
+
+        public ReportAttributes ReportAttributes
+        {
+            get { return m_reportAttributes; }
+        }
+
+        /// <summary>
+        /// The action's icon name made unique across the load-ins: "product:icon".
+        /// </summary>
+        public string NormalizedIconTag
+        {
+            get { return m_productId + ":" + m_iconTag; }
+        }
+
+        public List<Privilege> RequiredPrivileges
+        {
+            get { return m_requiredPrivileges; }
+        }
+
+        /// <summary>The console submenu the action is listed under, if any.</summary>
+        public string SubmenuPath
+        {
+            get { return m_submenuPath; }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void SetSubmenuPath(string path)
+        {
+            m_submenuPath = path;
+        }
+
+        #endregion
+    }
+}
