@@ -76,7 +76,7 @@ namespace Obvilix.Server.Common
         /// </summary>
         static string BinaryFolder
         {
-            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar; }
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar; }
         }
 
         /// <summary>

@@ -256,6 +256,27 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void AScheduledTaskFiresThroughTaskLauncherAndRuns()
+        {
+            TaskProcessorServer l_Server = StartServer();
+            try
+            {
+                EventLog l_Log = new EventLog();
+                l_Server.SubscribeToTaskEvents(null, ETaskEventType.ALLMASK, l_Log);
+                Task l_Task = CreateScheduledTask(l_Server, "Soon check " + Guid.NewGuid());
+                l_Task.Schedule[0] = new OneTimeTrigger(DateTime.Now.AddSeconds(3));
+                Assert.True(l_Server.Enqueue(l_Task));
+
+                Assert.True(l_Log.Completed.WaitOne(60000));
+                Assert.Equal(EWksState.Failed, l_Server.GetTaskWorkstationsStatus(l_Task.Id).Single().Value.WksState);
+            }
+            finally
+            {
+                l_Server.Shutdown();
+            }
+        }
+
+        [Fact]
         public void TasksAreSavedAtShutdownAndRestoredByTheNextServer()
         {
             TaskProcessorServer l_Server = StartServer();

@@ -463,8 +463,9 @@ namespace Obvilix.Server.TaskProcessor
 
                 while(true) // This thread is stopped from elsewhere by calling Abort()
                 {
-                    // Wait for the signal to read the file
-                    wh.WaitOne();
+                    // Wait for the signal to read the file; look every second anyway, since a named
+                    // event does not reach across processes everywhere (Mono)
+                    wh.WaitOne(1000);
 
                     FileInfo fileInfo = new FileInfo(ServerConstants.ScheduledTasksFilepath);
                     FileStream fileStream = null;
