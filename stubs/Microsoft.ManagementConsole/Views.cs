@@ -486,6 +486,19 @@ namespace Microsoft.ManagementConsole
         internal MmcListViewColumnCollection(MmcListView owner)
         {
             m_owner = owner;
+            // As in MMC, a list view starts with its name column (index 0).
+            m_columns.Add(new MmcListViewColumn(string.Empty) { m_owner = owner });
+        }
+
+        public int Count
+        {
+            get
+            {
+                lock (m_columns)
+                {
+                    return m_columns.Count;
+                }
+            }
         }
 
         public MmcListViewColumn this[int index]
