@@ -5,60 +5,14 @@ using Obvilix.Console.Common;
 namespace Obvilix.Console.SDK
 {
     /// <summary>
-    /// Identifies a status item that a load-in (product) reports for each workstation, by the product and the item's name.
+    /// Identifies a status item that a load-in (product) reports for each workstation, by the product and its name.
     /// </summary>
     [Serializable]
     [DataContract(Namespace = "Obvilix.Console.SDK")]
-    public class StatusItemId
+    public class StatusItemId : ProductItemId
     {
-        #region Fields
-
-        [DataMember(Name = "ProductId")]
-        private ProductId m_productId;
-
-        [DataMember(Name = "Name")]
-        private string m_name;
-
-        #endregion
-
-        #region Construction
-
-        public StatusItemId(ProductId productId, string name)
+        public StatusItemId(ProductId productId, string name) : base(productId, name)
         {
-            m_productId = productId;
-            m_name = name;
-        }
-
-        #endregion
-
-        #region Properties
-
-        public ProductId ProductId
-        {
-            get { return m_productId; }
-        }
-
-        #endregion
-
-        #region Equality
-
-        public override bool Equals(object obj)
-        {
-            StatusItemId other = obj as StatusItemId;
-            return null != other && other.m_productId == m_productId && other.m_name == m_name;
-        }
-
-        public override int GetHashCode()
-        {
-            return (null == m_productId ? 0 : m_productId.GetHashCode()) ^ (null == m_name ? 0 : m_name.GetHashCode());
-        }
-
-        /// <summary>
-        /// The name within the product.
-        /// </summary>
-        public override string ToString()
-        {
-            return m_name;
         }
 
         public static bool operator ==(StatusItemId left, StatusItemId right)
@@ -70,7 +24,5 @@ namespace Obvilix.Console.SDK
         {
             return !Equals(left, right);
         }
-
-        #endregion
     }
 }
