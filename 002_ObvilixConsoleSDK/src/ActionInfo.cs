@@ -25,6 +25,23 @@ namespace Obvilix.Console.SDK
         private string m_iconTag;
         private List<Privilege> m_requiredPrivileges;
         private string m_submenuPath;
+        private bool m_checked;
+        private bool m_bulleted;
+        private bool m_disabled;
+
+        #endregion
+
+        #region Events
+
+        /// <summary>Raised when Enabled changes, so that the console updates the action's item.</summary>
+        [field: NonSerialized]
+        public event Action<ActionInfo> OnEnableChanged;
+
+        [field: NonSerialized]
+        public event Action<ActionInfo> OnBulletedChanged;
+
+        [field: NonSerialized]
+        public event Action<ActionInfo> OnCheckedChanged;
 
         #endregion
 
@@ -124,6 +141,48 @@ namespace Obvilix.Console.SDK
             get { return m_requiredPrivileges; }
         }
 
+        /// <summary>Whether the console shows the action checked.</summary>
+        public bool Checked
+        {
+            get { return m_checked; }
+            set
+            {
+                if (m_checked != value)
+                {
+                    m_checked = value;
+                    Raise(OnCheckedChanged);
+                }
+            }
+        }
+
+        /// <summary>Whether the console shows the action as the chosen one of its group.</summary>
+        public bool Bulleted
+        {
+            get { return m_bulleted; }
+            set
+            {
+                if (m_bulleted != value)
+                {
+                    m_bulleted = value;
+                    Raise(OnBulletedChanged);
+                }
+            }
+        }
+
+        /// <summary>Whether the console lets the user run the action; true unless set otherwise.</summary>
+        public bool Enabled
+        {
+            get { return !m_disabled; }
+            set
+            {
+                if (m_disabled == value)
+                {
+                    m_disabled = !value;
+                    Raise(OnEnableChanged);
+                }
+            }
+        }
+
         /// <summary>The console submenu the action is listed under, if any.</summary>
         public string SubmenuPath
         {
@@ -137,6 +196,14 @@ namespace Obvilix.Console.SDK
         public void SetSubmenuPath(string path)
         {
             m_submenuPath = path;
+        }
+
+        private void Raise(Action<ActionInfo> handler)
+        {
+            if (null != handler)
+            {
+                handler(this);
+            }
         }
 
         #endregion

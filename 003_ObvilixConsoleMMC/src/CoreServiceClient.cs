@@ -2,17 +2,11 @@ using System;
 using System.ServiceModel;
 
 
-using Obvilix.Common.ServiceContracts;
-using Obvilix.Common.CommonTypes;
 using Obvilix.Common.ServiceInfrastructure;
-using Obvilix.Common.Installers;
 using Obvilix.Console.Common;
-using Obvilix.Common.Profiles;
 
 
-using Obvilix.Core.Common.Loadins;
 using Obvilix.Common.Services;
-using Obvilix.Console.SDK.EnrollInfo;
 using Obvilix.Console.SDK.LdapGroups;
 using System.Dynamic;
 

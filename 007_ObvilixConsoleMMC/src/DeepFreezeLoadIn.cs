@@ -224,7 +224,7 @@ namespace Obvilix.Console.MMC
             m_productInfo.SetMotto(DFLoadinResourceMgr.GetString("tag_productMotto"));
             
             m_LoadinConfiguration = new DFLoadinConsoleConfiguration();
-            m_LoadinConfiguration.Product = this.ProductId;
+            m_LoadinConfiguration.Product = ProductId;
 
             m_ServerConfiguration = new DFLoadinServerConfiguration();
             // Loop count and sleep timeout are passed into install and upgrade parameters. The log
@@ -3095,7 +3095,7 @@ namespace Obvilix.Console.MMC
                 alertProcessingPrivileges.Add(m_privCanEditProperties);
                 // Editing server properties requires m_privCanEditProperties. The
                 // workstation-access list is passed empty.
-                pages.Add(new ServerProperties(OwnerConsole,DFLoadInConstants.AssemblyVersion.ToString(), m_ServerConfiguration, workstationAccessPrivileges, alertProcessingPrivileges));
+                pages.Add(new MMC.PropertyPages.ServerProperties(OwnerConsole,DFLoadInConstants.AssemblyVersion.ToString(), m_ServerConfiguration, workstationAccessPrivileges, alertProcessingPrivileges));
                 
                 return pages;
             }

@@ -113,7 +113,7 @@ namespace Obvilix.Console.MMC
         }
 
         public AlertsByAgeScopeNode(CoreServerNode serverNode, EAgeGroups ageGroup)
-            : base(ENodeID.AlertsByAge, serverNode)
+            : base(ConsoleNode.AlertsByAge, serverNode)
         {
             m_tracer.Assert(serverNode != null, "Must not construct AlertsByAgeScopeNode with null serverNode.");
 
@@ -123,7 +123,7 @@ namespace Obvilix.Console.MMC
         }
 
         private AlertsByAgeScopeNode()
-            : base(ENodeID.AlertsByAge, null)
+            : base(ConsoleNode.AlertsByAge, null)
         {
             // Asserts if ever used. Nodes must be built with a server node.
             m_tracer.Assert(false, "AlertsByAgeScopeNode: Must not use default constructor.");

@@ -13,7 +13,7 @@ namespace Obvilix.Console.MMC
     {
         public AlertsByCategoryScopeNode(ConsoleNode nodeType, CoreServerNode serverNode) : base(nodeType, serverNode, "ConsoleUI") { }
 
-        private AlertsByCategoryScopeNode() : base(ENodeID.AlertsByCategory, null, "ConsoleUI")
+        private AlertsByCategoryScopeNode() : base(ConsoleNode.AlertsByCategory, null, "ConsoleUI")
         {
             m_tracer.Assert(false, "AlertsByCategoryScopeNode: Must not use default constructor.");
         }

@@ -9,7 +9,7 @@ namespace Obvilix.Console.MMC
     class AlertsByProductScopeNode : AlertsByCategoryScopeNode
     {
         public AlertsByProductScopeNode(CoreServerNode serverNode, ProductInfo productInfo) 
-            : base(ENodeID.AlertsByProduct, serverNode)
+            : base(ConsoleNode.AlertsByProduct, serverNode)
         {
             m_tracer.Assert(serverNode != null, "Must not construct AlertsByProductScopeNode with null serverNode.");
             // productInfo is dereferenced by the filter and by both setup methods.
@@ -19,7 +19,7 @@ namespace Obvilix.Console.MMC
         }
 
         private AlertsByProductScopeNode()
-            : base(ENodeID.AlertsByProduct, null)
+            : base(ConsoleNode.AlertsByProduct, null)
         {
             m_tracer.Assert(false, "AlertsByProductScopeNode: Must not use default constructor.");
         }

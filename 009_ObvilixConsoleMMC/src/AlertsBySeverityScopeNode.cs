@@ -13,14 +13,14 @@ namespace Obvilix.Console.MMC
     class AlertsBySeverityScopeNode : AlertsByCategoryScopeNode
     {
         public AlertsBySeverityScopeNode(CoreServerNode serverNode, AlertModel.ESeverity severity)
-            : base(ENodeID.AlertsBySeverity, serverNode)
+            : base(ConsoleNode.AlertsBySeverity, serverNode)
         {
             m_tracer.Assert(serverNode != null, "Must not construct AlertsBySeverityScopeNode with null serverNode.");
             m_severity = severity;
         }
 
         private AlertsBySeverityScopeNode()
-            : base(ENodeID.AlertsBySeverity, null)
+            : base(ConsoleNode.AlertsBySeverity, null)
         {
             m_tracer.Assert(false, "AlertsBySeverityScopeNode: Must not use default constructor.");
         }

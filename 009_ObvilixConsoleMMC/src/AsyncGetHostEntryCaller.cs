@@ -1,7 +1,6 @@
 using System;
 using Microsoft.ManagementConsole;
 using System.Windows.Forms;
-using Obvilix.Console.CoreSDK;
 using Obvilix.Console.SDK;
 using Obvilix.Console.Common;
 

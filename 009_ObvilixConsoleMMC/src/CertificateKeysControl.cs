@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using Obvilix.Common.Loadins;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.Wizards.Snapin;
-using Obvilix.Console.SDK.Wizards.Wizard;
 
 namespace Obvilix.Console.MMC
 {

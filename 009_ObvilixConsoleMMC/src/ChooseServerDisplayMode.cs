@@ -5,5 +5,5 @@ namespace Obvilix.Console.MMC
     /// <summary>
     /// multipleDatabasesError takes the value 1, following the explicit 0.
     /// </summary>
-    public enum ChooseServerDisplayMode { createDatabaseRequired = 0, multipleDatabasesError }
+    public enum ChooseServerDisplayMode { createDatabaseRequired = 0, multipleDatabasesError, ManualSelect }
 }

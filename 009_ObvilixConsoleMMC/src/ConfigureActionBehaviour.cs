@@ -122,7 +122,7 @@ namespace Obvilix.Console.MMC
             int selectedIndex = this.m_ActionsListView.SelectedIndices[0];
             ActionBehaviour ab = m_actionsList[selectedIndex];
             ActionInfo actionInfo = m_actionInfoList[selectedIndex];
-            EditActionBehaviour editBox = new EditActionBehaviour(m_cSnapin, actionInfo, ab);
+            EditActionBehaviour editBox = new EditActionBehaviour(m_coreClient, actionInfo, ab);
 
             if (editBox.ShowDialog() == DialogResult.OK)
             {
@@ -157,13 +157,13 @@ namespace Obvilix.Console.MMC
             {
                 switch (EditActionBehaviour.GetActiveTimeCategory(ab.ActiveTime))
                 {
-                    case EditActionBehaviour.EActiveTimeForAction.DAY:
+                    case EditActionBehaviour.EActiveTimeForAction.ActiveTime_Days:
                         displayActiveTime = ab.ActiveTime.TotalDays.ToString() + (ab.ActiveTime.TotalDays > 1 ? ConsoleResourceMgr.GetString("tag_cab_Days") : ConsoleResourceMgr.GetString("tag_cab_Day"));
                         break;
-                    case EditActionBehaviour.EActiveTimeForAction.HOUR:
+                    case EditActionBehaviour.EActiveTimeForAction.ActiveTime_Hours:
                         displayActiveTime = ab.ActiveTime.TotalHours.ToString() + (ab.ActiveTime.TotalHours > 1 ? ConsoleResourceMgr.GetString("tag_cab_Hours") : ConsoleResourceMgr.GetString("tag_cab_Hour"));
                         break;
-                    case EditActionBehaviour.EActiveTimeForAction.MINUTE:
+                    case EditActionBehaviour.EActiveTimeForAction.ActiveTime_Minutes:
                         displayActiveTime = ab.ActiveTime.TotalMinutes.ToString() + (ab.ActiveTime.TotalMinutes > 1 ? ConsoleResourceMgr.GetString("tag_cab_Minutes") : ConsoleResourceMgr.GetString("tag_cab_Minute"));
                         break;
                 }
@@ -262,7 +262,7 @@ namespace Obvilix.Console.MMC
             this.m_ActionsListView.MultiSelect = false;
             this.m_ActionsListView.Name = "m_ActionsListView";
             this.m_ActionsListView.UseCompatibleStateImageBehavior = false;
-            this.m_ActionsListView.View = View.Details;
+            this.m_ActionsListView.View = System.Windows.Forms.View.Details;
             this.m_ActionsListView.ItemSelectionChanged += new ListViewItemSelectionChangedEventHandler(this.OnSelectionChanged);
             this.m_ActionsListView.DoubleClick += new EventHandler(this.EditBtn_Click);
             // 

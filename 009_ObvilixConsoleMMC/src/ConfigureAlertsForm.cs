@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using Microsoft.ManagementConsole;
 
-using Obvilix.Common.Licensing;
 using Obvilix.Common.Loadins;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;

@@ -90,7 +90,7 @@ namespace Obvilix.Console.MMC
         }
 
         public ConsoleRootNode(string snapinCreateFailureReason)
-            : base(Obvilix.Console.SDK.ConsoleNode.Type.FixedNode, "ConsoleUI")
+            : base(Obvilix.Console.SDK.ConsoleNode.FixedNode, "ConsoleUI")
         {
             // A null or empty failure reason means the snap-in was created successfully.
             m_bCreateSnapinSucceeded = string.IsNullOrEmpty(snapinCreateFailureReason);

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Obvilix.Common.Loadins;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.Wizards.Wizard;
 using System;
 using System.Drawing;
 

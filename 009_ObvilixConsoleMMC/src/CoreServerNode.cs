@@ -21,13 +21,12 @@ using Obvilix.Common;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.DataStore;
-using Obvilix.CertificateManager;
+using Obvilix.Common.CertificateManager;
 using Obvilix.Console.MMC.InternalClasses;
 
 namespace Obvilix.Console.MMC
 {
-    // for debug messages
-    using Trace = Obvilix.Common.Trace;
+    using EStatusInfoOption = Obvilix.Console.SDK.StatusItemOptions;
     using Action = Microsoft.ManagementConsole.Action;
 
 
@@ -380,7 +379,7 @@ namespace Obvilix.Console.MMC
         /// </summary>
         private void ForcefullyAddCoreServerNode(CoreServerNode node)
         {
-            lock (this.RootNode.ServerNodes.SyncRoot)
+            lock (this.RootNode.ServerNodes)
             {
                 if (IsDuplicateConnection(node.CoreService) == false)
                 {

@@ -5,10 +5,7 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using Obvilix.Console.Common;
-using Obvilix.Console.Console3;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.Common;
-using Obvilix.Console.SDK.CSV;
 using Obvilix.Console.SDK.Datastore;
 using System.Resources;
 

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 
 using Obvilix.Common.Services;
-using Messages;
 using Obvilix.Console.DataStore;
 using System.Threading;
 using System.ComponentModel;
@@ -391,7 +390,7 @@ namespace Obvilix.Console.MMC
             int timeoutSec = Obvilix.Console.Common.ConsoleConfig.EnumSqlServersGuiTimeoutSeconds;
             ProgressForm tmpForm = new ProgressForm(title, messageText, timeoutSec, false);
 
-            tmpForm.LongThread += delegate(object senderObj, DoWorkEventArgs workArg)
+            tmpForm.LongThread = delegate(object senderObj, DoWorkEventArgs workArg)
             {
                 // Captured so the Timed handler can abort this worker thread.
                 serverEnumThread = Thread.CurrentThread;
@@ -426,7 +425,7 @@ namespace Obvilix.Console.MMC
                 tmpForm.Dispose();
             };
 
-            tmpForm.Completed += delegate(object senderObj, RunWorkerCompletedEventArgs complArg)
+            tmpForm.Completed = delegate(object senderObj, RunWorkerCompletedEventArgs complArg)
             {
                 // Don't verify cancelled here, because we get here if the thread is virtually killed by Timeout.
                 if (null != complArg.Result)

@@ -4,10 +4,9 @@ using System.Windows.Forms;
 
 using Microsoft.ManagementConsole;
 
-using Obvilix.Common.Licensing;
 using Obvilix.Common.Services;
 using Obvilix.Console.SDK;
-using Obvilix.Core.Common;
+using Obvilix.Console.Common;
 
 namespace Obvilix.Console.MMC
 {

@@ -13,6 +13,8 @@ namespace Obvilix.Console.MMC
 
 		ManagedActions	= 0x0001,
 		UnmanagedActions= 0x0002,
+		WorkstationsSelectionManaged = ManagedActions,
+		WorkstationsSelectionUnmanaged = UnmanagedActions,
 		WOLEmailAction = 0x0004,
 		
 		RemoveFromDatabaseAction = 0x0008,

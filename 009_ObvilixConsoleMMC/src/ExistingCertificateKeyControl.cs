@@ -1,6 +1,5 @@
 #region Using Directives
 using Obvilix.Common.Loadins;
-using Obvilix.Common.Security;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using System;

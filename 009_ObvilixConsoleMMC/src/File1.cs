@@ -12,18 +12,12 @@ using System.Security.Cryptography.X509Certificates;
 	
 	
 using Obvilix.Common;
-using Obvilix.Common.Generic;
-using Obvilix.Common.Loadin;
 using Obvilix.Common.Services;
-using Obvilix.Common.Licensing;
-using Obvilix.Console.Email;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.LdapGroups;
-using Obvilix.Console.SDK.Security;
 using Obvilix.Console.SDK.WorkstationDiscovery;
-using Obvilix.Console.SDK.ServiceInfrastructure;
 using System.Runtime.Remoting.Messaging;
 
 using System.Diagnostics;

@@ -7,10 +7,8 @@ using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Console.SDK.ServiceProxies;
 using Obvilix.Server.TaskProcessor;
 using Microsoft.ManagementConsole;
-using TRACER = Obvilix.MiniTrace.Tracer;
 
 namespace Obvilix.Console.MMC
 {
@@ -302,7 +300,7 @@ namespace Obvilix.Console.MMC
             // being checked.
             if (workstations.Any())
             {
-                TaskActionData actionParams = CheckWksStatusActionProcessor.GetActionParams();
+                TaskActionParams actionParams = CheckWksStatusActionProcessor.GetActionParams();
 
                 TaskWorkstations selectedWorkstationsTaskWorkstations = CoreClient.TaskProcessor.Factory.CreateTaskWorkstations(workstations);
 

@@ -6,7 +6,6 @@ using System.Text;
 
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.Licensing;
 using System.Diagnostics;
 using Microsoft.ManagementConsole;
 using System.ComponentModel;
@@ -14,7 +13,6 @@ using System.Windows.Forms;
 using System.Threading;
 using Obvilix.Console.SDK.Groups;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.Console.Console3;
 
 namespace Obvilix.Console.MMC
 {

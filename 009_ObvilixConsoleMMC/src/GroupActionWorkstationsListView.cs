@@ -5,7 +5,6 @@ using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
 using Microsoft.ManagementConsole;
-using TRACER = Obvilix.MiniTrace.Tracer;
 
 namespace Obvilix.Console.MMC
 {
@@ -118,7 +117,7 @@ namespace Obvilix.Console.MMC
             AgentState agentState = AgentState.IsUnmanaged;		// Initialize wks agent state to unmanaged
             if (wksAgentStates == null)
             {
-                return agentState;
+                return (ManagementState)agentState;
             }
             // The loop stops once IsCore and any ManagedMask bit are both set, so flags of later
             // workstations may be left out.
@@ -135,7 +134,7 @@ namespace Obvilix.Console.MMC
                     break;
             }
 
-            return agentState;
+            return (ManagementState)agentState;
         }
     }
 }

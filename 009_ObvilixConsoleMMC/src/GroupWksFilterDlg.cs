@@ -5,7 +5,6 @@ using Obvilix.Console.SDK.Groups;
 using Microsoft.ManagementConsole;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using GroupsManager;
 using System.Linq;
 
 namespace Obvilix.Console.MMC

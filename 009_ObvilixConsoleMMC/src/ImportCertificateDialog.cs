@@ -4,7 +4,6 @@ using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.WinFormUtil;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

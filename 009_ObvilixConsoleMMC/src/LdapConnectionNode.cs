@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Data;
 using System.Linq;
 
 using Microsoft.ManagementConsole;
@@ -16,7 +15,6 @@ using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
 
-using DataRow = Obvilix.Console.Common.SerializedDataRecord;
 using Action = Microsoft.ManagementConsole.Action;
 using System.Threading;
 using System.IO;

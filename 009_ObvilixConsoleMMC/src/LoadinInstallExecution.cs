@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Obvilix.Common.Services;
+using Obvilix.Console.SDK.UpdateManager;
 
 namespace Obvilix.Console.MMC
 {

@@ -1,6 +1,5 @@
 using Obvilix.Common.Loadins;
 using Obvilix.Console.Common;
-using Obvilix.SDK.ServiceInfrastructure;
 using System;
 using System.Linq;
 using System.Windows.Forms;

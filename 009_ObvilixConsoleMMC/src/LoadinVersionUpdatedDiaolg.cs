@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Obvilix.SDK.ServiceInfrastructure;
 using Obvilix.Console.Common;
 using Obvilix.Common.Loadins;
 using Obvilix.Common.ServiceInfrastructure;
@@ -58,7 +57,7 @@ namespace Obvilix.Console.MMC
                 }
             }
 
-            lock (this.ConsoleRootNode.ServerNodes.SyncRoot)
+            lock (this.ConsoleRootNode.ServerNodes)
             {
                 // Counts every server node under the root, not only those in the mismatch map.
                 // labelReason1 is for a single server, labelReason2 for more than one.
@@ -127,7 +126,7 @@ namespace Obvilix.Console.MMC
             if (m_updatedLoadinsInfoDict != null && m_updatedLoadinsInfoDict.Count > 0)
             {
                 List<CoreServerNode> serverNodes = null;
-                lock (ConsoleRootNode.ServerNodes.SyncRoot)
+                lock (ConsoleRootNode.ServerNodes)
                 {
                     serverNodes = ConsoleRootNode.ServerNodes;
                 }

@@ -2,14 +2,11 @@ using System;
 using System.Text;
 using System.Threading;
 using Microsoft.ManagementConsole;
-using Obvilix.SDK;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Groups;
 using Obvilix.Common.Services;
 using Obvilix.Console.DataStore;
-using GroupType = Obvilix.Console.Common.GroupType;
-using Obvilix.SDK.LoadinHelper;
 
 namespace Obvilix.Console.MMC
 {
@@ -20,7 +17,7 @@ namespace Obvilix.Console.MMC
     internal class NetNeighbourhoodScopeNode : DiscoveredWorkstationsScopeNode
     {
         public NetNeighbourhoodScopeNode(CoreServerNode serverNode, bool bEnableGroupAction)
-            : base((ConsoleNode)ConsoleNodeType.WorkstationGroup, serverNode, "ConsoleUI", true, false /* allow group actions */)
+            : base((ConsoleNode)ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, false /* allow group actions */)
         {
             // The root node's group data stays null until RefreshNodeAndChildren fetches the root
             // network resource.
@@ -53,7 +50,7 @@ namespace Obvilix.Console.MMC
         /// GroupId.
         /// </summary>
         public NetNeighbourhoodScopeNode(CoreServerNode serverNode, NetNeighbourhoodGroupData netGroupData, bool bEnableGroupActions, NetNeighbourhoodScopeNode parentNode)
-            : base((ConsoleNode)ConsoleNodeType.WorkstationGroup, serverNode, "ConsoleUI", true, bEnableGroupActions)
+            : base((ConsoleNode)ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, bEnableGroupActions)
         {
             m_bAmRootNode = false;
             m_netGroupData = netGroupData;

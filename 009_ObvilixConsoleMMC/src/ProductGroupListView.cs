@@ -1,5 +1,4 @@
 using System.Linq;
-using Obvilix.SDK.LoadinHelper;
 using Microsoft.ManagementConsole;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Groups;

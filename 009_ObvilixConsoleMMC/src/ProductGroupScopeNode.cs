@@ -4,13 +4,10 @@ using System.Threading;
 using System.Collections.Generic;
 using Microsoft.ManagementConsole;
 using Microsoft.ManagementConsole.Advanced;
-using Obvilix.SDK;
 using Obvilix.Console.SDK;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Console.SDK.FileTransfer;
 using Obvilix.Console.SDK.Datastore;
-using Obvilix.console.snapin.GUI;
 
 namespace Obvilix.Console.MMC
 {
@@ -31,7 +28,7 @@ namespace Obvilix.Console.MMC
         private Dictionary<FilterMatchReason, string> m_FilterMatchReasonIcons = new Dictionary<FilterMatchReason, string>();
 
         public ProductGroupScopeNode(GroupInfo info, ProductId productId, CoreServerNode serverNode, FilteredWorkstationsScopeNode parent)
-            : base((ConsoleNode)ProductGroupType.ProductGroup, serverNode, "ConsoleUI", true, true)
+            : base((ConsoleNode)ConsoleNode.ProductGroup, serverNode, "ConsoleUI", true, true)
         {
             m_groupId = (GroupId)info.Id;
             Product = productId;

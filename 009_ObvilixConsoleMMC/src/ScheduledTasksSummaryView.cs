@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using System.ServiceModel;
 
 using Obvilix.Console.Common;
-using Obvilix.Console.Logging;
-using Obvilix.Console.Preferences;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Console.SDK.Services.CheckpointManager;
-using Obvilix.Console.SDK.Services.CoreManager;
-using Obvilix.Console.SDK.Storage.PreferencesDB;
-using Obvilix.Core.ServiceInfrastructure;
-using Obvilix.Core.DataStoreAccess;
 using Obvilix.Server.TaskProcessor;
 
 using Microsoft.ManagementConsole;
@@ -251,7 +244,7 @@ namespace Obvilix.Console.MMC
             // if it's hidden, then don't add it
             // Don't add tasks that have the DisplayOption Hidden set
             if (!base.IsAddTaskEvent(eventType, status)
-            || (status.DisplayOptions & Obvilix.Console.SDK.TaskDisplayOptions.Hidden) > 0)
+            || (status.DisplayOptions & Obvilix.Console.SDK.EDisplayOptions.Hidden) > 0)
                 return false;
 
             // Only add tasks in the scheduled tense.

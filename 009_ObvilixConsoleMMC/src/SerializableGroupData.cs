@@ -35,7 +35,7 @@ namespace Obvilix.Console.MMC
                 Filter = coreClient.GroupsManager.Factory.CreateFilter();
 
                 var isDiscoverdStatusItemId = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "IsDiscovered");
-                var clause = coreClient.GroupsManager.Factory.CreateBoolClause(isDiscoverdStatusItemId, EClauseOperations.equals, false);
+                var clause = coreClient.GroupsManager.Factory.CreateBoolClause(isDiscoverdStatusItemId, EClauseOperations.Equals, false);
                 var rule = coreClient.GroupsManager.Factory.CreateRule();
                 rule.Add(clause);
                 Filter.AddPrecondition(rule);

@@ -10,7 +10,6 @@ using Obvilix.Console.SDK.Datastore;
 using System.Windows.Forms;
 using System.Threading;
 using System.ServiceModel;
-using Obvilix.Console.MMC.Descriptor;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Server.TaskProcessor;

@@ -8,10 +8,8 @@ using System.Threading;
 
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.DataStoreAccess;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Server.GroupsManager;
 using Obvilix.Server.TaskProcessor;
 using Microsoft.ManagementConsole;
 using System.Windows.Forms;

@@ -8,6 +8,7 @@ using Obvilix.Console.SDK;
 using Obvilix.Console.Common;
 using Obvilix.Server.TaskProcessor;
 using CompletedTaskInfo = Obvilix.Console.SDK.TaskStatus;
+using SnapIn = Obvilix.Console.MMC.ConsoleSnapin;
 
 namespace Obvilix.Console.MMC
 {

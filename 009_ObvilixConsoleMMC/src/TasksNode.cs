@@ -360,7 +360,7 @@ namespace Obvilix.Console.MMC
                     // as we haven't processed all the right task events)
                     validActiveTask = false;
                 }
-                else if ((taskStatus.DisplayOptions & ETaskDisplayOptions.ShowInActiveTasksNode) != 0)
+                else if ((taskStatus.DisplayOptions & EDisplayOptions.ShowInActiveTasksNode) != 0)
                 {
                     validActiveTask = false; // not a valid active task
                 }
@@ -781,13 +781,13 @@ namespace Obvilix.Console.MMC
                 case ETaskTense.Scheduled:
                     // A set ShowIn...TasksNode flag makes the task invisible in that tense. An
                     // unknown tense throws, unlike HandleNewTask, which only logs it.
-                    fVisible &= ((taskStatus.DisplayOptions & ETaskDisplayOptions.ShowInScheduledTasksNode) == 0);
+                    fVisible &= ((taskStatus.DisplayOptions & EDisplayOptions.ShowInScheduledTasksNode) == 0);
                     break;
                 case ETaskTense.Active:
-                    fVisible &= ((taskStatus.DisplayOptions & ETaskDisplayOptions.ShowInActiveTasksNode) == 0);
+                    fVisible &= ((taskStatus.DisplayOptions & EDisplayOptions.ShowInActiveTasksNode) == 0);
                     break;
                 case ETaskTense.History:
-                    fVisible &= ((taskStatus.DisplayOptions & ETaskDisplayOptions.ShowInHistoryTasksNode) == 0);
+                    fVisible &= ((taskStatus.DisplayOptions & EDisplayOptions.ShowInHistoryTasksNode) == 0);
                     break;
                 default:
                     throw new InvalidOperationException("Invalid task tense: " + taskStatus.Tense.ToString());

@@ -3,7 +3,6 @@ using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Console.SDK.ProductEdition;
 using Obvilix.Server.TaskProcessor;
 using Microsoft.ManagementConsole;
 using System;
@@ -13,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
 namespace Obvilix.Console.MMC
 {
   /// <summary>
@@ -69,7 +67,7 @@ namespace Obvilix.Console.MMC
       : base((ConsoleNode) 4, serverNode, "ConsoleUI", true, true)
     {
       Tracing.Assert(parentNode != null, "null != parentNode");
-      this.m_parentNode = (ScopeNode) parentNode;
+      this.m_parentNode = parentNode;
       Tracing.Assert(groupName != null, "null != groupName");
       this.m_groupId = groupId;
       this.Editing = false;

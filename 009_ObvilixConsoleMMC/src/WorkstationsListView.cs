@@ -1,5 +1,3 @@
-using ComSchWrapper.Security.Cryptography;
-using ComSchWrapper.Security.Cryptography.X509Certificates;
 using ComSchWrapper.TaskScheduler;
 using Obvilix.Common.Loadins;
 using Obvilix.Console.Common;
@@ -7,8 +5,6 @@ using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
-using Obvilix.Console.SDK.LoadinUI;
-using Obvilix.Console.SDK.LoadinUI.DlgActions;
 using Microsoft.ManagementConsole;
 using Microsoft.Win32;
 using System;
@@ -498,7 +494,7 @@ namespace Obvilix.Console.MMC
                     List<Loadin> loadins = this.CoreClient.Loadins;
                     #endregion
 
-                    LvAddSelectionActions(selectionContains, selectedWorkstations);
+                    LvAddSelectionActions((ManagementState)selectionContains, selectedWorkstations);
 
                     LvAddRemoveFromGroupAction();
 

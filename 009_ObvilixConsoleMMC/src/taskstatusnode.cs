@@ -3,7 +3,7 @@ using System.Text;
 using Microsoft.ManagementConsole;
 using System.Diagnostics;
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.TaskProcessor;
+using Action = Microsoft.ManagementConsole.Action;
 using Obvilix.Console.Common;
 using Obvilix.Server.TaskProcessor;
 

@@ -1,16 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.ServiceModel;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
+using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
 
 namespace Obvilix.Common.Loadins
 {
     /// <summary>
     /// The Core Server's load-ins: it creates the server half of every load-in the server holds
-    /// and hands each the server.
+    /// (the core load-in and the Deep Freeze load-in) and hands each the server; one that fails
+    /// to start is left out.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class LoadinManagerServer : LoadinManagerBase, ILoadinManagerContract
@@ -23,10 +26,19 @@ namespace Obvilix.Common.Loadins
         {
             m_coreServer = coreServer;
             Loadins.Add(new CoreLoadin());
-            foreach (Loadin loadin in Loadins)
+            Loadins.Add(new DeepFreezeLoadIn(CultureInfo.CurrentUICulture, false));
+            foreach (Loadin loadin in Loadins.ToList())
             {
                 s_tracer.Trace("Initializing load-in " + loadin.ProductInfo.DisplayName);
-                loadin.Initialize(coreServer);
+                try
+                {
+                    loadin.Initialize(coreServer);
+                }
+                catch (Exception e)
+                {
+                    s_tracer.Error("Cannot start the load-in " + loadin.ProductInfo.DisplayName, e);
+                    Loadins.Remove(loadin);
+                }
             }
         }
 

@@ -115,25 +115,14 @@ namespace Obvilix.Common.ServiceInfrastructure
         }
 
         /// <summary>
-        /// Closes the channel and its factory, ending the service session; a later call opens new
-        /// ones.
+        /// Ends the service session at once by aborting the channel and its factory (under Mono a
+        /// graceful close of these session channels waits out its whole time-out, 60 s); a later
+        /// call opens new ones.
         /// </summary>
         protected internal void CloseChannel()
         {
             lock (m_lock)
             {
-                try
-                {
-                    ICommunicationObject current = m_channel as ICommunicationObject;
-                    if (null != current && current.State == CommunicationState.Opened)
-                    {
-                        current.Close();
-                    }
-                }
-                catch (Exception e)
-                {
-                    Tracer.Trace("Closing the channel to " + m_objectName + " failed: " + e.Message);
-                }
                 DropChannel();
             }
         }

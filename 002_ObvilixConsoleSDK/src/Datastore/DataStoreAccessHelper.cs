@@ -62,6 +62,14 @@ namespace Obvilix.Console.SDK.Datastore
             return new StatusDataResult(Contract.GetStatusData(null, workstations).Data);
         }
 
+        /// <summary>
+        /// The workstations' status items of one product.
+        /// </summary>
+        public StatusDataResult GetStatusData(ProductId productId, List<WorkstationId> workstations)
+        {
+            return new StatusDataResult(Contract.GetProductStatusData(null, productId, workstations).Data);
+        }
+
         public StatusDataResult GetStatusDataAll()
         {
             return new StatusDataResult(Contract.GetAllStatusData().Data);

@@ -122,14 +122,17 @@ namespace Obvilix.Console.SDK.Groups
                 parents[group] = null == info ? null : info.Parent;
             }
             List<GroupId> sent = new List<GroupId>();
-            while (sent.Count < parents.Count)
+            bool sentOne = true;
+            while (sentOne)
             {
+                sentOne = false;
                 foreach (GroupId group in groups)
                 {
                     GroupId parent = parents[group];
-                    if (!sent.Contains(group) && (null == parent || !parents.ContainsKey(parent) || sent.Contains(parent) || parent == group))
+                    if (!sent.Contains(group) && (null == parent || !parents.ContainsKey(parent) || sent.Contains(parent)))
                     {
                         sent.Add(group);
+                        sentOne = true;
                         InvokeCallback(new GroupEventArgs(group, EWorkstationGroupsEvents.GROUP_ADDED));
                     }
                 }

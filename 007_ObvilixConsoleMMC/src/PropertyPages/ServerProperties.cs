@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 
 using Obvilix.Console.SDK;
-using Obvilix.Console.SDK.Forms;
 using Obvilix.Console.Common;
 
 using Obvilix.Console.SDK.Groups;

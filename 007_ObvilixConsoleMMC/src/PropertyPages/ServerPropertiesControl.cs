@@ -149,7 +149,7 @@ namespace Obvilix.Console.MMC.PropertyPages
                         lblExipryDate_Ent.Text = strExpiryDate;
                         lblLicenseType_Ent.Text = DFLoadinResourceMgr.GetString("tag_ahi_License_Eval");
                     }
-                    else if ((Lic_LicenseKeyType)(licenseKeyType) == Lic_LicenseKeyType.Lic_LT_Full)
+                    else if ((Lic_LicenseKeyType)(licenseKeyType) == Lic_LicenseKeyType.Lic_LT_Standard)
                     {
                         lblLicenseType_Ent.Text = DFLoadinResourceMgr.GetString("tag_ahi_License_Full");
                         lblExipryDate_Ent.Text = DFLoadinResourceMgr.GetString("tag_About_FullLicenInfo");
@@ -206,7 +206,7 @@ namespace Obvilix.Console.MMC.PropertyPages
                         lblLicenseType_Server.Text = DFLoadinResourceMgr.GetString("tag_ahi_License_Eval");
                         lblExpiryDate_Server.Text = strExpiryDate;
                     }
-                    else if ((Lic_LicenseKeyType)(licenseKeyType) == Lic_LicenseKeyType.Lic_LT_Full)
+                    else if ((Lic_LicenseKeyType)(licenseKeyType) == Lic_LicenseKeyType.Lic_LT_Standard)
                     {
                         lblLicenseType_Server.Text = DFLoadinResourceMgr.GetString("tag_ahi_License_Full");
                         lblExpiryDate_Server.Text = DFLoadinResourceMgr.GetString("tag_About_FullLicenInfo");

@@ -240,7 +240,7 @@ namespace Obvilix.Console.MMC.InternalClasses
         
         private void InitializeComponent()
         {
-            System.Resources.ComponentResourceManager resources = new System.Resources.ComponentResourceManager(typeof(ExportCertificateDialog));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ExportCertificateDialog));
             this.label_ExportCertificate = new System.Windows.Forms.Label();
             this.richTextBoxPasswordStrength = new System.Windows.Forms.RichTextBox();
             this.textBoxPassword = new System.Windows.Forms.TextBox();

@@ -6,13 +6,14 @@ using Obvilix.Console.SDK;
 namespace Obvilix.Common.Services
 {
     /// <summary>
-    /// The Core Server's settings as a console sees and edits them: how workstations and consoles
+    /// The Core Server's settings, the core load-in's server configuration, as a console sees
+    /// and edits them: how workstations and consoles
     /// reach it, how long it keeps history, what power actions it allows on itself, and its data
     /// store, web console, alert and mail settings. HostName, IpAddresses, ServerVersion and
     /// OSVersion describe the server's machine and are not changed by a console.
     /// </summary>
     [DataContract(Namespace = "Obvilix.Services.CoreConfiguration")]
-    public class CoreConfiguration
+    public class CoreConfiguration : ServerLoadinConfiguration
     {
         #region Fields
 

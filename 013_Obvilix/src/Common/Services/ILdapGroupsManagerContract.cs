@@ -49,12 +49,10 @@ namespace Obvilix.Common.Services
 
         /// <summary>The containers and groups directly below the group's container.</summary>
         [OperationContract]
-        [NetDataContractFormat]
         List<LdapGroupData> GetChildren(LdapGroupData group, out LdapConnectionResult result);
 
         /// <summary>The computers in the group's container or group.</summary>
         [OperationContract]
-        [NetDataContractFormat]
         List<SerializedWorkstationData> GetContents(LdapGroupData group, out LdapConnectionResult result);
     }
 }

@@ -101,6 +101,24 @@ namespace ComSchWrapper.TaskScheduler
             return names;
         }
 
+        /// <summary>
+        /// The names (without ".job") of the jobs that the console scheduled for the given product:
+        /// those whose name holds the product id.
+        /// </summary>
+        public string[] GetScheduledConsoleTaskNames(string productId)
+        {
+            List<string> names = new List<string>();
+            foreach (string file in GetTaskNamesColl())
+            {
+                string name = file.Replace(".job", String.Empty);
+                if (name.Contains(productId))
+                {
+                    names.Add(name);
+                }
+            }
+            return names.ToArray();
+        }
+
         public void Dispose()
         {
             if (null != m_scheduler)

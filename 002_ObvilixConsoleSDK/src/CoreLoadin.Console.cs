@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using Obvilix.Console.Common;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// The console half of the core load-in: the core's columns of the workstation lists, its
+    /// console settings, icon and help.
+    /// </summary>
+    public partial class CoreLoadin
+    {
+        #region Fields
+
+        private readonly HelpContexts m_helpContexts = new HelpContexts();
+        private ConsoleLoadinConfiguration m_consoleConfiguration = new CoreLoadinConsoleConfiguration();
+        private List<StatusItemInfo> m_statusInfo;
+
+        #endregion
+
+        #region Loadin
+
+        public override ConsoleLoadinConfiguration ConsoleConfiguration
+        {
+            get { return m_consoleConfiguration; }
+            set { m_consoleConfiguration = value; }
+        }
+
+        public override HelpContexts HelpContexts
+        {
+            get { return m_helpContexts; }
+        }
+
+        public override IEnumerable<IconInfo> ProductIcons
+        {
+            get
+            {
+                IconInfo icon = new IconInfo();
+                icon.icon = ConsoleResourceMgr.GetIcon("ObvilixCoreConsole16");
+                icon.tag = "16x16";
+                return new IconInfo[] { icon };
+            }
+        }
+
+        /// <summary>
+        /// The core's columns: the machine name first (the list's name column), the agent's
+        /// version second, then the rest; the items the console only reads are hidden.
+        /// </summary>
+        public override IList<StatusItemInfo> StatusInfo
+        {
+            get
+            {
+                if (null == m_statusInfo)
+                {
+                    StatusItemOptions shown = StatusItemOptions.Visible | StatusItemOptions.Selectable;
+                    m_statusInfo = new List<StatusItemInfo>
+                    {
+                        new StatusItemInfo(StatusItemIdConstants.Name, shown, "Name", String.Empty, "The workstation's machine name", StatusItemType.Text, 64),
+                        new StatusItemInfo(WorkstationStatusExtensions.StatusItems.versionStatusItemId, shown, ConsoleResourceMgr.GetString("tag_cl_CoreWksAgentVersion"), String.Empty, "The version of the workstation's agent", StatusItemType.Text, 32),
+                        new StatusItemInfo(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, shown, "Online Status", String.Empty, "Whether the agent answers", StatusItemType.Text, 32),
+                        new StatusItemInfo(StatusItemIdConstants.Ips, shown, "IP Address", String.Empty, "The workstation's IP addresses", StatusItemType.Text, 128),
+                        new StatusItemInfo(WorkstationStatusExtensions.StatusItems.lastCoreEventStatusItemId, StatusItemOptions.Hidden, "Last Event", String.Empty, "The last event the agent reported", StatusItemType.Int, 10),
+                        new StatusItemInfo(StatusItemIdConstants.IsDiscovered, StatusItemOptions.Hidden, "Discovered", String.Empty, "Found by discovery, no agent report yet", StatusItemType.Boolean, 1),
+                        new StatusItemInfo(StatusItemIdConstants.WksPortNo, StatusItemOptions.Hidden, "Agent Port", String.Empty, "The port the agent listens on", StatusItemType.Int, 5),
+                        new StatusItemInfo(StatusItemIdConstants.IpAdapters, StatusItemOptions.Hidden, "Network Adapters", String.Empty, "The network adapters as ip/mac pairs", StatusItemType.Text, 256)
+                    };
+                }
+                return m_statusInfo;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The Core Server host (CoreServer.exe) hosts the internal UpdateManagerServer.
+[assembly: InternalsVisibleTo("CoreServer")]

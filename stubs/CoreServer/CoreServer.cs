@@ -1,0 +1,161 @@
+// Stand-in Core Server (CoreServer.exe): the Core Server as its parts and load-ins see it
+// (ICoreServer), and the hosting of every service on loopback. The first commit's own service
+// classes (TaskProcessorServer with LoadinManagerServer, UpdateManagerServer,
+// DataStoreAccessServerComplete) are hosted as they are; the other services are the plain
+// stand-ins of this folder.
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using Obvilix.Common.Loadins;
+using Obvilix.Common.ServiceInfrastructure;
+using Obvilix.Common.Services;
+using Obvilix.Console.DataStore;
+using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Datastore;
+using Obvilix.Console.SDK.Groups;
+using Obvilix.Server.Core;
+using Obvilix.Server.TaskProcessor;
+
+namespace Obvilix.Server.CoreServer
+{
+    /// <summary>
+    /// The running server: its load-ins, task processor and services, and their hosts at
+    /// net.tcp://localhost:port/&lt;Name&gt;.svc.
+    /// </summary>
+    internal class CoreServer : ICoreServer
+    {
+        #region Fields
+
+        private readonly List<ServiceHost> m_hosts = new List<ServiceHost>();
+        private readonly ServicePort m_port;
+
+        #endregion
+
+        #region Construction
+
+        public CoreServer(int port)
+        {
+            Port = port;
+            m_port = new ServicePort(port);
+            Groups = new GroupsService();
+            Loadins = new LoadinManagerServer(this);
+            Groups.AddProductGroups(Loadins);
+            TaskProcessor = new TaskProcessorServer(this, Loadins);
+            Configuration = new ConfigurationService(Loadins.CoreLoadin);
+        }
+
+        #endregion
+
+        #region Properties
+
+        public int Port { get; private set; }
+
+        public LoadinManagerServer Loadins { get; private set; }
+
+        public TaskProcessorServer TaskProcessor { get; private set; }
+
+        public GroupsService Groups { get; private set; }
+
+        public ConfigurationService Configuration { get; private set; }
+
+        /// <summary>Set while the services are open.</summary>
+        public bool Online { get; private set; }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Starts the task processor and opens every service.
+        /// </summary>
+        public void Start()
+        {
+            TaskProcessor.StartProcessingTasks();
+            Host(TaskProcessor, typeof(ITaskProcessorServiceContract), "TaskProcessor.svc");
+            Host(Loadins, typeof(ILoadinManagerContract), "LoadinManager.svc");
+            Host(new UpdateManagerServer(), typeof(IUpdateManagerContract), "UpdateManager.svc");
+            Host(typeof(DataStoreAccessServerComplete), typeof(IDataStoreAccessContract), "DataStoreAccess.svc");
+            Host(new StatusService(this), typeof(ICoreStatusContract), "CoreStatus.svc");
+            SecurityService security = new SecurityService(this);
+            Host(security, typeof(IMembershipManagerContract), "MembershipManager.svc", typeof(IRoleManagerContract), "RoleManager.svc");
+            Host(Configuration, typeof(ICoreConfigContract), "CoreConfiguration.svc");
+            Host(new DatabaseService(), typeof(IDatabaseManagerContract), "DatabaseManager.svc");
+            Host(FileService.Instance, typeof(IFileManagerContract), "FileManager.svc");
+            Host(Groups, typeof(IGroupsManagerContract), "GroupsManager.svc");
+            Host(AlertsService.Instance, typeof(IAlertsManagerContract), "AlertsManager.svc");
+            Host(new NetNeighbourhoodService(Groups), typeof(INetNeighbourhoodManagerContract), "NetNeighbourhoodManager.svc");
+            Host(new LdapService(), typeof(ILdapGroupsManagerContract), "LdapGroupsManager.svc");
+            m_port.Start();
+            Online = true;
+        }
+
+        /// <summary>
+        /// Closes the services and shuts the task processor down.
+        /// </summary>
+        public void Stop()
+        {
+            Online = false;
+            m_port.Stop();
+            foreach (ServiceHost host in m_hosts)
+            {
+                host.Abort();
+            }
+            TaskProcessor.Shutdown();
+        }
+
+        /// <summary>
+        /// Opens one service (an instance, or a type made per session) at its endpoints: pairs
+        /// of contract type and name. Each endpoint listens on a loopback port of its own, which
+        /// the service port passes its connections on to.
+        /// </summary>
+        private void Host(object service, params object[] endpoints)
+        {
+            ServiceHost host = service is Type ? new ServiceHost((Type)service) : new ServiceHost(service);
+            for (int i = 0; i < endpoints.Length; i += 2)
+            {
+                string name = (string)endpoints[i + 1];
+                host.AddServiceEndpoint((Type)endpoints[i], WcfObjectFactory.CreateBinding(), "net.tcp://localhost:" + Port + "/" + name,
+                                        new Uri("net.tcp://127.0.0.1:" + m_port.Add("/" + name) + "/" + name));
+            }
+            host.Open();
+            m_hosts.Add(host);
+        }
+
+        #endregion
+
+        #region ICoreServer
+
+        ITaskProcessor ICoreBase.TaskProcessor
+        {
+            get { return TaskProcessor; }
+        }
+
+        IWorkstationGroupsManager ICoreBase.GroupsManager
+        {
+            get { return Groups; }
+        }
+
+        public DataStoreAccessHelper CreateDataStoreAccessHelper()
+        {
+            return new DataStoreAccessServer(true);
+        }
+
+        public DataStoreAccessHelper CreateDataStoreAccessHelper(bool enableNotification)
+        {
+            return new DataStoreAccessServer(enableNotification);
+        }
+
+        /// <summary>
+        /// The load-in keeps its settings itself; the consoles hear that they changed.
+        /// </summary>
+        public void SaveConfiguration(ServerLoadinConfiguration configuration)
+        {
+            Loadin owner = Loadins.Loadins.FirstOrDefault(loadin => ReferenceEquals(loadin.ServerConfiguration, configuration));
+            Configuration.NotifyChanged(null != owner ? owner.ProductInfo.ProductId : configuration.Product);
+        }
+
+        #endregion
+    }
+}
