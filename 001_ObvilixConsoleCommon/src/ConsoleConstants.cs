@@ -85,11 +85,12 @@ namespace Obvilix.Console.Common
         }
 
         /// <summary>
-        /// The folder of the snap-in assembly (this one), without a trailing separator.
+        /// The folder of the snap-in assembly (this one), without a trailing separator; the folder
+        /// it was loaded from, also when a host runs a shadow copy of it.
         /// </summary>
         public static string SnapinDllExecutionDir()
         {
-            return Path.GetDirectoryName(typeof(ConsoleConstants).Assembly.Location);
+            return Path.GetDirectoryName(new Uri(typeof(ConsoleConstants).Assembly.CodeBase).LocalPath);
         }
 
         #endregion

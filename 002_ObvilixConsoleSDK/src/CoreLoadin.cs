@@ -68,7 +68,7 @@ namespace Obvilix.Console.SDK
                 ActionMenu.ManagedSelectedWorkstationAction, ActionAttributes.AlwaysAvailable | ActionAttributes.CanBeDisconnected | ActionAttributes.FrozenTargetFriendly,
                 new ActionBehaviour(), createTask);
             AddAction(CoreLoadinConstants.pushAgentActionId, "Install agent", "Installs the agent on the workstations.",
-                ActionMenu.UnmanagedWorkstationAction, ActionAttributes.ShowAlways | ActionAttributes.WorkstationGroup | ActionAttributes.WorkstationSelectedSingle | ActionAttributes.WorkstationUnmanaged,
+                ActionMenu.ManagedSelectedWorkstationAction, ActionAttributes.ShowAlways | ActionAttributes.WorkstationGroup | ActionAttributes.WorkstationSelectedSingle | ActionAttributes.WorkstationUnmanaged,
                 once, configAgent);
             AddAction(CoreLoadinConstants.remoteConnectActionId, "Remote connect", "Opens a remote session on the workstation.",
                 ActionMenu.ManagedSelectedWorkstationAction, ActionAttributes.ShowAlways | ActionAttributes.WorkstationSelectedSingle | ActionAttributes.WorkstationManaged,

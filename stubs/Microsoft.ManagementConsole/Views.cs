@@ -620,7 +620,7 @@ namespace Microsoft.ManagementConsole
             string html = File.ReadAllText(url.LocalPath);
             html = Regex.Replace(html, @"<(script|style|head)[^>]*>.*?</\1\s*>", string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
             html = Regex.Replace(html, @"\s+", " ");
-            html = Regex.Replace(html, @"<(br|/p|/div|/tr|/li|/h\d|/title)[^>]*>", "\r\n", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"\s*<(br|/?p|/?div|/tr|/li|/?h\d|/title)\b[^>]*>\s*", "\r\n", RegexOptions.IgnoreCase);
             html = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", string.Empty));
             return Regex.Replace(html, @"(\r\n\s*){3,}", "\r\n\r\n").Trim();
         }
