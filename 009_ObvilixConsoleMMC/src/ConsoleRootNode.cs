@@ -270,6 +270,11 @@ namespace Obvilix.Console.MMC
                 ServerNodes.Remove(serverNode);
             }
 
+            // Saving writes nothing for no servers, so the last server's record goes with the file.
+            if (ServerNodes.Count == 0)
+            {
+                File.Delete(ConsoleConfig.CoreServerConnectionsFile);
+            }
             SaveCoreServerNodes();
         }
 

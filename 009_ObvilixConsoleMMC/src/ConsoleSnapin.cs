@@ -168,13 +168,23 @@ namespace Obvilix.Console.MMC
             return ShowMessageBox(message, title, buttons, icon, MessageBoxDefaultButton.Button1);
         }
 
+        /// <summary>Shows the message box on the console's thread, whichever thread asks.</summary>
         public DialogResult ShowMessageBox(string message, string title, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
+            if (InvokeRequired)
+            {
+                return (DialogResult)Invoke(new Func<string, string, MessageBoxButtons, MessageBoxIcon, MessageBoxDefaultButton, DialogResult>(ShowMessageBox), message, title, buttons, icon, defaultButton);
+            }
             return m_dialogDisplayer.ShowMessageBox(message, title, buttons, icon, defaultButton);
         }
 
+        /// <summary>Shows the dialog on the console's thread, whichever thread asks.</summary>
         public DialogResult ShowDialog(Form form)
         {
+            if (InvokeRequired)
+            {
+                return (DialogResult)Invoke(new Func<Form, DialogResult>(ShowDialog), form);
+            }
             return m_dialogDisplayer.ShowDialog(form);
         }
 

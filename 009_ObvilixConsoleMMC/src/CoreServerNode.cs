@@ -754,7 +754,7 @@ namespace Obvilix.Console.MMC
                     SelectedImageIndex = ImageIndex;
                 }
 
-                EnabledStandardVerbs |= StandardVerbs.Properties | StandardVerbs.Rename;
+                EnabledStandardVerbs |= StandardVerbs.Properties | StandardVerbs.Rename | StandardVerbs.Delete;
 
                 lock (this.ActionsPaneItems.SyncRoot)
                 {

@@ -108,11 +108,13 @@ namespace Obvilix.Server.CoreServer
         /// <summary>
         /// Opens one service (an instance, or a type made per session) at its endpoints: pairs
         /// of contract type and name. Each endpoint listens on a loopback port of its own, which
-        /// the service port passes its connections on to.
+        /// the service port passes its connections on to. Mono's default throttle (10 sessions a
+        /// service) would hold up every console's connection after a few.
         /// </summary>
         private void Host(object service, params object[] endpoints)
         {
             ServiceHost host = service is Type ? new ServiceHost((Type)service) : new ServiceHost(service);
+            host.Description.Behaviors.Add(new System.ServiceModel.Description.ServiceThrottlingBehavior { MaxConcurrentCalls = 1000, MaxConcurrentSessions = 1000, MaxConcurrentInstances = 1000 });
             for (int i = 0; i < endpoints.Length; i += 2)
             {
                 string name = (string)endpoints[i + 1];

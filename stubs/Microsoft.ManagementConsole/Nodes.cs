@@ -262,8 +262,10 @@ namespace Microsoft.ManagementConsole
         {
         }
 
+        /// <summary>Changes the name of the node (the Rename verb).</summary>
         protected virtual void OnRename(string newText, SyncStatus status)
         {
+            DisplayName = newText;
         }
 
         protected virtual void OnPrint(SyncStatus status)

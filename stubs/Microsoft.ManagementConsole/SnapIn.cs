@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 
 [assembly: InternalsVisibleTo("mmc")]
+[assembly: InternalsVisibleTo("Obvilix.Tests")]
 
 namespace Microsoft.ManagementConsole
 {
