@@ -37,6 +37,8 @@ namespace Obvilix.Tests
                 }
                 catch (Exception l_E) when (l_E is IOException || l_E is XmlException)
                 {
+                    // The server's reload holds the file meanwhile.
+                    Thread.Sleep(1000);
                     continue;
                 }
                 for (int l_Wait = 0; l_Wait < 50; l_Wait++)
