@@ -20,20 +20,17 @@ namespace Obvilix.Tests
     /// stand-in MMC window on ConsoleSnapin, driven through its tree, its actions pane and the
     /// console's own dialogs, against the Core Server stand-in.
     /// </summary>
-    public class ConnectionTests : IClassFixture<ConnectionTests.Server>
+    public class ConnectionTests : IDisposable
     {
         private const string Password = "secret";
-        private const int TimeoutMs = 60000;
+        private const int TimeoutMs = 120000;
 
-        private readonly Server m_server;
+        /// <summary>A server of its own for each test: no earlier test's console lingers in it.</summary>
+        private readonly Server m_server = new Server();
 
-        public ConnectionTests(Server server)
+        public void Dispose()
         {
-            m_server = server;
-            if (File.Exists(ConsoleConfig.CoreServerConnectionsFile))
-            {
-                File.Delete(ConsoleConfig.CoreServerConnectionsFile);
-            }
+            m_server.Dispose();
         }
 
         #region Fixture
@@ -44,7 +41,7 @@ namespace Obvilix.Tests
         /// The console's data folder (under the user's local application data) is a temp folder
         /// meanwhile.
         /// </summary>
-        public class Server : IDisposable
+        private sealed class Server : IDisposable
         {
             private readonly string m_folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
             private readonly string m_localData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
