@@ -69,47 +69,13 @@ namespace Obvilix.Console.MMC
             Close();
         }
 
-        private TextBox AddCodeRow(string label, int top)
-        {
-            Label caption = new Label();
-            caption.Text = label;
-            caption.Location = new Point(12, top + 3);
-            caption.AutoSize = true;
-            TextBox textBox = new TextBox();
-            textBox.UseSystemPasswordChar = true;
-            textBox.Location = new Point(170, top);
-            textBox.Size = new Size(180, 20);
-            Controls.Add(caption);
-            Controls.Add(textBox);
-            return textBox;
-        }
-
         private void InitializeComponent()
         {
             SuspendLayout();
-            m_codeTextBox = AddCodeRow("Customization code:", 12);
-            m_confirmTextBox = AddCodeRow("Confirm customization code:", 44);
-
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.Location = new Point(194, 84);
-            okButton.Size = new Size(75, 25);
-            okButton.Click += OkButton_Click;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.Location = new Point(275, 84);
-            cancelButton.Size = new Size(75, 25);
-            cancelButton.DialogResult = DialogResult.Cancel;
-            Controls.Add(okButton);
-            Controls.Add(cancelButton);
-
+            m_codeTextBox = AddSecretRow("Customization code:", 170, 12);
+            m_confirmTextBox = AddSecretRow("Confirm customization code:", 170, 44);
             Text = DFLoadinResourceMgr.GetString("tag_LicenseProperyDlg_btnCustomizationCode").TrimEnd('.');
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
-            ClientSize = new Size(362, 121);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
+            AddOkCancelButtons(OkButton_Click, 194, 84, new Size(362, 121));
             ResumeLayout(false);
         }
 

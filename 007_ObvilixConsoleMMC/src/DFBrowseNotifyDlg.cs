@@ -122,25 +122,10 @@ namespace Obvilix.Console.MMC
             browseButton.Size = new Size(75, 25);
             browseButton.Click += BrowseButton_Click;
 
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.Location = new Point(305, 48);
-            okButton.Size = new Size(75, 25);
-            okButton.Click += OkButton_Click;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.Location = new Point(386, 48);
-            cancelButton.Size = new Size(75, 25);
-            cancelButton.DialogResult = DialogResult.Cancel;
-            Controls.AddRange(new Control[] { caption, m_fileTextBox, browseButton, okButton, cancelButton });
+            Controls.AddRange(new Control[] { caption, m_fileTextBox, browseButton });
 
             Text = DFLoadinResourceMgr.GetString("tag_wlv_ProductName");
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
-            ClientSize = new Size(473, 85);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
+            AddOkCancelButtons(OkButton_Click, 305, 48, new Size(473, 85));
             ResumeLayout(false);
         }
 

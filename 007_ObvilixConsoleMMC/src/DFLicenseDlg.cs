@@ -101,25 +101,10 @@ namespace Obvilix.Console.MMC
             m_licenseKeyTextBox.Location = new Point(100, 12);
             m_licenseKeyTextBox.Size = new Size(280, 20);
 
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.Location = new Point(224, 48);
-            okButton.Size = new Size(75, 25);
-            okButton.Click += OkButton_Click;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.Location = new Point(305, 48);
-            cancelButton.Size = new Size(75, 25);
-            cancelButton.DialogResult = DialogResult.Cancel;
-            Controls.AddRange(new Control[] { caption, m_licenseKeyTextBox, okButton, cancelButton });
+            Controls.AddRange(new Control[] { caption, m_licenseKeyTextBox });
 
             Text = DFLoadinResourceMgr.GetString("tag_wlv_DFAction_EnterLicenseKey");
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
-            ClientSize = new Size(392, 85);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
+            AddOkCancelButtons(OkButton_Click, 224, 48, new Size(392, 85));
             ResumeLayout(false);
         }
 

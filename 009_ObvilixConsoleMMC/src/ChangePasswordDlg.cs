@@ -82,48 +82,14 @@ namespace Obvilix.Console.MMC
             Close();
         }
 
-        private TextBox AddPasswordRow(string label, int top)
-        {
-            Label caption = new Label();
-            caption.Text = label;
-            caption.Location = new Point(12, top + 3);
-            caption.AutoSize = true;
-            TextBox textBox = new TextBox();
-            textBox.UseSystemPasswordChar = true;
-            textBox.Location = new Point(150, top);
-            textBox.Size = new Size(180, 20);
-            Controls.Add(caption);
-            Controls.Add(textBox);
-            return textBox;
-        }
-
         private void InitializeComponent()
         {
             SuspendLayout();
-            m_oldPasswordTextBox = AddPasswordRow("Current password:", 12);
-            m_newPasswordTextBox = AddPasswordRow("New password:", 44);
-            m_confirmPasswordTextBox = AddPasswordRow("Confirm new password:", 76);
-
-            Button okButton = new Button();
-            okButton.Text = "OK";
-            okButton.Location = new Point(174, 116);
-            okButton.Size = new Size(75, 25);
-            okButton.Click += OkButton_Click;
-            Button cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.Location = new Point(255, 116);
-            cancelButton.Size = new Size(75, 25);
-            cancelButton.DialogResult = DialogResult.Cancel;
-            Controls.Add(okButton);
-            Controls.Add(cancelButton);
-
+            m_oldPasswordTextBox = AddSecretRow("Current password:", 150, 12);
+            m_newPasswordTextBox = AddSecretRow("New password:", 150, 44);
+            m_confirmPasswordTextBox = AddSecretRow("Confirm new password:", 150, 76);
             Text = ConsoleResourceMgr.GetString("tag_csn_ChangePasswordActionName").TrimEnd('.');
-            AcceptButton = okButton;
-            CancelButton = cancelButton;
-            ClientSize = new Size(342, 153);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
+            AddOkCancelButtons(OkButton_Click, 174, 116, new Size(342, 153));
             ResumeLayout(false);
         }
 
