@@ -17,19 +17,26 @@ namespace Obvilix.Console.SDK
         /// <summary>The workstation's user is told before the action runs.</summary>
         CoreAnnouncement = 0x4,
 
-        /// <summary>The action restarts the workstation.</summary>
-        PerformReboot = 0x8,
+        /// <summary>
+        /// The action restarts the workstation through its agent; the console offers it for
+        /// workstations with an agent, one or several.
+        /// </summary>
+        PerformReboot = 0x8 | ShowForManaged,
         RebootRequired = PerformReboot,
 
-        ShowMSCComponent = 0x10,
+        /// <summary>The console offers the action for workstations with an agent, one or several.</summary>
+        ShowMSCComponent = 0x10 | ShowForManaged,
         DisableOnSafeMode = 0x20,
         /// <summary>The action may run on a workstation whose protection is on (frozen).</summary>
         FrozenTargetFriendly = 0x40,
         RequiresUnprotectedCoreUsingStandardWin32APIs = 0x80,
         RequiresUnprotectedCoreUsingNonWin32Native = 0x100,
 
-        /// <summary>The console lists the action under its load-in's own submenu.</summary>
-        SeparateLoadinActions = 0x200,
+        /// <summary>
+        /// The console places a selection's actions that have it, in their load-in's submenu
+        /// when there is one: every action has it.
+        /// </summary>
+        SeparateLoadinActions = 0,
         BeginGroup = 0x400,
         EndGroup = 0x800,
 
@@ -42,6 +49,11 @@ namespace Obvilix.Console.SDK
         /// <summary>Offered for workstations without an agent.</summary>
         WorkstationUnmanaged = 0x8000,
         ShowAlways = 0x10000,
+        /// <summary>Offered while no workstation is selected.</summary>
+        ValidWithoutSelection = 0x20000,
+
+        /// <summary>Offered for workstations with an agent, one or several.</summary>
+        ShowForManaged = ShowAlways | WorkstationGroup | WorkstationSelectedSingle | WorkstationManaged,
 
         /// <summary>Offered wherever workstations are selected, with or without an agent.</summary>
         AlwaysAvailable = ShowAlways | WorkstationGroup | WorkstationSelectedSingle | WorkstationManaged | WorkstationUnmanaged

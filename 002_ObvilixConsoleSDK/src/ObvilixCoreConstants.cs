@@ -33,7 +33,7 @@ namespace Obvilix.Console.SDK
         /// <summary>
         /// Marks an action that is valid without a workstation selection (console side).
         /// </summary>
-        public const ActionAttributes NonSelectionValidAction_MMC = ActionAttributes.ShowAlways;
+        public const ActionAttributes NonSelectionValidAction_MMC = ActionAttributes.ValidWithoutSelection;
 
         public static readonly ActionId printReportActionId = new ActionId(CoreLoadinProductId, "PrintReport");
         public static readonly ActionId emailReportActionId = new ActionId(CoreLoadinProductId, "EmailReport");
