@@ -183,10 +183,10 @@ namespace Obvilix.Console.SDK
             }
         }
 
-        /// <summary>The console submenu the action is listed under, if any.</summary>
+        /// <summary>The console submenu the action is listed under; empty for none.</summary>
         public string SubmenuPath
         {
-            get { return m_submenuPath; }
+            get { return m_submenuPath ?? String.Empty; }
         }
 
         #endregion
