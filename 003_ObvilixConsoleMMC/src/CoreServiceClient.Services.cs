@@ -361,7 +361,7 @@ namespace Obvilix.Console.MMC
         private void OpenServices()
         {
             m_loadinManagerClient = new LoadinManagerClient(this);
-            m_taskProcessorHelper = new ConsoleTaskProcessorHelper(this, this);
+            m_taskProcessorHelper = new ConsoleTaskProcessorHelper(this);
             m_configuration = new CoreConfigurationClient(this);
             m_databaseManager = new DatabaseManagerProxyClient(this);
             m_updateManager = new UpdateManagerClient(this, m_tracer);
@@ -665,12 +665,18 @@ namespace Obvilix.Console.MMC
 
         #region ConsoleTaskProcessorHelper
 
-        /// <summary>The task processor client of this connection.</summary>
+        /// <summary>
+        /// The task processor client of this connection; its task factory makes the tasks of the
+        /// logged-in user, with the action's behaviour the server keeps.
+        /// </summary>
         private class ConsoleTaskProcessorHelper : TaskProcessorHelper
         {
-            public ConsoleTaskProcessorHelper(WcfObjectFactory factory, ICoreConsole console)
-                : base(factory, console)
+            public ConsoleTaskProcessorHelper(CoreServiceClient client)
+                : base(client, client)
             {
+                RealTaskFactory.SetDataStoreAccessCreator(client.CreateDataStoreAccessHelper);
+                RealTaskFactory.SetImprovedGetCurrentUser(action => new User(client.MembershipManagerProxy.GetLoggedInServiceUserName()));
+                RealTaskFactory.SetTaskActionBehaviourGetter(GetTaskActionBehaviour);
             }
         }
 
