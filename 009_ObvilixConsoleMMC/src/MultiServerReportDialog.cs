@@ -8,7 +8,7 @@ namespace Obvilix.Console.MMC
 {
     /// <summary>
     /// Asks which of the connected Core Servers a report is to cover: the servers that have the
-    /// report's load-in are listed, all checked; OK needs at least one.
+    /// report's load-in are listed by name, address and port, all checked; OK needs at least one.
     /// </summary>
     internal class MultiServerReportDialog : CoreForm
     {
@@ -59,7 +59,7 @@ namespace Obvilix.Console.MMC
             m_serverList = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
             foreach (CoreServerNode server in m_servers)
             {
-                m_serverList.Items.Add(server.DisplayName, true);
+                m_serverList.Items.Add(server.DisplayName + " - " + server.CoreService.RemoteHost, true);
             }
             m_serverList.ItemCheck += (sender, e) =>
             {
