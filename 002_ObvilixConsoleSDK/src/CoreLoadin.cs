@@ -75,6 +75,8 @@ namespace Obvilix.Console.SDK
                 once, createTask);
             AddAction(CoreLoadinConstants.takeOverWorkstationActionId, "Take over workstation", "Makes this Core Server manage the workstations.",
                 ActionMenu.ConfigurationAction, managed, new ActionBehaviour(), configAgent);
+            AddAction(CoreLoadinConstants.workstationsReportActionId, "Workstation Status", "Lists the workstations with their address, online state and agent version.",
+                ActionMenu.ReportAction, managed | ActionAttributes.SeparateLoadinActions, once, createTask);
         }
 
         #endregion

@@ -26,6 +26,9 @@ namespace Obvilix.Console.SDK
         /// <summary>Takes the workstation over from another Core Server.</summary>
         public static readonly ActionId takeOverWorkstationActionId = new ActionId(ObvilixCoreConstants.CoreLoadinProductId, "TakeOverWorkstation");
 
+        /// <summary>The report of the workstations' core status.</summary>
+        public static readonly ActionId workstationsReportActionId = new ActionId(ObvilixCoreConstants.CoreLoadinProductId, "WorkstationsReport");
+
         /// <summary>The class of the agent's core methods.</summary>
         public const string AgentClassPath = "root\\Obvilix|Core|";
 

@@ -51,5 +51,16 @@ namespace Obvilix.Console.SDK
 
         /// <summary>Sends a load-in's server settings to the Core Server.</summary>
         void SaveConfiguration(ServerLoadinConfiguration configuration);
+
+        /// <summary>The console's store of reports, which takes in a generated report's files.</summary>
+        IReportManager ReportManager { get; }
+
+        /// <summary>Adds the report under the console's Reports node, shown as being generated.</summary>
+        ReportId BeginNewReport(string reportName, ReportInfo reportInfo, string initialViewTitle, string initialViewMessage);
+
+        void UpdateReportStatus(ReportId reportId, int percentDone);
+
+        /// <summary>Shows the report, once its files are checked in to the ReportManager.</summary>
+        void FinalizeReport(ReportId reportId);
     }
 }

@@ -24,6 +24,12 @@ namespace Obvilix.Console.SDK
         /// <summary>Stores the report's information (its name, state, actions).</summary>
         void UpdateReportInfo(ReportInfo reportInfo);
 
+        /// <summary>
+        /// Takes a generated report's files from the folder into the store and stores the
+        /// report, checked in.
+        /// </summary>
+        void CheckInReport(ReportInfo reportInfo, string sourceFolder);
+
         void DeleteReport(ReportId reportId);
 
         /// <summary>The stored HTML page of the report, to attach to a mail; null when missing.</summary>
@@ -143,6 +149,13 @@ namespace Obvilix.Console.SDK
                     new DataContractSerializer(typeof(ReportInfo)).WriteObject(writer, stored);
                 }
             }
+        }
+
+        public void CheckInReport(ReportInfo reportInfo, string sourceFolder)
+        {
+            CopyFolder(sourceFolder, GetReportFolder(reportInfo.ReportId));
+            reportInfo.ReportState = EReportState.DataCheckedIn;
+            UpdateReportInfo(reportInfo);
         }
 
         public void DeleteReport(ReportId reportId)

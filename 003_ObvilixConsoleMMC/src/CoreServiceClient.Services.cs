@@ -244,6 +244,8 @@ namespace Obvilix.Console.MMC
                 {
                     loadin.Initialize(this);
                 }
+                // The snap-in's core load-in makes the reports over several servers (ReportsNode).
+                SnapIn.LoadinManager.CoreLoadin.Initialize(this);
                 status.ReportProgress(String.Empty, steps, steps);
             }
             catch (Exception)
@@ -623,6 +625,27 @@ namespace Obvilix.Console.MMC
         {
             Loadin loadin = m_loadinManager.Loadins.First(l => ReferenceEquals(l.ServerConfiguration, configuration));
             m_loadinManagerClient.AccessContract.SaveConfiguration(loadin.ProductInfo.ProductId, configuration);
+        }
+
+        /// <summary>The snap-in's store of reports.</summary>
+        public IReportManager ReportManager
+        {
+            get { return SnapIn.ReportManager; }
+        }
+
+        public ReportId BeginNewReport(string reportName, ReportInfo reportInfo, string initialViewTitle, string initialViewMessage)
+        {
+            return SnapIn.ConsoleRootNode.ReportsNode.BeginNewReport(reportName, reportInfo, initialViewTitle, initialViewMessage);
+        }
+
+        public void UpdateReportStatus(ReportId reportId, int percentDone)
+        {
+            SnapIn.ConsoleRootNode.ReportsNode.UpdateReportStatus(reportId, percentDone);
+        }
+
+        public void FinalizeReport(ReportId reportId)
+        {
+            SnapIn.ConsoleRootNode.ReportsNode.FinalizeReport(reportId);
         }
 
         #endregion

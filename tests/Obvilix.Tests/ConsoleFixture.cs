@@ -18,8 +18,8 @@ namespace Obvilix.Tests
     /// <summary>
     /// CoreServer.exe, set up with the administrator admin, on a free loopback port with a
     /// data folder of its own; it can be stopped and started again on the same port and data.
-    /// The console's data folder (under the user's local application data) is a temp folder
-    /// meanwhile.
+    /// The console's data folders (under the user's local application data, and its reports under
+    /// the user's application data) are temp folders meanwhile.
     /// </summary>
     internal sealed class Server : IDisposable
     {
@@ -27,11 +27,13 @@ namespace Obvilix.Tests
 
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
         private readonly string m_localData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string m_roamingData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private Process m_process;
 
         public Server()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_folder, "console"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(m_folder, "console-roaming"));
             TcpListener l_Probe = new TcpListener(IPAddress.Loopback, 0);
             l_Probe.Start();
             Port = ((IPEndPoint)l_Probe.LocalEndpoint).Port;
@@ -72,6 +74,7 @@ namespace Obvilix.Tests
         {
             Stop();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_localData);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_roamingData);
         }
     }
 
@@ -207,11 +210,29 @@ namespace Obvilix.Tests
             When(() => Buttons().Any(), "the actions pane");
         }
 
-        /// <summary>Clicks the item of the actions pane (an action or a verb) that shows the text.</summary>
-        public void ClickPane(string text)
+        /// <summary>
+        /// Clicks the item of the actions pane (an action or a verb) that shows the text: the
+        /// node's, or with forSelection the selection's, which the pane shows last.
+        /// </summary>
+        public void ClickPane(string text, bool forSelection = false)
         {
-            Button l_Button = When(() => Buttons().FirstOrDefault(button => button.Text == text && button.Enabled), "the pane item " + text);
+            Func<Button, bool> l_Item = button => button.Text == text && button.Enabled;
+            Button l_Button = When(() => forSelection ? Buttons().LastOrDefault(l_Item) : Buttons().FirstOrDefault(l_Item), "the pane item " + text);
             Do(Window, l_Button.PerformClick);
+        }
+
+        /// <summary>Selects the rows of the shown list that show the names, as ctrl-clicks on them do.</summary>
+        public void SelectRows(params string[] names)
+        {
+            When(() =>
+            {
+                ListViewItem[] l_Rows = Controls(Window).OfType<ListView>().Where(list => list.Visible)
+                    .SelectMany(list => list.Items.Cast<ListViewItem>()).Where(row => names.Contains(row.Text)).ToArray();
+                Array.ForEach(l_Rows, row => row.Selected = true);
+                return l_Rows.Length == names.Length;
+            }, "the rows " + string.Join(", ", names));
+            string l_Header = names.Length == 1 ? names[0] : names.Length + " items selected";
+            When(() => Controls(Window).OfType<Label>().Any(label => label.Visible && label.Text == l_Header), "the selection's actions");
         }
 
         /// <summary>The server node that shows the connection, connected, with its children.</summary>
