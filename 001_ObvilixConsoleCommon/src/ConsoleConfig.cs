@@ -166,11 +166,12 @@ namespace Obvilix.Console.Common
 
         /// <summary>
         /// Up to this many load-ins their actions are listed together; with more, each
-        /// load-in's actions go into a submenu of its own.
+        /// load-in's actions go into a submenu of its own. From this many on (the core and one
+        /// product by default), each product has its nodes under the managed workstations.
         /// </summary>
         public static int MinNumLoadinsForAutoProductSubmenus
         {
-            get { return GetInt("MinNumLoadinsForAutoProductSubmenus", 3); }
+            get { return GetInt("MinNumLoadinsForAutoProductSubmenus", 2); }
         }
 
         public static bool UseLoadinProductSubmenus(int loadinCount)
