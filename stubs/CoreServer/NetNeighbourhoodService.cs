@@ -51,45 +51,65 @@ namespace Obvilix.Server.CoreServer
         public void DiscoverChildren(GroupId group, NetResource parentContainer)
         {
             NetNeighbourhoodGroupData data = new NetNeighbourhoodGroupData(parentContainer);
-            List<WorkstationId> found = new List<WorkstationId>();
             if (parentContainer.RemoteName == NetworkName)
             {
                 foreach (string domain in AgentReports.Network.Select(machine => machine.Domain).Distinct(StringComparer.OrdinalIgnoreCase))
                 {
-                    data.AddGroup(new NetNeighbourhoodGroupData(new NetResource(domain)));
+                    NetNeighbourhoodGroupData place = new NetNeighbourhoodGroupData(new NetResource(domain));
+                    data.AddGroup(place);
+                    PutGroup(new GroupId(group + "/" + domain, false), Discover(place));
                 }
+                PutGroup(group, new List<WorkstationId>());
             }
             else
             {
-                using (DataStoreAccessServer store = new DataStoreAccessServer(false))
-                {
-                    foreach (AgentReports.Machine machine in AgentReports.Network.Where(machine => String.Equals(machine.Domain, parentContainer.RemoteName, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        NetNeighbourhoodWorkstationData computer = new NetNeighbourhoodWorkstationData(new NetResource(@"\\" + machine.Name));
-                        computer.m_sNetworkAddress = machine.Address;
-                        data.AddWorkstation(computer);
-                        found.Add(WorkstationOf(store, machine));
-                    }
-                }
+                List<WorkstationId> found = Discover(data);
                 if (0 == found.Count)
                 {
                     data = null;
                 }
-            }
-            if (null != data)
-            {
-                DiscoveredWorkstationsClause clause = new DiscoveredWorkstationsClause();
-                clause.Workstations.AddRange(found);
-                Rule rule = m_groups.Factory.CreateRule();
-                rule.Add(clause);
-                WorkstationFilter filter = m_groups.Factory.CreateFilter();
-                filter.AddRule(rule);
-                string path = group.ToString();
-                GroupInfo info = new GroupInfo(group, path.Substring(path.LastIndexOf('/') + 1), filter);
-                info.Parent = path.Contains("/") ? new GroupId(path.Substring(0, path.LastIndexOf('/')), false) : null;
-                m_groups.PutGroup(info);
+                else
+                {
+                    PutGroup(group, found);
+                }
             }
             Subscribers<INetNeighbourhoodManagerCallback>.NotifyCaller(callback => callback.OnEndDiscoverChildren(group, parentContainer, data));
+        }
+
+        /// <summary>
+        /// Adds the computers of the domain or workgroup to its data, and gives their ids.
+        /// </summary>
+        private static List<WorkstationId> Discover(NetNeighbourhoodGroupData place)
+        {
+            List<WorkstationId> found = new List<WorkstationId>();
+            using (DataStoreAccessServer store = new DataStoreAccessServer(false))
+            {
+                foreach (AgentReports.Machine machine in AgentReports.Network.Where(machine => String.Equals(machine.Domain, place.NetResource.RemoteName, StringComparison.OrdinalIgnoreCase)))
+                {
+                    NetNeighbourhoodWorkstationData computer = new NetNeighbourhoodWorkstationData(new NetResource(@"\\" + machine.Name));
+                    computer.m_sNetworkAddress = machine.Address;
+                    place.AddWorkstation(computer);
+                    found.Add(WorkstationOf(store, machine));
+                }
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// Keeps the group of the place, with a filter of the computers found there.
+        /// </summary>
+        private void PutGroup(GroupId group, List<WorkstationId> found)
+        {
+            DiscoveredWorkstationsClause clause = new DiscoveredWorkstationsClause();
+            clause.Workstations.AddRange(found);
+            Rule rule = m_groups.Factory.CreateRule();
+            rule.Add(clause);
+            WorkstationFilter filter = m_groups.Factory.CreateFilter();
+            filter.AddRule(rule);
+            string path = group.ToString();
+            GroupInfo info = new GroupInfo(group, path.Substring(path.LastIndexOf('/') + 1), filter);
+            info.Parent = path.Contains("/") ? new GroupId(path.Substring(0, path.LastIndexOf('/')), false) : null;
+            m_groups.PutGroup(info);
         }
 
         /// <summary>
