@@ -1,13 +1,14 @@
 // Stand-in Core Server (CoreServer.exe): its directory connections (LdapGroupsManager.svc), which
-// stand in for the Core Server's own. The connections are kept in memory; the directories are
-// read through System.DirectoryServices.
+// stand in for the Core Server's own. The connections are kept in memory; the directory is the
+// file directory.xml beside the program, which answers for its server name and account only.
 
 using System;
 using System.Collections.Generic;
-using System.DirectoryServices;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Xml.Linq;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Server.Common;
@@ -15,7 +16,7 @@ using Obvilix.Server.Common;
 namespace Obvilix.Server.CoreServer
 {
     /// <summary>
-    /// The LDAP connections that consoles added, and what their directories hold: the containers
+    /// The LDAP connections that consoles added, and what their directory holds: the containers
     /// and groups below a container, and the computers in a container or group. Changing a
     /// connection needs the key of a lock on it; subscribed sessions hear of every change.
     /// </summary>
@@ -26,6 +27,7 @@ namespace Obvilix.Server.CoreServer
 
         private static readonly LdapConnectionResult s_ok = new LdapConnectionResult(ELdapFailureCode.NO_ERROR_AVAILABLE, 0);
 
+        private readonly XElement m_directory = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "directory.xml"));
         private readonly Dictionary<LdapGroupId, LdapGroupData> m_connections = new Dictionary<LdapGroupId, LdapGroupData>();
         private readonly RemoteLockManager<LdapGroupId, ILdapGroupsManagerCallback> m_locks =
             new RemoteLockManager<LdapGroupId, ILdapGroupsManagerCallback>(ServerConfig.Instance.GroupsManager.LockKeepAlivePeriod);
@@ -35,34 +37,36 @@ namespace Obvilix.Server.CoreServer
 
         #region Directory
 
-        private static DirectoryEntry Entry(LdapConnectionInfo connection, string path)
+        /// <summary>
+        /// The entry of the distinguished name, read as the connection signs in; the directory's
+        /// error when the server is another, the sign-in is not its account or there is no such
+        /// entry.
+        /// </summary>
+        private XElement Entry(LdapConnectionInfo connection, string path)
         {
-            string url = "LDAP://" + connection.m_sServerName + "/" + path;
-            switch (connection.m_userAuthentication)
+            if (!String.Equals(connection.m_sServerName, (string)m_directory.Attribute("server"), StringComparison.OrdinalIgnoreCase))
             {
-                case LdapConnectionInfo.AuthenticationMode.Anonymous:
-                    return new DirectoryEntry(url, null, null, AuthenticationTypes.Anonymous);
-                case LdapConnectionInfo.AuthenticationMode.Simple:
-                    string user = String.IsNullOrEmpty(connection.m_sDomain) ? connection.m_sUsername : connection.m_sDomain + "\\" + connection.m_sUsername;
-                    return new DirectoryEntry(url, user, connection.m_sPassword, AuthenticationTypes.None);
-                default:
-                    return new DirectoryEntry(url, null, null, AuthenticationTypes.Secure);
+                throw new COMException("The server is not operational.", unchecked((int)0x8007203A));
             }
+            if (connection.m_userAuthentication != LdapConnectionInfo.AuthenticationMode.Simple
+                || !String.Equals(connection.m_sUsername, (string)m_directory.Attribute("user"), StringComparison.OrdinalIgnoreCase)
+                || connection.m_sPassword != (string)m_directory.Attribute("password"))
+            {
+                throw new COMException("The user name or password is incorrect.", unchecked((int)0x8007052E));
+            }
+            XElement entry = m_directory.Descendants().Where(found => null != found.Attribute("rdn"))
+                .FirstOrDefault(found => String.Equals(DistinguishedName(found), path, StringComparison.OrdinalIgnoreCase));
+            if (null == entry)
+            {
+                throw new COMException("There is no such object on the server.", unchecked((int)0x80072030));
+            }
+            return entry;
         }
 
-        /// <summary>
-        /// The entries that the filter finds from the path, as (distinguished name, object classes).
-        /// </summary>
-        private static List<KeyValuePair<string, string[]>> Search(LdapConnectionInfo connection, string path, string filter, SearchScope scope)
+        /// <summary>The distinguished name of an entry: its rdn and those of the entries above it.</summary>
+        private static string DistinguishedName(XElement entry)
         {
-            using (DirectoryEntry entry = Entry(connection, path))
-            using (DirectorySearcher searcher = new DirectorySearcher(entry, filter, new string[] { "objectClass" }, scope))
-            using (SearchResultCollection results = searcher.FindAll())
-            {
-                return results.Cast<SearchResult>().Select(found => new KeyValuePair<string, string[]>(
-                    found.Path.Substring(found.Path.IndexOf('/', "LDAP://".Length) + 1),
-                    found.Properties["objectClass"].Cast<object>().Select(value => value.ToString().ToLowerInvariant()).ToArray())).ToList();
-            }
+            return String.Join(",", entry.AncestorsAndSelf().Select(found => (string)found.Attribute("rdn")).TakeWhile(rdn => null != rdn));
         }
 
         /// <summary>The value of the first part of a distinguished name ("OU=Lab,DC=x" gives "Lab").</summary>
@@ -70,12 +74,6 @@ namespace Obvilix.Server.CoreServer
         {
             string first = distinguishedName.Split(',')[0];
             return first.Substring(first.IndexOf('=') + 1);
-        }
-
-        /// <summary>A value as a search filter takes it.</summary>
-        private static string Escape(string value)
-        {
-            return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29");
         }
 
         private static LdapConnectionResult Failure(Exception e)
@@ -150,7 +148,7 @@ namespace Obvilix.Server.CoreServer
         public LdapConnectionResult TestConnection(LdapGroupData group)
         {
             LdapConnectionResult result;
-            Read(() => Search(group.Connection, group.Path, "(objectClass=*)", SearchScope.Base), null, out result);
+            Read(() => Entry(group.Connection, group.Path), null, out result);
             return result;
         }
 
@@ -185,8 +183,13 @@ namespace Obvilix.Server.CoreServer
             {
                 return new LdapConnectionResult(ELdapFailureCode.ERROR_GROUP_NOT_FOUND, 0);
             }
+            // A failed reading is told to the sessions (a refreshing console shows it); after a
+            // good one the console reads the directory itself.
             LdapConnectionResult result = TestConnection(data);
-            m_subscribers.Notify(callback => callback.RefreshCompleted(group, result));
+            if (result.Result != ELdapFailureCode.NO_ERROR_AVAILABLE)
+            {
+                m_subscribers.Notify(callback => callback.RefreshCompleted(group, result));
+            }
             return result;
         }
 
@@ -209,27 +212,33 @@ namespace Obvilix.Server.CoreServer
 
         public List<LdapGroupData> GetChildren(LdapGroupData group, out LdapConnectionResult result)
         {
-            return Read(() => Search(group.Connection, group.Path,
-                                     "(|(objectClass=organizationalUnit)(objectClass=container)(objectClass=domainDNS)(objectClass=group))", SearchScope.OneLevel)
-                .Select(found => new LdapGroupData(group.Connection, new LdapGroupId(), NameOf(found.Key))
+            return Read(() => Entry(group.Connection, group.Path).Elements()
+                .Where(found => new[] { "organizationalUnit", "container", "domainDNS", "group" }.Contains(found.Name.LocalName))
+                .Select(found => new LdapGroupData(group.Connection, new LdapGroupId(), NameOf(DistinguishedName(found)))
                 {
-                    Path = found.Key,
-                    HasChildren = !found.Value.Contains("group")
+                    Path = DistinguishedName(found),
+                    HasChildren = found.Name != "group"
                 }).ToList(), null, out result);
         }
 
         /// <summary>
-        /// The computers directly in a container, or the computers that are members of a group.
+        /// The computers directly in a container, or the computers below the connection's container
+        /// that are members of a group; each with its address on the network.
         /// </summary>
         public List<SerializedWorkstationData> GetContents(LdapGroupData group, out LdapConnectionResult result)
         {
             return Read(() =>
             {
-                bool isGroup = Search(group.Connection, group.Path, "(objectClass=*)", SearchScope.Base).Single().Value.Contains("group");
-                List<KeyValuePair<string, string[]>> computers = isGroup
-                    ? Search(group.Connection, group.Connection.m_sDistinguishedName, "(&(objectClass=computer)(memberOf=" + Escape(group.Path) + "))", SearchScope.Subtree)
-                    : Search(group.Connection, group.Path, "(objectClass=computer)", SearchScope.OneLevel);
-                return computers.Select(found => new SerializedWorkstationData(NameOf(found.Key))).ToList();
+                XElement entry = Entry(group.Connection, group.Path);
+                IEnumerable<XElement> computers = entry.Name == "group"
+                    ? Entry(group.Connection, group.Connection.m_sDistinguishedName).Descendants("computer")
+                        .Where(computer => entry.Elements("member").Any(member => String.Equals(member.Value, DistinguishedName(computer), StringComparison.OrdinalIgnoreCase)))
+                    : entry.Elements("computer");
+                return computers.Select(computer => NameOf(DistinguishedName(computer))).Select(name => new SerializedWorkstationData(name)
+                {
+                    m_sNetworkAddress = AgentReports.Network.Where(machine => String.Equals(machine.Name, name, StringComparison.OrdinalIgnoreCase))
+                        .Select(machine => machine.Address).FirstOrDefault()
+                }).ToList();
             }, null, out result);
         }
 
