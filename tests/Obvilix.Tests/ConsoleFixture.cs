@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.ManagementConsole;
@@ -198,15 +199,34 @@ namespace Obvilix.Tests
             Click(dialog, "button_Connect");
         }
 
-        /// <summary>Selects the node in the scope tree, as a click on it does.</summary>
+        /// <summary>The first node of the type (that the condition picks) in the scope tree, as soon as it is there.</summary>
+        internal T Node<T>(Func<T, bool> which = null) where T : ScopeNode
+        {
+            return When(() => Nodes(Root).OfType<T>().FirstOrDefault(node => null == which || which(node)), "a " + typeof(T).Name);
+        }
+
+        /// <summary>Waits until the shown list holds these names (its first column), in any order.</summary>
+        public void Lists(params string[] names)
+        {
+            When(() => Controls(Window).OfType<ListView>().SelectMany(list => list.Items.Cast<ListViewItem>()).Select(item => item.Text)
+                .OrderBy(name => name).SequenceEqual(names.OrderBy(name => name)), "the list " + string.Join(", ", names));
+        }
+
+        /// <summary>A message box of the console that shows the text (Mono's box keeps it in msgbox_text).</summary>
+        public Form Message(string text)
+        {
+            return Dialog<Form>(form => text == form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string);
+        }
+
+        /// <summary>Selects the node in the scope tree, as a click on it does, once the tree shows it.</summary>
         public void Select(ScopeNode node)
         {
-            Ui(() =>
+            When(() =>
             {
                 TreeView l_Tree = Controls(Window).OfType<TreeView>().Single();
-                l_Tree.SelectedNode = Items(l_Tree.Nodes).Single(item => item.Tag == node);
-                return true;
-            });
+                l_Tree.SelectedNode = Items(l_Tree.Nodes).FirstOrDefault(item => item.Tag == node) ?? l_Tree.SelectedNode;
+                return null != l_Tree.SelectedNode && l_Tree.SelectedNode.Tag == node;
+            }, "the node " + node.DisplayName + " in the tree");
             When(() => Buttons().Any(), "the actions pane");
         }
 
@@ -216,9 +236,14 @@ namespace Obvilix.Tests
         /// </summary>
         public void ClickPane(string text, bool forSelection = false)
         {
+            // Found and clicked at once: the pane may be rebuilt in between.
             Func<Button, bool> l_Item = button => button.Text == text && button.Enabled;
-            Button l_Button = When(() => forSelection ? Buttons().LastOrDefault(l_Item) : Buttons().FirstOrDefault(l_Item), "the pane item " + text);
-            Do(Window, l_Button.PerformClick);
+            When(() =>
+            {
+                Button l_Button = forSelection ? Buttons().LastOrDefault(l_Item) : Buttons().FirstOrDefault(l_Item);
+                l_Button?.PerformClick();
+                return null != l_Button;
+            }, "the pane item " + text);
         }
 
         /// <summary>Selects the rows of the shown list that show the names, as ctrl-clicks on them do.</summary>
@@ -306,6 +331,11 @@ namespace Obvilix.Tests
         private static Control[] Controls(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child))).ToArray();
+        }
+
+        private static ScopeNode[] Nodes(ScopeNode node)
+        {
+            return node.Children.ToArray().SelectMany(child => new[] { child }.Concat(Nodes(child))).ToArray();
         }
 
         private static TreeNode[] Items(TreeNodeCollection items)
