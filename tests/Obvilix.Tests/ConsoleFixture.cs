@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -202,7 +203,7 @@ namespace Obvilix.Tests
         /// <summary>The first node of the type (that the condition picks) in the scope tree, as soon as it is there.</summary>
         internal T Node<T>(Func<T, bool> which = null) where T : ScopeNode
         {
-            return When(() => Nodes(Root).OfType<T>().FirstOrDefault(node => null == which || which(node)), "a " + typeof(T).Name);
+            return When(() => Descendants(Root).OfType<T>().FirstOrDefault(node => null == which || which(node)), "a " + typeof(T).Name);
         }
 
         /// <summary>Waits until the shown list holds these names (its first column), in any order.</summary>
@@ -231,6 +232,26 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
+        /// Waits until the shown list holds just the rows given, in any order; a row is given by
+        /// its first cells, joined by " | ".
+        /// </summary>
+        public void WhenRows(params string[] rows)
+        {
+            When(() =>
+            {
+                string[] l_Shown = Controls(Window).OfType<ListView>().Single().Items.Cast<ListViewItem>()
+                    .Select(row => string.Join(" | ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text)) + " | ").ToArray();
+                return l_Shown.Length == rows.Length && rows.All(row => l_Shown.Any(shown => shown.StartsWith(row + " | ")));
+            }, "the rows " + string.Join(", ", rows));
+        }
+
+        /// <summary>The node and every node below it in the scope tree (on the UI thread).</summary>
+        public static IEnumerable<ScopeNode> Descendants(ScopeNode node)
+        {
+            return new[] { node }.Concat(node.Children.Cast<ScopeNode>().SelectMany(Descendants));
+        }
+
+        /// <summary>
         /// Clicks the item of the actions pane (an action or a verb) that shows the text: the
         /// node's, or with forSelection the selection's, which the pane shows last.
         /// </summary>
@@ -252,9 +273,9 @@ namespace Obvilix.Tests
             When(() =>
             {
                 ListViewItem[] l_Rows = Controls(Window).OfType<ListView>().Where(list => list.Visible)
-                    .SelectMany(list => list.Items.Cast<ListViewItem>()).Where(row => names.Contains(row.Text)).ToArray();
-                Array.ForEach(l_Rows, row => row.Selected = true);
-                return l_Rows.Length == names.Length;
+                    .SelectMany(list => list.Items.Cast<ListViewItem>()).ToArray();
+                Array.ForEach(l_Rows, row => row.Selected = names.Contains(row.Text));
+                return l_Rows.Count(row => row.Selected) == names.Length;
             }, "the rows " + string.Join(", ", names));
             string l_Header = names.Length == 1 ? names[0] : names.Length + " items selected";
             When(() => Controls(Window).OfType<Label>().Any(label => label.Visible && label.Text == l_Header), "the selection's actions");
@@ -331,11 +352,6 @@ namespace Obvilix.Tests
         private static Control[] Controls(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child))).ToArray();
-        }
-
-        private static ScopeNode[] Nodes(ScopeNode node)
-        {
-            return node.Children.ToArray().SelectMany(child => new[] { child }.Concat(Nodes(child))).ToArray();
         }
 
         private static TreeNode[] Items(TreeNodeCollection items)
