@@ -480,6 +480,8 @@ namespace Obvilix.Server.TaskProcessor
                     return (status.DisplayOptions & EDisplayOptions.DisableScreenSaverMonitor) == 0;
                 case ETaskTense.SCHEDULED:
                     return (status.DisplayOptions & EDisplayOptions.DisableScheduledTask) == 0;
+                case ETaskTense.History:
+                    return (status.DisplayOptions & EDisplayOptions.ShowInHistoryTasksNode) == 0;
                 default:
                     return false;
             }

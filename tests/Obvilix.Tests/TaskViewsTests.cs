@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.ManagementConsole;
+using Obvilix.Console.Common;
+using Obvilix.Console.DataStore;
+using Obvilix.Console.MMC;
+using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Groups;
+using Obvilix.Server.TaskProcessor;
+using Xunit;
+
+namespace Obvilix.Tests
+{
+    /// <summary>
+    /// The task views and the workstation lists' clipboard (J37, J40, J41, J29), in the stand-in
+    /// MMC window on ConsoleSnapin against the Core Server stand-in. The tasks are made over the
+    /// console's own connection, as a load-in action hands them to the server.
+    /// </summary>
+    public class TaskViewsTests : IDisposable
+    {
+        private readonly Server m_server = new Server();
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+        }
+
+        /// <summary>The console, connected to the test's server.</summary>
+        private Mmc Connect(out CoreServerNode node)
+        {
+            Mmc l_Mmc = new Mmc();
+            l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
+            node = l_Mmc.Connected();
+            return l_Mmc;
+        }
+
+        /// <summary>
+        /// Has the server check the named workstations' agents, now or (scheduled) daily from two
+        /// hours on.
+        /// </summary>
+        private static TaskId Enqueue(CoreServerNode node, string name, ETaskTense tense, params string[] workstations)
+        {
+            Dictionary<WorkstationId, string> l_Names;
+            using (DataStoreAccess l_Store = node.CoreService.CreateDataStore())
+            {
+                l_Names = l_Store.GetAllWksNames();
+            }
+            TaskActionParams l_Params = CheckWksStatusActionProcessor.GetActionParams();
+            l_Params.TaskName = name;
+            Task l_Task = new Task(l_Params, new TaskWorkstations(workstations.Select(wks => new WorkstationInfo(l_Names.Single(n => n.Value == wks).Key, wks))), tense);
+            if (ETaskTense.Scheduled == tense)
+            {
+                l_Task.Schedule = new TaskFactoryBase().CreateTaskSchedule();
+                l_Task.Schedule.Add(new DailyTrigger(DateTime.Now.AddHours(2), 1));
+            }
+            Assert.True(node.CoreService.TaskProcessorHelper.Enqueue(l_Task));
+            return l_Task.Id;
+        }
+
+        private static TaskNode TaskNode(Mmc mmc, ScopeNode under, TaskId task)
+        {
+            return mmc.When(() => Mmc.Descendants(under).OfType<TaskNode>().FirstOrDefault(node => node.TaskId == task), "the node of task " + task);
+        }
+
+        [Fact]
+        public void J37_TasksThatRanStayInTaskHistoryAfterTheConsoleRestarts()
+        {
+            TaskId l_Task;
+            using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
+            {
+                l_Task = Enqueue(l_Node, "Check LAB", ETaskTense.Immediate, "LAB-PC01", "LAB-PC02");
+                TaskNode(l_Mmc, ((TasksNode)l_Node.Children[1]).History, l_Task);
+            }
+
+            using (Mmc l_Mmc = new Mmc())
+            {
+                CoreServerNode l_Node = l_Mmc.Connected();
+                TaskNode l_Past = TaskNode(l_Mmc, ((TasksNode)l_Node.Children[1]).History, l_Task);
+                Assert.Equal("Check LAB", l_Mmc.Ui(() => l_Past.DisplayName));
+            }
+        }
+    }
+}
