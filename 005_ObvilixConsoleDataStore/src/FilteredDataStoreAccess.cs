@@ -12,8 +12,9 @@ namespace Obvilix.Console.DataStore
 {
     /// <summary>
     /// The console's data store seen through a group's filter: the workstations, names and
-    /// status of all workstations are those that the filter takes in (all of them while no filter
-    /// is set). The filter is applied here, to the status the data store returns.
+    /// status of all workstations are those that the filter takes in (all of them while the filter
+    /// is null; a new store's filter is empty, to which a view adds its workstations). The filter
+    /// is applied here, to the status the data store returns.
     /// </summary>
     public class FilteredDataStoreAccess : DataStoreAccess
     {
@@ -22,7 +23,7 @@ namespace Obvilix.Console.DataStore
         {
         }
 
-        public WorkstationFilter Filter { get; set; }
+        public WorkstationFilter Filter { get; set; } = new WorkstationFilter();
 
         public List<WorkstationId> GetAllWorkstations()
         {

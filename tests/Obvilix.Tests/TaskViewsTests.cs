@@ -64,6 +64,11 @@ namespace Obvilix.Tests
             return mmc.When(() => Mmc.Descendants(under).OfType<TaskNode>().FirstOrDefault(node => node.TaskId == task), "the node of task " + task);
         }
 
+        private static TaskStatusNode StatusNode(Mmc mmc, TaskNode task, ETaskNodeType type)
+        {
+            return mmc.When(() => task.Children.OfType<TaskStatusNode>().FirstOrDefault(node => node.taskNodeType == type), "the " + type + " node of " + task.DisplayName);
+        }
+
         [Fact]
         public void J37_TasksThatRanStayInTaskHistoryAfterTheConsoleRestarts()
         {
@@ -79,6 +84,44 @@ namespace Obvilix.Tests
                 CoreServerNode l_Node = l_Mmc.Connected();
                 TaskNode l_Past = TaskNode(l_Mmc, ((TasksNode)l_Node.Children[1]).History, l_Task);
                 Assert.Equal("Check LAB", l_Mmc.Ui(() => l_Past.DisplayName));
+            }
+        }
+
+        [Fact]
+        public void J40_ATasksStatusNodeListsEachWorkstationWithItsResult()
+        {
+            using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
+            {
+                TaskId l_Task = Enqueue(l_Node, "Check LAB", ETaskTense.Immediate, "LAB-PC01", "LAB-PC02");
+                TaskNode l_Past = TaskNode(l_Mmc, ((TasksNode)l_Node.Children[1]).History, l_Task);
+
+                l_Mmc.Select(StatusNode(l_Mmc, l_Past, ETaskNodeType.all));
+
+                WorkstationTaskStatus[] l_Results = l_Node.CoreService.TaskProcessor.GetTaskWorkstationsStatus(l_Task).All;
+                Assert.Equal(new[] { "LAB-PC01", "LAB-PC02" }, l_Results.Select(wks => wks.WorkstationDisplayName).OrderBy(name => name));
+                l_Mmc.WhenRows(l_Results.Select(wks => EWksState.Failed == wks.WksState
+                    ? wks.WorkstationDisplayName + " | " + ConsoleResourceMgr.GetString("tag_ts_failed") + " | " + wks.ActionResult.FailureMessage
+                    : wks.WorkstationDisplayName + " | " + ConsoleResourceMgr.GetString("tag_ts_succeeded")).ToArray());
+            }
+        }
+
+        /// <summary>Needs the console's task factory (Factory.CreateTask), which the actions issue joins.</summary>
+        [Fact]
+        public void J40_RunAgainOnTheFailedWorkstationsCreatesANewTask()
+        {
+            using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
+            {
+                TaskId l_Task = Enqueue(l_Node, "Check LAB", ETaskTense.Immediate, "LAB-PC01", "LAB-PC02");
+                TasksNode l_Tasks = (TasksNode)l_Node.Children[1];
+                TaskNode l_Past = TaskNode(l_Mmc, l_Tasks.History, l_Task);
+                int l_Failed = l_Node.CoreService.TaskProcessor.GetTaskStatus(l_Task).WorkstationsSummary.FailedWorkstations;
+                Assert.True(l_Failed > 0);
+
+                l_Mmc.Select(StatusNode(l_Mmc, l_Past, ETaskNodeType.failed));
+                l_Mmc.ClickPane(string.Format(ConsoleResourceMgr.GetString("tag_mmc_baseTaskSummaryView_reExecuteTaskAction"), l_Failed));
+
+                TaskNode l_Again = l_Mmc.When(() => Mmc.Descendants(l_Tasks).OfType<TaskNode>().FirstOrDefault(node => node.TaskId != l_Task), "the task run again");
+                Assert.Equal(l_Failed, l_Node.CoreService.TaskProcessor.GetTaskStatus(l_Again.TaskId).WorkstationsSummary.TotalWorkstations);
             }
         }
     }
