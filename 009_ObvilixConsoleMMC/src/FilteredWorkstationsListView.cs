@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.ManagementConsole;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
@@ -13,7 +14,9 @@ namespace Obvilix.Console.MMC
     /// The workstations that the filter of a FilteredWorkstationsScopeNode takes in. The list is
     /// loaded whenever the view is shown and again when the node's filter changes or the data
     /// store reports new status; deleted workstations leave it at once. Each row's icon is the
-    /// node's icon for the reason the filter takes the workstation in.
+    /// node's icon for the reason the filter takes the workstation in. Selected workstations can
+    /// be copied, to be pasted onto a group or a task; in a custom group that the user may change
+    /// they can also be cut (to be moved to another group) or removed from the group.
     /// </summary>
     internal class FilteredWorkstationsListView : GroupActionWorkstationsListView
     {
@@ -28,6 +31,19 @@ namespace Obvilix.Console.MMC
         protected virtual WorkstationFilter CurrentFilter
         {
             get { return FilteredNode.Filter; }
+        }
+
+        /// <summary>
+        /// A custom group (not the managed workstations or a product's group) that the user may
+        /// change.
+        /// </summary>
+        private bool IsChangeableGroup
+        {
+            get
+            {
+                UserGroupNode group = ScopeNode as UserGroupNode;
+                return null != group && group.HasModifyPermission();
+            }
         }
 
         protected override void OnInitialize(AsyncStatus status)
@@ -59,6 +75,44 @@ namespace Obvilix.Console.MMC
         protected override void OnLksDeletion(object sender, ChangeEventArgs arg)
         {
             OnUpdateResultPaneWithDeletions(arg.DeletedWks);
+        }
+
+        protected override void LvSetSelectionStandardVerbs(bool bManaged)
+        {
+            base.LvSetSelectionStandardVerbs(bManaged);
+            SelectionData.EnabledStandardVerbs |= IsChangeableGroup ? StandardVerbs.Copy | StandardVerbs.Cut : StandardVerbs.Copy;
+        }
+
+        protected override void LvAddRemoveFromGroupAction()
+        {
+            if (IsChangeableGroup)
+            {
+                SelectionData.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action(ConsoleResourceMgr.GetString("tag_wlv_ActionRemoveFromGroupDisplayName"),
+                    ConsoleResourceMgr.GetString("tag_wlv_ActionRemoveFromGroupDescription"), 7, new CoreConsoleActionTag("RemoveFromGroup", EActionFlags.ConsoleAction)));
+            }
+        }
+
+        /// <summary>
+        /// Takes the selected workstations out of the custom group, under the group's lock; a
+        /// group locked elsewhere is left as it is.
+        /// </summary>
+        protected override void RemoveWksFromGroup()
+        {
+            GroupId group = FilteredNode.GroupId;
+            LockId key = CoreClient.GroupsManager.Lock(group);
+            if (key != null)
+            {
+                try
+                {
+                    GroupInfo info = CoreClient.GroupsManager.GetGroupInfo(group);
+                    info.Filter.RemoveWorkstations(SelectedNodes.OfType<Node>().Select(node => (WorkstationId)node.Tag));
+                    CoreClient.GroupsManager.SetGroupInfo(key, group, info);
+                }
+                finally
+                {
+                    CoreClient.GroupsManager.Unlock(key, group);
+                }
+            }
         }
 
         protected override int GetResultNodeIconFromStatus(WorkstationStatus workstationStatus)

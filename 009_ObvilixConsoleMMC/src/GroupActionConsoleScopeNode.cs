@@ -456,10 +456,11 @@ namespace Obvilix.Console.MMC
             }
             else
             {
-                // The local filter is changed before saving and reverted if SetGroupInfo returns
-                // false, so GroupInfo matches what was stored.
-                this.GroupInfo.Filter.RemoveWorkstations(workstations);
-                bRes = this.CoreClient.GroupsManager.SetGroupInfo(key, GroupId, GroupInfo);
+                // GroupInfo reads the group from the server anew on each use, so the filter is
+                // changed on one copy and that copy is saved.
+                GroupInfo groupInfo = this.GroupInfo;
+                groupInfo.Filter.RemoveWorkstations(workstations);
+                bRes = this.CoreClient.GroupsManager.SetGroupInfo(key, GroupId, groupInfo);
 
                 if (false == bRes)
                 {
@@ -486,10 +487,10 @@ namespace Obvilix.Console.MMC
             }
             else
             {
-                // Mirrors Cut: the local filter is updated first and the add is reverted if the
-                // save fails.
-                this.GroupInfo.Filter.AddWorkstations(workstations);
-                bRes = this.CoreClient.GroupsManager.SetGroupInfo(key, GroupId, GroupInfo);
+                // Mirrors Cut: the filter is changed on one copy of the group and that copy saved.
+                GroupInfo groupInfo = this.GroupInfo;
+                groupInfo.Filter.AddWorkstations(workstations);
+                bRes = this.CoreClient.GroupsManager.SetGroupInfo(key, GroupId, groupInfo);
 
                 if (false == bRes)
                 {

@@ -69,6 +69,11 @@ namespace Obvilix.Tests
             return mmc.When(() => task.Children.OfType<TaskStatusNode>().FirstOrDefault(node => node.taskNodeType == type), "the " + type + " node of " + task.DisplayName);
         }
 
+        private static T Node<T>(Mmc mmc, CoreServerNode server, Func<T, bool> which = null) where T : ScopeNode
+        {
+            return mmc.When(() => Mmc.Descendants(server).OfType<T>().FirstOrDefault(node => null == which || which(node)), "a " + typeof(T).Name);
+        }
+
         [Fact]
         public void J37_TasksThatRanStayInTaskHistoryAfterTheConsoleRestarts()
         {
@@ -122,6 +127,41 @@ namespace Obvilix.Tests
 
                 TaskNode l_Again = l_Mmc.When(() => Mmc.Descendants(l_Tasks).OfType<TaskNode>().FirstOrDefault(node => node.TaskId != l_Task), "the task run again");
                 Assert.Equal(l_Failed, l_Node.CoreService.TaskProcessor.GetTaskStatus(l_Again.TaskId).WorkstationsSummary.TotalWorkstations);
+            }
+        }
+
+        [Fact]
+        public void J29_WorkstationsAreCopiedIntoACustomGroupMovedToAnotherAndRemovedFromIt()
+        {
+            using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
+            {
+                GroupsManager l_Groups = l_Node.CoreService.GroupsManager;
+                foreach (string l_Name in new[] { "Lab Room", "Office Room" })
+                {
+                    Assert.True(l_Groups.AddGroup(l_Groups.CreateGroup(new GroupId(ConsoleConstants.CustomWorkstationsGroupId), l_Name, l_Groups.Factory.CreateFilter())));
+                }
+                UserGroupNode l_Lab = Node<UserGroupNode>(l_Mmc, l_Node, group => group.DisplayName == "Lab Room");
+                UserGroupNode l_Office = Node<UserGroupNode>(l_Mmc, l_Node, group => group.DisplayName == "Office Room");
+
+                l_Mmc.Select(Node<ManagedWorkstationsScopeNode>(l_Mmc, l_Node));
+                l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
+                l_Mmc.ClickPane(StandardVerbs.Copy.ToString());
+                l_Mmc.Select(l_Lab);
+                l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                l_Mmc.WhenRows("LAB-PC01", "LAB-PC02");
+
+                // LAB-PC02 moves to the office room.
+                l_Mmc.SelectRows("LAB-PC02");
+                l_Mmc.ClickPane(StandardVerbs.Cut.ToString());
+                l_Mmc.Select(l_Office);
+                l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                l_Mmc.WhenRows("LAB-PC02");
+                l_Mmc.Select(l_Lab);
+                l_Mmc.WhenRows("LAB-PC01");
+
+                l_Mmc.SelectRows("LAB-PC01");
+                l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_wlv_ActionRemoveFromGroupDisplayName"));
+                l_Mmc.WhenRows();
             }
         }
     }
