@@ -378,8 +378,8 @@ namespace Obvilix.Console.MMC
             // Check for Group Action Tasks.
             bool activateEnabled;
             bool pauseEnabled;
-            // The verbs follow the task state, not the selected computers. Copy and Properties go
-            // with "activate", and Paste goes with "pause".
+            // The verbs follow the task state, not the selected computers. Copy, Cut, Delete and
+            // Properties go with "activate", and Paste goes with "pause".
             TaskStatus tStatus = ((ConsoleScopeNode)ScopeNode).CoreClient.TaskProcessorHelper.GetTaskStatus(m_taskId);
             Boolean bIsGroupActionTask = false;
             // A non-null group id marks a group action. Both verbs are then turned off, whatever
@@ -419,12 +419,12 @@ namespace Obvilix.Console.MMC
             // cleared, not just left unset.
             if (activateEnabled && currentUserCanModifyTask)
             {
-                SelectionData.EnabledStandardVerbs |= StandardVerbs.Copy;
+                SelectionData.EnabledStandardVerbs |= StandardVerbs.Copy | StandardVerbs.Cut | StandardVerbs.Delete;
                 SelectionData.EnabledStandardVerbs |= StandardVerbs.Properties;
             }
             else
             {
-                SelectionData.EnabledStandardVerbs &= ~StandardVerbs.Copy;
+                SelectionData.EnabledStandardVerbs &= ~(StandardVerbs.Copy | StandardVerbs.Cut | StandardVerbs.Delete);
                 SelectionData.EnabledStandardVerbs &= ~StandardVerbs.Properties;
             }
             if (pauseEnabled && currentUserCanModifyTask)

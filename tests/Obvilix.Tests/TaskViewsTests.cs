@@ -131,6 +131,44 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void J41_WorkstationsCopiedFromTheListPasteIntoAScheduledTaskAndAreCutOrDeletedThere()
+        {
+            using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
+            {
+                TasksNode l_Tasks = (TasksNode)l_Node.Children[1];
+                TaskNode l_Nightly = TaskNode(l_Mmc, l_Tasks.Scheduled, Enqueue(l_Node, "Nightly check", ETaskTense.Scheduled, "OFFICE-PC01"));
+                TaskNode l_Weekly = TaskNode(l_Mmc, l_Tasks.Scheduled, Enqueue(l_Node, "Weekly check", ETaskTense.Scheduled, "OFFICE-PC01"));
+
+                l_Mmc.Select(Node<ManagedWorkstationsScopeNode>(l_Mmc, l_Node));
+                l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
+                l_Mmc.ClickPane(StandardVerbs.Copy.ToString());
+                l_Mmc.Select(l_Nightly);
+                l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                l_Mmc.Select(StatusNode(l_Mmc, l_Nightly, ETaskNodeType.all));
+                l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC01", "LAB-PC02");
+
+                // LAB-PC02 moves to the weekly task.
+                l_Mmc.SelectRows("LAB-PC02");
+                l_Mmc.ClickPane(StandardVerbs.Cut.ToString());
+                l_Mmc.Select(l_Weekly);
+                l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                l_Mmc.Select(StatusNode(l_Mmc, l_Weekly, ETaskNodeType.all));
+                l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC02");
+
+                // LAB-PC01 is deleted from the nightly task.
+                l_Mmc.Select(StatusNode(l_Mmc, l_Nightly, ETaskNodeType.all));
+                l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC01");
+                l_Mmc.SelectRows("LAB-PC01");
+                l_Mmc.ClickSelectionPane(StandardVerbs.Delete.ToString());
+                string l_Title = ConsoleResourceMgr.GetString("tag_cl_EnterpriseConsoleCore");
+                Form l_Question = l_Mmc.Dialog<Form>(form => form.Text == l_Title);
+                l_Mmc.Do(l_Question, () => l_Question.DialogResult = DialogResult.Yes);
+                l_Mmc.When(() => l_Node.CoreService.TaskProcessor.GetTaskWorkstationsStatus(l_Nightly.TaskId).All.Select(wks => wks.WorkstationDisplayName).SequenceEqual(new[] { "OFFICE-PC01" }),
+                    "LAB-PC01 deleted from the task");
+            }
+        }
+
+        [Fact]
         public void J29_WorkstationsAreCopiedIntoACustomGroupMovedToAnotherAndRemovedFromIt()
         {
             using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
