@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Obvilix.Common.Services;
+using Obvilix.Console.SDK;
 using Obvilix.Server.Common;
 
 namespace Obvilix.Server.CoreServer
@@ -79,8 +80,10 @@ namespace Obvilix.Server.CoreServer
             CoreServer server = new CoreServer(config.ServicePortNumber);
             if (null != admin)
             {
-                string role = server.Loadins.CoreLoadin.DefaultPrivilegeGroups.First(group => group.Name == "Administrator").Identifier;
-                SecurityService.SetUpUser(admin, password, null, role);
+                foreach (Loadin loadin in server.Loadins.Loadins)
+                {
+                    SecurityService.SetUpUser(admin, password, null, loadin.DefaultPrivilegeGroups.First(group => group.Name == "Administrator").Identifier);
+                }
             }
             AgentReports.Report(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "workstations.xml"));
             server.Start();
