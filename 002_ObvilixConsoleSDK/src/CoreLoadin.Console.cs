@@ -15,6 +15,7 @@ namespace Obvilix.Console.SDK
         private readonly HelpContexts m_helpContexts = new HelpContexts();
         private ConsoleLoadinConfiguration m_consoleConfiguration = new CoreLoadinConsoleConfiguration();
         private List<StatusItemInfo> m_statusInfo;
+        private static readonly string[] s_onlineStatusTexts = { "Offline", "Online", "Pending" };
 
         #endregion
 
@@ -57,7 +58,7 @@ namespace Obvilix.Console.SDK
                     {
                         new StatusItemInfo(StatusItemIdConstants.Name, shown, "Name", String.Empty, "The workstation's machine name", StatusItemType.Text, 64),
                         new StatusItemInfo(WorkstationStatusExtensions.StatusItems.versionStatusItemId, shown, ConsoleResourceMgr.GetString("tag_cl_CoreWksAgentVersion"), String.Empty, "The version of the workstation's agent", StatusItemType.Text, 32),
-                        new StatusItemInfo(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, shown, "Online Status", String.Empty, "Whether the agent answers", StatusItemType.Text, 32),
+                        new StatusItemInfo(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, shown | StatusItemOptions.ConfigSetting, "Online Status", String.Empty, "Whether the agent answers", StatusItemType.Image, 32),
                         new StatusItemInfo(StatusItemIdConstants.Ips, shown, "IP Address", String.Empty, "The workstation's IP addresses", StatusItemType.Text, 128),
                         new StatusItemInfo(WorkstationStatusExtensions.StatusItems.lastCoreEventStatusItemId, StatusItemOptions.Hidden, "Last Event", String.Empty, "The last event the agent reported", StatusItemType.Int, 10),
                         new StatusItemInfo(StatusItemIdConstants.IsDiscovered, StatusItemOptions.Hidden, "Discovered", String.Empty, "Found by discovery, no agent report yet", StatusItemType.Boolean, 1),
@@ -67,6 +68,17 @@ namespace Obvilix.Console.SDK
                 }
                 return m_statusInfo;
             }
+        }
+
+        /// <summary>The online status, an image item, as the state it shows.</summary>
+        public override string GetStatusItemDisplayString(StatusItemInfo columnInfo, WorkstationStatus workstationStatus)
+        {
+            StatusItem item = workstationStatus[columnInfo.StatusItemId];
+            if (StatusItemType.Image != columnInfo.ItemType || null == item || item.IsNull())
+            {
+                return base.GetStatusItemDisplayString(columnInfo, workstationStatus);
+            }
+            return s_onlineStatusTexts[Convert.ToInt32(item.Value)];
         }
 
         #endregion

@@ -32,6 +32,7 @@ namespace Obvilix.Console.SDK
             object[] outParams;
             CommunicationResult call = NetComm.InvokeRemoteMethod(info.WorkstationId, info.ConnectionInfo,
                 CoreLoadinConstants.AgentClassPath, m_actionId.ToString(), new object[0], out outParams);
+            OnAgentCalled(info, !call.Failed);
             if (call.Failed)
             {
                 info.Done(TaskActionResult.CreateTaskCommunicationResult(call));
@@ -47,6 +48,11 @@ namespace Obvilix.Console.SDK
             }
             info.Done(new TaskManagerActionResult(0 == resultCode ? ETaskManagerActionFailureCode.no_failure : ETaskManagerActionFailureCode.failed));
         }
+
+        /// <summary>Called once the agent answered the call, or could not be reached.</summary>
+        protected virtual void OnAgentCalled(ActionThreadProcInfo info, bool answered)
+        {
+        }
     }
 
     /// <summary>
@@ -58,6 +64,16 @@ namespace Obvilix.Console.SDK
         public CheckWksStatusActionProcessor(INetworkCommunication netComm)
             : base(CoreLoadinConstants.checkWksOnlineStatusActionId, netComm)
         {
+        }
+
+        /// <summary>
+        /// Writes the workstation's online status: online when its agent answered, else offline.
+        /// </summary>
+        protected override void OnAgentCalled(ActionThreadProcInfo info, bool answered)
+        {
+            StatusItem online = new StatusItem(WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId, StatusItemType.Image,
+                (int)(answered ? EWksOnlineStatus.Online : EWksOnlineStatus.Offline));
+            info.DataStore.UpdateStatus(new WorkstationStatus(info.WorkstationId, new List<StatusItem> { online }));
         }
 
         /// <summary>The parameters of a new online check task.</summary>
