@@ -15,7 +15,8 @@ namespace Obvilix.Console.SDK
         Selectable = 0x08,
         ConfigSetting = 0x10,
         NormalRefreshable = 0x20,
-        RefreshOnDemand = 0x40,
+        /// <summary>The load-in's column, whose text the load-in gives.</summary>
+        RefreshOnDemand = Visible | ConfigSetting,
         SortByReportFlag = 0x80,
     }
 }
