@@ -167,6 +167,11 @@ namespace Obvilix.Console.MMC
                 AddDynamicActions(actions[ActionMenu.ManagedWorkstationAction], groups, actionCollection);
             }
 
+            if (HasActionFlag(flags, VisibleActionFlags.ScheduledMenu))
+            {
+                AddScheduledActions(actions, actionCollection);
+            }
+
             // configuration actions
             if (HasActionFlag(flags, VisibleActionFlags.ConfigurationMenu))
             {
@@ -594,6 +599,23 @@ namespace Obvilix.Console.MMC
                     }
                 }
                 prevAction = iaction;
+            }
+        }
+
+        /// <summary>
+        /// The Schedule menu: the selected workstations' actions again, each run as a scheduled
+        /// task.
+        /// </summary>
+        private void AddScheduledActions(Dictionary<ActionMenu, List<ActionInfo>> actions, ActionsPaneItemCollection actionCollection)
+        {
+            ActionGroup scheduleGroup = new ActionGroup(ConsoleResourceMgr.GetString("tag_wlv_ActionScheduleDisplayName"), ConsoleResourceMgr.GetString("tag_wlv_ActionScheduleDescription"), (int)ConsoleImage.scheduleAction);
+            foreach (ActionInfo info in actions[ActionMenu.ManagedSelectedWorkstationAction].Concat(actions[ActionMenu.ManagedWorkstationAction]))
+            {
+                scheduleGroup.Items.SafeAdd(new Microsoft.ManagementConsole.Action(info.DisplayName, info.Description, m_getImageIndexCallback(info.NormalizedIconTag), new CoreConsoleActionTag(info, EActionFlags.ScheduledAction)));
+            }
+            if (scheduleGroup.Items.Count > 0)
+            {
+                actionCollection.SafeAdd(scheduleGroup);
             }
         }
 
