@@ -235,7 +235,10 @@ namespace Obvilix.Server.TaskProcessor
                 {
                     MessageBox.Show(this, problem, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
-                DialogResult = DialogResult.None;
+            }
+            else
+            {
+                DialogResult = DialogResult.OK;
             }
         }
 
@@ -307,7 +310,7 @@ namespace Obvilix.Server.TaskProcessor
             AddRow(table, "Days:", m_daysRow);
             AddRow(table, "Months:", m_monthsRow);
 
-            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+            Button ok = new Button { Text = "OK" };
             Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             ok.Click += OnOk;
             FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Anchor = AnchorStyles.Right };
