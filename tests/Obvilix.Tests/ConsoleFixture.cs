@@ -252,19 +252,19 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
-        /// Clicks the item of the actions pane (an action or a verb) that shows the text: the
-        /// node's, or with forSelection the selection's, which the pane shows last.
+        /// Clicks the item of the actions pane (an action or a verb) that shows the last text; the
+        /// texts before it name, in their order in the pane, what it follows: a header (such as
+        /// the selection's), a submenu.
         /// </summary>
-        public void ClickPane(string text, bool forSelection = false)
+        public void ClickPane(params string[] path)
         {
             // Found and clicked at once: the pane may be rebuilt in between.
-            Func<Button, bool> l_Item = button => button.Text == text && button.Enabled;
             When(() =>
             {
-                Button l_Button = forSelection ? Buttons().LastOrDefault(l_Item) : Buttons().FirstOrDefault(l_Item);
+                Button l_Button = PaneItem(path);
                 l_Button?.PerformClick();
                 return null != l_Button;
-            }, "the pane item " + text);
+            }, "the pane item " + string.Join(" > ", path));
         }
 
         /// <summary>Selects the rows of the shown list that show the names, as ctrl-clicks on them do.</summary>
@@ -279,6 +279,25 @@ namespace Obvilix.Tests
             }, "the rows " + string.Join(", ", names));
             string l_Header = names.Length == 1 ? names[0] : names.Length + " items selected";
             When(() => Controls(Window).OfType<Label>().Any(label => label.Visible && label.Text == l_Header), "the selection's actions");
+        }
+
+        /// <summary>The cells of the shown list's rows, first cell first; on the UI thread.</summary>
+        public string[][] Rows()
+        {
+            return Controls(Window).OfType<ListView>().SelectMany(list => list.Items.Cast<ListViewItem>())
+                .Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).ToArray()).ToArray();
+        }
+
+        /// <summary>The titles of the shown list's columns; on the UI thread.</summary>
+        public string[] Columns()
+        {
+            return Controls(Window).OfType<ListView>().SelectMany(list => list.Columns.Cast<ColumnHeader>()).Select(column => column.Text).ToArray();
+        }
+
+        /// <summary>Whether the actions pane shows an item (an action or a verb) with the text; on the UI thread.</summary>
+        public bool PaneOffers(string text)
+        {
+            return Buttons().Any(button => button.Text == text && button.Enabled);
         }
 
         /// <summary>The server node that shows the connection, connected, with its children.</summary>
@@ -332,6 +351,21 @@ namespace Obvilix.Tests
             }
         }
 
+        private Button PaneItem(string[] path)
+        {
+            Control[] l_Items = Controls(Window).Where(item => (item is Button || item is Label) && item.Visible).ToArray();
+            int l_At = 0;
+            foreach (string l_Text in path.Take(path.Length - 1))
+            {
+                l_At = 1 + Array.FindIndex(l_Items, l_At, item => item.Text == l_Text || item.Text == l_Text + " \u25B8");
+                if (0 == l_At)
+                {
+                    return null;
+                }
+            }
+            return l_Items.Skip(l_At).OfType<Button>().FirstOrDefault(button => button.Text == path.Last() && button.Enabled);
+        }
+
         private Button[] Buttons()
         {
             return Controls(Window).OfType<Button>().Where(button => button.Visible).ToArray();
@@ -347,6 +381,12 @@ namespace Obvilix.Tests
                 Thread.Sleep(100);
             }
             return l_Value;
+        }
+
+        /// <summary>The form's controls of the type, in their order; on the form's thread.</summary>
+        public static T[] ControlsOf<T>(Control form) where T : Control
+        {
+            return Controls(form).OfType<T>().ToArray();
         }
 
         private static Control[] Controls(Control control)

@@ -64,7 +64,7 @@ namespace Obvilix.Tests
                 CoreServerNode l_Node = l_Mmc.Connected();
                 l_Mmc.Select(l_Mmc.Ui(() => Descendants<ManagedWorkstationsScopeNode>(l_Node).Single()));
                 l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
-                l_Mmc.ClickPane(Report, true);
+                l_Mmc.ClickPane("2 items selected", Report);
 
                 string l_Selection = NewestReport(l_Mmc, 1);
                 Assert.Matches(Row("LAB-PC01", "3.0.0.1", "127.0.0.1"), l_Selection);

@@ -159,7 +159,7 @@ namespace Obvilix.Tests
                 l_Mmc.Select(StatusNode(l_Mmc, l_Nightly, ETaskNodeType.all));
                 l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC01");
                 l_Mmc.SelectRows("LAB-PC01");
-                l_Mmc.ClickPane(StandardVerbs.Delete.ToString(), true);
+                l_Mmc.ClickPane("LAB-PC01", StandardVerbs.Delete.ToString());
                 string l_Title = ConsoleResourceMgr.GetString("tag_cl_EnterpriseConsoleCore");
                 Form l_Question = l_Mmc.Dialog<Form>(form => form.Text == l_Title);
                 l_Mmc.Do(l_Question, () => l_Question.DialogResult = DialogResult.Yes);
