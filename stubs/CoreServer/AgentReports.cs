@@ -1,13 +1,12 @@
 // Stand-in Core Server (CoreServer.exe): the workstations' agents, which report to the real Core
-// Server, are stood in for by a file of their reports (workstations.xml beside the program),
-// read at start. Its workstations and computers are also the network that the stand-in's
-// discovery finds.
+// Server, are stood in for by a file of their reports (workstations.xml beside the program, or
+// the file --workstations names), read at start, and by the agents of Agent.cs. Its workstations
+// and computers are also the network that the stand-in's discovery finds.
 
 using System;
 using System.Collections.Generic;
 using System.Xml;
 using Obvilix.Console.Common;
-using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 
 namespace Obvilix.Server.CoreServer
@@ -18,7 +17,10 @@ namespace Obvilix.Server.CoreServer
     /// machine name, address, MAC address, agent port and domain or workgroup (the core status
     /// items MachineName, Ips, IpAdapters, WksPortNo and IsDiscovered), Status elements give
     /// further status items (product, name, type, value) and Alert elements the alerts its agent
-    /// raised. A Computer element is a machine on the network without an agent.
+    /// raised; its customizationCode is the 007 customization code on the workstation. Each
+    /// machine's agent answers at its address and agent port unless the workstation is offline
+    /// (OnlineStatus 0). A Computer element is a machine on the network without an agent: it
+    /// answers the push of an agent at the port the server gives new agents.
     /// </summary>
     internal static class AgentReports
     {
@@ -43,20 +45,30 @@ namespace Obvilix.Server.CoreServer
 
         #region Methods
 
-        public static void Report(string path)
+        /// <summary>
+        /// Reads the file, reports its workstations and starts the machines' agents; newAgentPort
+        /// is the port the server gives new agents.
+        /// </summary>
+        public static void Report(string path, int newAgentPort)
         {
             Network = new List<Machine>();
             XmlDocument doc = new XmlDocument();
             doc.Load(path);
-            using (DataStoreAccessServer store = new DataStoreAccessServer(false))
+            foreach (XmlElement machine in doc.DocumentElement.SelectNodes("Workstation|Computer"))
             {
-                foreach (XmlElement machine in doc.DocumentElement.SelectNodes("Workstation|Computer"))
+                Network.Add(new Machine { Name = machine.GetAttribute("name"), Address = machine.GetAttribute("address"), Domain = machine.GetAttribute("domain") });
+                WorkstationStatus status = machine.Name == "Workstation" ? Status(machine) : null;
+                Agent agent = new Agent(machine.GetAttribute("name"), machine.GetAttribute("address"), machine.GetAttribute("mac"), machine.GetAttribute("customizationCode"), status);
+                if (null == status)
                 {
-                    Network.Add(new Machine { Name = machine.GetAttribute("name"), Address = machine.GetAttribute("address"), Domain = machine.GetAttribute("domain") });
-                    if (machine.Name == "Workstation")
-                    {
-                        store.UpdateStatus(Status(machine));
-                    }
+                    agent.Listen(newAgentPort);
+                    continue;
+                }
+                agent.Report();
+                StatusItem online = status[WorkstationStatusExtensions.StatusItems.onlineOfflineStatusItemId];
+                if (null == online || (int)EWksOnlineStatus.Offline != Convert.ToInt32(online.Value))
+                {
+                    agent.Listen(Int32.Parse(machine.GetAttribute("port")));
                 }
             }
         }
@@ -64,14 +76,7 @@ namespace Obvilix.Server.CoreServer
         private static WorkstationStatus Status(XmlElement machine)
         {
             WorkstationId id = new WorkstationId(machine.GetAttribute("id"));
-            List<StatusItem> items = new List<StatusItem>
-            {
-                new StatusItem(StatusItemIdConstants.Name, StatusItemType.Text, machine.GetAttribute("name")),
-                new StatusItem(StatusItemIdConstants.Ips, StatusItemType.Text, machine.GetAttribute("address")),
-                new StatusItem(StatusItemIdConstants.IpAdapters, StatusItemType.Text, machine.GetAttribute("address") + "/" + machine.GetAttribute("mac")),
-                new StatusItem(StatusItemIdConstants.WksPortNo, StatusItemType.Int, Int32.Parse(machine.GetAttribute("port"))),
-                new StatusItem(StatusItemIdConstants.IsDiscovered, StatusItemType.Boolean, false)
-            };
+            List<StatusItem> items = Agent.CoreItems(machine.GetAttribute("name"), machine.GetAttribute("address"), machine.GetAttribute("mac"), Int32.Parse(machine.GetAttribute("port")));
             foreach (XmlElement status in machine.SelectNodes("Status"))
             {
                 ProductId product = status.HasAttribute("product") ? new ProductId(status.GetAttribute("product")) : ObvilixCoreConstants.CoreLoadinProductId;

@@ -15,10 +15,11 @@ using Obvilix.Server.Common;
 namespace Obvilix.Server.CoreServer
 {
     /// <summary>
-    /// CoreServer.exe [--port N] [--admin USER --password PASSWORD]: serves until Ctrl+C. With an
-    /// administrator the server starts as already set up (certificate and databases configured)
-    /// and the account can log in; without one an unconfigured server waits for the console's
-    /// setup wizard.
+    /// CoreServer.exe [--port N] [--admin USER --password PASSWORD] [--workstations FILE]: serves
+    /// until Ctrl+C. With an administrator the server starts as already set up (certificate and
+    /// databases configured) and the account can log in; without one an unconfigured server waits
+    /// for the console's setup wizard. The network and its agents come from the file
+    /// (workstations.xml beside the program by default).
     /// </summary>
     public static class Program
     {
@@ -27,6 +28,7 @@ namespace Obvilix.Server.CoreServer
             int port = 0;
             string admin = null;
             string password = null;
+            string workstations = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "workstations.xml");
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -39,6 +41,9 @@ namespace Obvilix.Server.CoreServer
                         break;
                     case "--password":
                         password = args[i + 1];
+                        break;
+                    case "--workstations":
+                        workstations = args[i + 1];
                         break;
                     default:
                         return Usage();
@@ -85,7 +90,7 @@ namespace Obvilix.Server.CoreServer
                     SecurityService.SetUpUser(admin, password, null, loadin.DefaultPrivilegeGroups.First(group => group.Name == "Administrator").Identifier);
                 }
             }
-            AgentReports.Report(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "workstations.xml"));
+            AgentReports.Report(workstations, server.Configuration.GetCoreConfiguration().WorkstationPort);
             server.Start();
             System.Console.WriteLine("Core Server at net.tcp://localhost:{0}/ ({1}), data folder {2}. Ctrl+C stops it.",
                 server.Port, config.Configured ? "configured" : "not configured", ServerConstants.ServerConfigPath);
@@ -103,7 +108,7 @@ namespace Obvilix.Server.CoreServer
 
         private static int Usage()
         {
-            System.Console.Error.WriteLine("Usage: CoreServer.exe [--port N] [--admin USER --password PASSWORD]");
+            System.Console.Error.WriteLine("Usage: CoreServer.exe [--port N] [--admin USER --password PASSWORD] [--workstations FILE]");
             return 2;
         }
     }

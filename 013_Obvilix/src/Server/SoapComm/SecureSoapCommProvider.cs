@@ -140,7 +140,7 @@ namespace Obvilix.Server.SoapComm
         private static string BuildRequest(WorkstationId workstationId, string classPath, string methodName, object[] inParams)
         {
             StringBuilder text = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(text))
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
             {
                 writer.WriteStartElement("s", "Envelope", SoapNamespace);
                 writer.WriteStartElement("Body", SoapNamespace);
