@@ -1874,11 +1874,11 @@ namespace Obvilix.Console.MMC
             bool frozen = IsWksFrozen(workstationLKS);
             if (frozen)
             {
-                bool isUpgradeAction = bPerformReboot && taskActionParams.ActionInfo.ProductId.Equals(ProductId) && taskActionParams.ActionInfo.ActionId.Equals(DFLoadInConstants.UpgradeWksDFClientActionId);
+                bool isOwnRebootAction = bPerformReboot && taskActionParams.ActionInfo.ProductId.Equals(ProductId) && !taskActionParams.ActionInfo.ActionId.Equals(DFLoadInConstants.InstallWksDFClientActionId);
                 // A frozen workstation refuses every reboot or safe-mode-disabled action except
-                // this product's own upgrade. The upgrade passes because its processor is expected
-                // to handle the frozen state itself.
-                if (!isUpgradeAction)
+                // this product's own restarts (Frozen, Thawed, Thawed and Locked) and upgrade,
+                // whose processors handle the frozen state themselves.
+                if (!isOwnRebootAction)
                 {
                     if (bPerformReboot || bIsDisableOnSafeMode)
                     {
