@@ -128,6 +128,10 @@ namespace Obvilix.Console.SDK
             {
                 return new WakeupActionProcessor(m_netComm);
             }
+            if (actionId.Equals(CoreLoadinConstants.pushAgentActionId))
+            {
+                return new PushAgentActionProcessor(this, m_netComm);
+            }
             if (null != GetActionInfo(actionId))
             {
                 return new CoreAgentActionProcessor(actionId, m_netComm);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
+using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 
 namespace Obvilix.Console.SDK
@@ -82,6 +83,43 @@ namespace Obvilix.Console.SDK
             TaskActionParams actionParams = new TaskActionParams(CoreLoadinConstants.checkWksOnlineStatusActionId);
             actionParams.TaskName = "Check online status";
             return actionParams;
+        }
+    }
+
+    /// <summary>
+    /// Installs the agent on a workstation found by discovery: the push goes to the machine's
+    /// address as discovery found it (the Ips item) and to the port the server gives new agents
+    /// (the core configuration's WorkstationPort), where the new agent listens.
+    /// </summary>
+    public class PushAgentActionProcessor : CoreAgentActionProcessor
+    {
+        private readonly Loadin m_coreLoadin;
+
+        public PushAgentActionProcessor(Loadin coreLoadin, INetworkCommunication netComm)
+            : base(CoreLoadinConstants.pushAgentActionId, netComm)
+        {
+            m_coreLoadin = coreLoadin;
+        }
+
+        public override void ProcessActionThreadProc(object actionThreadProcInfo)
+        {
+            ActionThreadProcInfo info = (ActionThreadProcInfo)actionThreadProcInfo;
+            CoreConfiguration core = m_coreLoadin.ServerConfiguration as CoreConfiguration;
+            if (info.ConnectionInfo.WksPortNo <= 0 && null != core)
+            {
+                info.ConnectionInfo.WksPortNo = core.WorkstationPort;
+            }
+            if (0 == info.ConnectionInfo.IpAddresses.Count)
+            {
+                WorkstationStatus status;
+                info.DataStore.GetStatusData(new List<WorkstationId> { info.WorkstationId }).Data.TryGetValue(info.WorkstationId, out status);
+                StatusItem ips = null == status ? null : status[StatusItemIdConstants.Ips];
+                if (null != ips)
+                {
+                    info.ConnectionInfo.IpAddresses.AddRange(ips.ToString().Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                }
+            }
+            base.ProcessActionThreadProc(info);
         }
     }
 

@@ -88,9 +88,9 @@ namespace Obvilix.Server.TaskProcessor
 
                     value = workstationData[StatusItemIdConstants.WksPortNo].Value;
                     TaskProcessor.Tracer.Assert(bIsDiscovered || null != value, "bIsDiscovered || (null != WksPortNo)");
-                    // A missing port becomes 0. The assert tolerates that only for discovered
-                    // workstations.
-                    ThreadProcInfo.ConnectionInfo.WksPortNo = (null != value)? (int)value : 0;
+                    // A missing port (null, or DBNull from the data store) becomes 0. The assert
+                    // tolerates that only for discovered workstations.
+                    ThreadProcInfo.ConnectionInfo.WksPortNo = (value is int)? (int)value : 0;
 
                     value = workstationData[StatusItemIdConstants.IpAdapters].Value;
                     TaskProcessor.Tracer.Assert(bIsDiscovered || null != value, "bIsDiscovered || (null != IpAdapters)");
