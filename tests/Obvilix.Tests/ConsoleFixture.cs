@@ -9,9 +9,12 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.ManagementConsole;
+using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
+using Obvilix.Console.SDK;
 using Obvilix.Server.Common;
+using Obvilix.Server.TaskProcessor;
 using Xunit;
 using Action = Microsoft.ManagementConsole.Action;
 
@@ -21,7 +24,9 @@ namespace Obvilix.Tests
     /// CoreServer.exe, set up with the administrator admin, on a free loopback port with a
     /// data folder of its own; it can be stopped and started again on the same port and data.
     /// The console's data folders (under the user's local application data, and its reports under
-    /// the user's application data) are temp folders meanwhile.
+    /// the user's application data) are temp folders meanwhile. With ownNetwork its network is the
+    /// shipped workstations.xml moved to loopback addresses of its own (127.a.b.1-4), where no
+    /// other server's agents answer.
     /// </summary>
     internal sealed class Server : IDisposable
     {
@@ -30,12 +35,22 @@ namespace Obvilix.Tests
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
         private readonly string m_localData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private readonly string m_roamingData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string m_arguments = String.Empty;
         private Process m_process;
 
-        public Server()
+        public Server(bool ownNetwork = false)
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_folder, "console"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(m_folder, "console-roaming"));
+            if (ownNetwork)
+            {
+                Random l_Random = new Random();
+                string l_Network = Path.Combine(m_folder, "workstations.xml");
+                Directory.CreateDirectory(m_folder);
+                File.WriteAllText(l_Network, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "workstations.xml"))
+                    .Replace("address=\"127.0.0.", "address=\"127." + l_Random.Next(20, 250) + "." + l_Random.Next(1, 250) + "."));
+                m_arguments = " --workstations " + l_Network;
+            }
             TcpListener l_Probe = new TcpListener(IPAddress.Loopback, 0);
             l_Probe.Start();
             Port = ((IPEndPoint)l_Probe.LocalEndpoint).Port;
@@ -53,7 +68,7 @@ namespace Obvilix.Tests
         public void Start()
         {
             var l_Info = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CoreServer.exe"),
-                "--port " + Port + " --admin admin --password " + Password)
+                "--port " + Port + " --admin admin --password " + Password + m_arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -77,6 +92,52 @@ namespace Obvilix.Tests
             Stop();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_localData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_roamingData);
+        }
+    }
+
+    /// <summary>
+    /// The console's connection to a server, signed in as its administrator.
+    /// </summary>
+    internal sealed class AdminConnection : WcfObjectFactory
+    {
+        public AdminConnection(Server server)
+            : base("localhost", server.Port)
+        {
+            UserName = "admin";
+            Password = Server.Password;
+        }
+    }
+
+    /// <summary>
+    /// The console's task processor client on the administrator's connection: runs an action
+    /// on a workstation now, as the console enqueues it, and gives the workstation's result.
+    /// </summary>
+    internal sealed class ServerTasks : TaskProcessorProxyClient, ITaskEventSubscriber
+    {
+        private readonly AutoResetEvent m_completed = new AutoResetEvent(false);
+        private TaskId m_running;
+
+        public ServerTasks(Server server)
+            : base(new AdminConnection(server))
+        {
+            SubscribeToTaskEvents(null, ETaskEventType.ALLMASK, this);
+        }
+
+        public TaskActionResult Run(TaskActionParams action, WorkstationId workstation)
+        {
+            Task l_Task = new Task(action, new TaskWorkstations(new[] { new WorkstationInfo(workstation, workstation.ToString()) }), ETaskTense.Immediate);
+            m_running = l_Task.Id;
+            Assert.True(Enqueue(l_Task));
+            Assert.True(m_completed.WaitOne(Mmc.TimeoutMs), "The task did not end.");
+            return GetTaskWorkstationsStatus(l_Task.Id)[workstation].ActionResult;
+        }
+
+        public void OnTaskEvent(TaskId taskId, Task task, ETaskEventType taskEventType)
+        {
+            if (taskId == m_running && (taskEventType & ETaskEventType.TASK_COMPLETED) != 0)
+            {
+                m_completed.Set();
+            }
         }
     }
 
