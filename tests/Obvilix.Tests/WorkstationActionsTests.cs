@@ -144,7 +144,7 @@ namespace Obvilix.Tests
         /// <summary>The task nodes under Tasks; on the UI thread.</summary>
         private static TaskNode[] TaskNodes(CoreServerNode node)
         {
-            return Descendants(node.Children[1]).OfType<TaskNode>().ToArray();
+            return Descendants(node).OfType<TaskNode>().ToArray();
         }
 
         private static ScopeNode[] Descendants(ScopeNode node)
