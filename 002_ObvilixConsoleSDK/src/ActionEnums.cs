@@ -18,14 +18,21 @@ namespace Obvilix.Console.SDK
         CoreAnnouncement = 0x4,
 
         /// <summary>
+        /// The bits of PerformReboot and ShowMSCComponent of their own, so that every value of
+        /// the attributes has names and travels to the consoles.
+        /// </summary>
+        PerformRebootFlag = 0x8,
+        ShowMSCComponentFlag = 0x10,
+
+        /// <summary>
         /// The action restarts the workstation through its agent; the console offers it for
         /// workstations with an agent, one or several.
         /// </summary>
-        PerformReboot = 0x8 | ShowForManaged,
+        PerformReboot = PerformRebootFlag | ShowForManaged,
         RebootRequired = PerformReboot,
 
         /// <summary>The console offers the action for workstations with an agent, one or several.</summary>
-        ShowMSCComponent = 0x10 | ShowForManaged,
+        ShowMSCComponent = ShowMSCComponentFlag | ShowForManaged,
         DisableOnSafeMode = 0x20,
         /// <summary>The action may run on a workstation whose protection is on (frozen).</summary>
         FrozenTargetFriendly = 0x40,

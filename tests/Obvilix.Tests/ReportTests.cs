@@ -50,11 +50,6 @@ namespace Obvilix.Tests
             return name + " " + Regex.Escape(version) + @" \S* " + Regex.Escape(address) + " ";
         }
 
-        private static T[] Descendants<T>(ScopeNode node)
-        {
-            return node.Children.ToArray().SelectMany(child => new[] { child }.Concat(Descendants<ScopeNode>(child))).OfType<T>().ToArray();
-        }
-
         [Fact]
         public void J46_AReportOfSelectedWorkstationsAndOfACustomGroupListsThemWithTheirStatusAndIsKept()
         {
@@ -62,7 +57,7 @@ namespace Obvilix.Tests
             {
                 l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
                 CoreServerNode l_Node = l_Mmc.Connected();
-                l_Mmc.Select(l_Mmc.Ui(() => Descendants<ManagedWorkstationsScopeNode>(l_Node).Single()));
+                l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
                 l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
                 l_Mmc.ClickPane("2 items selected", Report);
 
@@ -71,7 +66,7 @@ namespace Obvilix.Tests
                 Assert.Matches(Row("LAB-PC02", "3.0.0.1", "127.0.0.2"), l_Selection);
                 Assert.DoesNotContain("OFFICE-PC01", l_Selection);
 
-                UserGroupNode l_Custom = l_Mmc.Ui(() => Descendants<UserGroupNode>(l_Node).Single());
+                UserGroupNode l_Custom = l_Mmc.Node<UserGroupNode>();
                 Assert.True(l_Mmc.Ui(() =>
                 {
                     WorkstationFilter l_Filter = l_Node.CoreService.GroupsManager.Factory.CreateFilter();

@@ -69,11 +69,6 @@ namespace Obvilix.Tests
             return mmc.When(() => task.Children.OfType<TaskStatusNode>().FirstOrDefault(node => node.taskNodeType == type), "the " + type + " node of " + task.DisplayName);
         }
 
-        private static T Node<T>(Mmc mmc, CoreServerNode server, Func<T, bool> which = null) where T : ScopeNode
-        {
-            return mmc.When(() => Mmc.Descendants(server).OfType<T>().FirstOrDefault(node => null == which || which(node)), "a " + typeof(T).Name);
-        }
-
         [Fact]
         public void J37_TasksThatRanStayInTaskHistoryAfterTheConsoleRestarts()
         {
@@ -139,7 +134,7 @@ namespace Obvilix.Tests
                 TaskNode l_Nightly = TaskNode(l_Mmc, l_Tasks.Scheduled, Enqueue(l_Node, "Nightly check", ETaskTense.Scheduled, "OFFICE-PC01"));
                 TaskNode l_Weekly = TaskNode(l_Mmc, l_Tasks.Scheduled, Enqueue(l_Node, "Weekly check", ETaskTense.Scheduled, "OFFICE-PC01"));
 
-                l_Mmc.Select(Node<ManagedWorkstationsScopeNode>(l_Mmc, l_Node));
+                l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
                 l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
                 l_Mmc.ClickPane(StandardVerbs.Copy.ToString());
                 l_Mmc.Select(l_Nightly);
@@ -178,10 +173,10 @@ namespace Obvilix.Tests
                 {
                     Assert.True(l_Groups.AddGroup(l_Groups.CreateGroup(new GroupId(ConsoleConstants.CustomWorkstationsGroupId), l_Name, l_Groups.Factory.CreateFilter())));
                 }
-                UserGroupNode l_Lab = Node<UserGroupNode>(l_Mmc, l_Node, group => group.DisplayName == "Lab Room");
-                UserGroupNode l_Office = Node<UserGroupNode>(l_Mmc, l_Node, group => group.DisplayName == "Office Room");
+                UserGroupNode l_Lab = l_Mmc.Node<UserGroupNode>(group => group.DisplayName == "Lab Room");
+                UserGroupNode l_Office = l_Mmc.Node<UserGroupNode>(group => group.DisplayName == "Office Room");
 
-                l_Mmc.Select(Node<ManagedWorkstationsScopeNode>(l_Mmc, l_Node));
+                l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
                 l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
                 l_Mmc.ClickPane(StandardVerbs.Copy.ToString());
                 l_Mmc.Select(l_Lab);

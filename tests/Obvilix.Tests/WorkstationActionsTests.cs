@@ -12,9 +12,8 @@ namespace Obvilix.Tests
     /// <summary>
     /// The workstations and their actions (J22-J26) as the console joins them: the stand-in MMC
     /// window on ConsoleSnapin, connected to the Core Server stand-in, driven through Managed
-    /// Workstations, its list, the actions pane and the console's dialogs. Until the workstations'
-    /// agents answer, their tasks end failed; each test asks only that every workstation has its
-    /// result.
+    /// Workstations, its list, the actions pane and the console's dialogs. Each test asks only
+    /// that every workstation has its result (the agents' answers are AgentTests').
     /// </summary>
     public class WorkstationActionsTests : IDisposable
     {
@@ -73,6 +72,16 @@ namespace Obvilix.Tests
                 l_Mmc.ClickPane("2 items selected", DF("Lock"));
                 AssertResults(FinishedTask(l_Mmc, l_Node, DF("Lock")));
             }
+        }
+
+        [Fact]
+        public void TheActionBehavioursReachTheConsoleWithEveryLoadinsActions()
+        {
+            // The console's task factory reads them for each action it runs: an action whose
+            // attributes could not travel would leave every run waiting for the server.
+            ProductActionBehaviourCollection l_Behaviours = new ServerTasks(m_server).GetProductActionBehaviours();
+            Assert.Contains(DFLoadInConstants.InstallWksDFClientActionId, l_Behaviours.ActionInfo.Keys);
+            Assert.Contains(CoreLoadinConstants.checkWksOnlineStatusActionId, l_Behaviours.ActionInfo.Keys);
         }
 
         [Fact]
@@ -144,12 +153,7 @@ namespace Obvilix.Tests
         /// <summary>The task nodes under Tasks; on the UI thread.</summary>
         private static TaskNode[] TaskNodes(CoreServerNode node)
         {
-            return Descendants(node).OfType<TaskNode>().ToArray();
-        }
-
-        private static ScopeNode[] Descendants(ScopeNode node)
-        {
-            return node.Children.ToArray().SelectMany(child => new[] { child }.Concat(Descendants(child))).ToArray();
+            return Mmc.Descendants(node).OfType<TaskNode>().ToArray();
         }
 
         private static string DF(string action)
