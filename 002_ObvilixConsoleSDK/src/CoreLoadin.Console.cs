@@ -6,7 +6,7 @@ namespace Obvilix.Console.SDK
 {
     /// <summary>
     /// The console half of the core load-in: the core's columns of the workstation lists, its
-    /// console settings, icon and help.
+    /// console settings, icon, help and alert models.
     /// </summary>
     public partial class CoreLoadin
     {
@@ -30,6 +30,21 @@ namespace Obvilix.Console.SDK
         public override HelpContexts HelpContexts
         {
             get { return m_helpContexts; }
+        }
+
+        /// <summary>
+        /// The alerts the core's agents raise, each mailed to the recipients set for it.
+        /// </summary>
+        public override IList<AlertModel> AlertModels
+        {
+            get
+            {
+                return new List<AlertModel>
+                {
+                    CoreAlertModel("Agent disabled", "The agent of a workstation was disabled", AlertModel.ESeverity.Critical),
+                    CoreAlertModel("Low disk space", "A workstation's disk has little free space left", AlertModel.ESeverity.Warning)
+                };
+            }
         }
 
         public override IEnumerable<IconInfo> ProductIcons
@@ -79,6 +94,18 @@ namespace Obvilix.Console.SDK
                 return base.GetStatusItemDisplayString(columnInfo, workstationStatus);
             }
             return s_onlineStatusTexts[Convert.ToInt32(item.Value)];
+        }
+
+        #endregion
+
+        #region Methods
+
+        private static AlertModel CoreAlertModel(string name, string description, AlertModel.ESeverity severity)
+        {
+            // The e-mail action, with no recipient yet.
+            AlertBehaviour mail = new AlertBehaviour();
+            mail.AddAction(AlertBehaviour.EActionType.SendEmailNotification, String.Empty);
+            return new AlertModel(new AlertModelId(ObvilixCoreConstants.CoreLoadinProductId, name), name, description, severity, mail);
         }
 
         #endregion

@@ -1,10 +1,13 @@
 // Stand-in Core Server (CoreServer.exe): its alerts manager (AlertsManager.svc), which stands in
 // for the Core Server's own. The alerts are those the agents' reports raise (AgentReports), kept
-// in memory with their models.
+// in memory; the alert models are the load-ins' ones, kept with the behaviours the consoles set
+// in AlertModels.xml in the server's data folder.
 
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
@@ -26,6 +29,8 @@ namespace Obvilix.Server.CoreServer
         #region Fields
 
         public static readonly AlertsService Instance = new AlertsService();
+
+        private static readonly DataContractSerializer s_modelsSerializer = new DataContractSerializer(typeof(List<AlertModel>));
 
         private readonly Dictionary<AlertId, Alert> m_alerts = new Dictionary<AlertId, Alert>();
         private readonly Dictionary<AlertModelId, AlertModel> m_models = new Dictionary<AlertModelId, AlertModel>();
@@ -49,6 +54,33 @@ namespace Obvilix.Server.CoreServer
         #endregion
 
         #region Methods
+
+        private static string ModelsPath
+        {
+            get { return ServerConstants.ServerConfigPath + "AlertModels.xml"; }
+        }
+
+        /// <summary>
+        /// Knows the load-ins' alert models from the start, each with the behaviour last set for
+        /// it.
+        /// </summary>
+        public void AddModels(IEnumerable<AlertModel> models)
+        {
+            if (File.Exists(ModelsPath))
+            {
+                using (FileStream stream = File.OpenRead(ModelsPath))
+                {
+                    models = models.Concat((List<AlertModel>)s_modelsSerializer.ReadObject(stream)).ToList();
+                }
+            }
+            lock (m_alerts)
+            {
+                foreach (AlertModel model in models)
+                {
+                    m_models[model.AlertModelId] = model;
+                }
+            }
+        }
 
         /// <summary>
         /// An agent raised an alert; its model is made on first use.
@@ -174,12 +206,18 @@ namespace Obvilix.Server.CoreServer
                 old = GetAlertModelById(alertModel.AlertModelId) ?? alertModel;
                 AlertBehaviour behaviour = new AlertBehaviour(old.AlertBehaviour);
                 behaviour.RemoveAction(action);
+                // The action stays on without recipients.
+                behaviour.AddAction(action, String.Empty);
                 foreach (string destination in destinations.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     behaviour.AddAction(action, destination.Trim());
                 }
                 changed = new AlertModel(old.AlertModelId, old.ShortName, old.LongDescription, old.Severity, behaviour);
                 m_models[changed.AlertModelId] = changed;
+                using (FileStream stream = File.Create(ModelsPath))
+                {
+                    s_modelsSerializer.WriteObject(stream, m_models.Values.ToList());
+                }
                 alerts = m_alerts.Values.Where(alert => alert.Info.ModelId.Equals(changed.AlertModelId)).Select(alert => alert.Id).ToList();
             }
             AlertModelEvent args = new AlertModelEvent(old, changed, alerts);

@@ -42,6 +42,7 @@ namespace Obvilix.Server.CoreServer
             Groups = new GroupsService();
             Loadins = new LoadinManagerServer(this);
             Groups.AddProductGroups(Loadins);
+            AlertsService.Instance.AddModels(Loadins.Loadins.SelectMany(loadin => loadin.AlertModels));
             TaskProcessor = new TaskProcessorServer(this, Loadins);
             Configuration = new ConfigurationService(Loadins.CoreLoadin);
         }

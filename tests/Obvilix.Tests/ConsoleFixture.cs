@@ -444,13 +444,8 @@ namespace Obvilix.Tests
             return l_Value;
         }
 
-        /// <summary>The form's controls of the type, in their order; on the form's thread.</summary>
-        public static T[] ControlsOf<T>(Control form) where T : Control
-        {
-            return Controls(form).OfType<T>().ToArray();
-        }
-
-        private static Control[] Controls(Control control)
+        /// <summary>The control's controls, their controls and so on.</summary>
+        public static Control[] Controls(Control control)
         {
             return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Controls(child))).ToArray();
         }

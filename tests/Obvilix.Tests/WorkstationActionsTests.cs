@@ -94,7 +94,7 @@ namespace Obvilix.Tests
                 l_Mmc.ClickPane("2 items selected", "Schedule", "Check online status");
 
                 TaskSchedulerDlg l_Dialog = l_Mmc.Dialog<TaskSchedulerDlg>();
-                TextBox l_Name = l_Mmc.Ui(() => Mmc.ControlsOf<TextBox>(l_Dialog).First());
+                TextBox l_Name = l_Mmc.Ui(() => Mmc.Controls(l_Dialog).OfType<TextBox>().First());
                 l_Mmc.Do(l_Dialog, () => l_Name.Text = String.Empty);
                 l_Mmc.Do(l_Dialog, l_Dialog.AcceptButton.PerformClick);
                 Form l_Message = l_Mmc.Dialog<Form>(form => form.Text == l_Dialog.Text && form != l_Dialog);
@@ -104,7 +104,7 @@ namespace Obvilix.Tests
                 l_Mmc.Do(l_Dialog, () =>
                 {
                     l_Name.Text = "Scheduled check";
-                    Mmc.ControlsOf<DateTimePicker>(l_Dialog).Single().Value = DateTime.Now.AddSeconds(20);
+                    Mmc.Controls(l_Dialog).OfType<DateTimePicker>().Single().Value = DateTime.Now.AddSeconds(20);
                     l_Dialog.AcceptButton.PerformClick();
                 });
                 l_Mmc.When(() => TaskNodes(l_Node).FirstOrDefault(task => task.DisplayName.StartsWith("Scheduled check") && ETaskTense.Scheduled == task.TaskStatus.Tense), "the scheduled task");
