@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Obvilix.Console.Common;
 
 namespace Obvilix.Console.SDK
@@ -12,7 +13,10 @@ namespace Obvilix.Console.SDK
     {
         #region Fields
 
-        private readonly HelpContexts m_helpContexts = new HelpContexts();
+        /// <summary>The core's help page, shipped beside the program.</summary>
+        private static readonly string s_helpFilepath = Path.Combine(ConsoleConstants.SnapinDllExecutionDir(), "ObvilixCoreHelp.htm");
+
+        private readonly HelpContexts m_helpContexts = CoreHelpContexts();
         private ConsoleLoadinConfiguration m_consoleConfiguration = new CoreLoadinConsoleConfiguration();
         private List<StatusItemInfo> m_statusInfo;
         private static readonly string[] s_onlineStatusTexts = { "Offline", "Online", "Pending" };
@@ -30,6 +34,11 @@ namespace Obvilix.Console.SDK
         public override HelpContexts HelpContexts
         {
             get { return m_helpContexts; }
+        }
+
+        public override string HelpFilepath
+        {
+            get { return s_helpFilepath; }
         }
 
         /// <summary>
@@ -99,6 +108,41 @@ namespace Obvilix.Console.SDK
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// The core's help topics: the sections of its help page for the core's nodes and dialogs.
+        /// </summary>
+        private static HelpContexts CoreHelpContexts()
+        {
+            HelpContexts contexts = new HelpContexts();
+            Dictionary<string, ConsoleNode[]> sections = new Dictionary<string, ConsoleNode[]>
+            {
+                { "console", new[] { ConsoleNode.MMCRoot } },
+                { "setup", new[] { ConsoleNode.CoreSetupProcess } },
+                { "server", new[] { ConsoleNode.ServerNode } },
+                { "users", new[] { ConsoleNode.EditUser } },
+                { "workstations", new[] { ConsoleNode.OrgNode } },
+                { "managed-workstations", new[] { ConsoleNode.ManagedWorkstationsNode } },
+                { "workstation-actions", new[] { ConsoleNode.WorkstationsSelected, ConsoleNode.WorkstationsPluralSelected } },
+                { "discovered-workstations", new[] { ConsoleNode.DiscoveredOrgNode, ConsoleNode.NetworkWorkstations } },
+                { "groups", new[] { ConsoleNode.Group, ConsoleNode.ProductGroup } },
+                { "ldap", new[] { ConsoleNode.LdapConnections, ConsoleNode.LDAPConnectionsScopeNode, ConsoleNode.LdapConnectionNode } },
+                { "install-agent", new[] { ConsoleNode.InstallCoreAgent } },
+                { "tasks", new[] { ConsoleNode.Tasks, ConsoleNode.Task, ConsoleNode.ActiveTasks, ConsoleNode.PastTasks } },
+                { "scheduled-tasks", new[] { ConsoleNode.ScheduledTasks, ConsoleNode.Action_ScheduleTask } },
+                { "alerts", new[] { ConsoleNode.Alerts, ConsoleNode.AlertsByAge, ConsoleNode.AlertsByCategory, ConsoleNode.AlertsByProduct, ConsoleNode.AlertsBySeverity, ConsoleNode.ALERT_STATUS } },
+                { "reports", new[] { ConsoleNode.Reports, ConsoleNode.ConsoleReportNode } }
+            };
+            string page = new Uri(s_helpFilepath).AbsoluteUri + "#";
+            foreach (KeyValuePair<string, ConsoleNode[]> section in sections)
+            {
+                foreach (ConsoleNode node in section.Value)
+                {
+                    contexts.ContextMap[node] = page + section.Key;
+                }
+            }
+            return contexts;
+        }
 
         private static AlertModel CoreAlertModel(string name, string description, AlertModel.ESeverity severity)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -193,7 +194,10 @@ namespace Obvilix.Console.MMC
             return m_dialogDisplayer.ShowDialog(commonDialog);
         }
 
-        /// <summary>Opens a help topic (a help file, or a file and a topic in it).</summary>
+        /// <summary>
+        /// Opens a help topic (a help file, or a file and a topic in it) with the system's viewer:
+        /// Windows' help, elsewhere xdg-open. A viewer that does not open it is logged.
+        /// </summary>
         public void ShowHelp(string helpTopic)
         {
             if (String.IsNullOrEmpty(helpTopic))
@@ -202,7 +206,20 @@ namespace Obvilix.Console.MMC
             }
             try
             {
-                Help.ShowHelp(null, helpTopic);
+                if (PlatformID.Unix != Environment.OSVersion.Platform)
+                {
+                    Help.ShowHelp(null, helpTopic);
+                    return;
+                }
+                Process viewer = Process.Start(new ProcessStartInfo("xdg-open", "\"" + helpTopic + "\"") { UseShellExecute = false });
+                viewer.EnableRaisingEvents = true;
+                viewer.Exited += (sender, e) =>
+                {
+                    if (0 != viewer.ExitCode)
+                    {
+                        m_tracer.Error("No viewer opened the help topic " + helpTopic + ": xdg-open ended with " + viewer.ExitCode);
+                    }
+                };
             }
             catch (Exception e)
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Obvilix.Console.Common;
@@ -42,6 +44,38 @@ namespace Obvilix.Tests
                 Assert.Equal("ops@example.com", l_Mmc.Ui(() => l_LowDisk.Text));
                 l_Mmc.Click(l_Form, "btnCancel");
             }
+        }
+
+        [Fact]
+        public void J50_TheHelpItemOfTheWorkstationsNodeOpensTheCoresHelpPageAtItsSection()
+        {
+            // The system's viewer is a script that notes what it is asked to open.
+            string l_Folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
+            string l_Opened = Path.Combine(l_Folder, "opened.txt");
+            Directory.CreateDirectory(l_Folder);
+            File.WriteAllText(Path.Combine(l_Folder, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + l_Opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(l_Folder, "xdg-open")).WaitForExit();
+            string l_Path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", l_Folder + ":" + l_Path);
+            try
+            {
+                using (Mmc l_Mmc = new Mmc())
+                {
+                    l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
+                    l_Mmc.Select(l_Mmc.Connected().Children[0]);
+                    l_Mmc.ClickPane("Obvilix Core");
+                    l_Mmc.When(() => File.Exists(l_Opened), "the help page opened");
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", l_Path);
+            }
+
+            Uri l_Topic = new Uri(File.ReadAllText(l_Opened).Trim());
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), l_Topic.LocalPath);
+            string l_Heading = "<h2 id=\"" + l_Topic.Fragment.Substring(1) + "\">" + ConsoleResourceMgr.GetString("tag_crn_WorkstationsOrgNodeName") + "</h2>";
+            Assert.Contains(l_Heading, File.ReadAllText(l_Topic.LocalPath));
         }
 
         /// <summary>Configure Alerts, opened from the Alerts node of the connected server.</summary>
