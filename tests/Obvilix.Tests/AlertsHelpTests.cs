@@ -33,14 +33,10 @@ namespace Obvilix.Tests
                 l_Mmc.Do(l_Form, () => l_LowDisk.Text = "ops@example.com");
                 l_Mmc.Click(l_Form, "btnOk");
                 l_Mmc.When(() => !l_Form.Visible, "the dialog closed");
-            }
-            m_server.Stop();
-            m_server.Start();
 
-            using (Mmc l_Mmc = new Mmc())
-            {
-                ConfigureAlertsForm l_Form = OpenConfigureAlerts(l_Mmc);
-                TextBox l_LowDisk = CoreAlertBoxes(l_Mmc, l_Form).Single(box => box.Name == "txtAlertEmail_Low disk space");
+                l_Mmc.Restart(m_server, l_Mmc.Connected());
+                l_Form = OpenConfigureAlerts(l_Mmc);
+                l_LowDisk = CoreAlertBoxes(l_Mmc, l_Form).Single(box => box.Name == "txtAlertEmail_Low disk space");
                 Assert.Equal("ops@example.com", l_Mmc.Ui(() => l_LowDisk.Text));
                 l_Mmc.Click(l_Form, "btnCancel");
             }

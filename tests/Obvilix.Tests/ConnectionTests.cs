@@ -143,20 +143,7 @@ namespace Obvilix.Tests
             using (Mmc l_Mmc = new Mmc())
             {
                 l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Password);
-                CoreServerNode l_Node = l_Mmc.Connected();
-
-                m_server.Stop();
-                try
-                {
-                    l_Mmc.When(() => Mmc.Offers(l_Node, "tag_csn_StopReconnectActionName") && l_Node.DisplayName.Contains(ConsoleResourceMgr.GetString("tag_csn_Reconnecting")), "the reconnecting node");
-                }
-                finally
-                {
-                    m_server.Start();
-                }
-
-                Assert.Same(l_Node, l_Mmc.Connected());
-                l_Mmc.When(() => !Mmc.Offers(l_Node, "tag_csn_StopReconnectActionName") && !Application.OpenForms.OfType<ProgressForm>().Any(form => form.Visible), "the end of reconnecting");
+                l_Mmc.Restart(m_server, l_Mmc.Connected());
             }
         }
 

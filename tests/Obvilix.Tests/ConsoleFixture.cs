@@ -182,6 +182,7 @@ namespace Obvilix.Tests
         private readonly bool m_autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
         private readonly Thread m_thread;
         private readonly System.Threading.Timer m_user;
+        private UiContext m_context;
 
         public Mmc()
         {
@@ -189,7 +190,8 @@ namespace Obvilix.Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
             m_thread = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new UiContext());
+                m_context = new UiContext();
+                SynchronizationContext.SetSynchronizationContext(m_context);
                 ConsoleWindow.Run(typeof(ConsoleSnapin));
             });
             m_thread.SetApartmentState(ApartmentState.STA);
@@ -368,6 +370,26 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
+        /// Restarts the server of the connected node: the node reconnects meanwhile, offering
+        /// Stop Reconnecting, and is connected again once the server is back.
+        /// </summary>
+        internal void Restart(Server server, CoreServerNode node)
+        {
+            server.Stop();
+            try
+            {
+                When(() => Offers(node, "tag_csn_StopReconnectActionName") && node.DisplayName.Contains(ConsoleResourceMgr.GetString("tag_csn_Reconnecting")), "the reconnecting node");
+            }
+            finally
+            {
+                server.Start();
+            }
+
+            Assert.Same(node, Connected());
+            When(() => !Offers(node, "tag_csn_StopReconnectActionName") && !Application.OpenForms.OfType<ProgressForm>().Any(form => form.Visible), "the end of reconnecting");
+        }
+
+        /// <summary>
         /// The first connect dialog comes by itself: no Core Server runs at the local default
         /// port and no connection was restored.
         /// </summary>
@@ -377,20 +399,31 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
-        /// Closes the console once no dialog of it is open (closed meanwhile, the window would
-        /// leave its message loop running); a dialog that a failed test left open is cancelled.
+        /// Closes the console once no dialog of it is open and its modal loop has ended (closed
+        /// meanwhile, the window would leave its message loop running: Mono closes no window that
+        /// a modal dialog disables); a dialog that a failed test left open is cancelled.
         /// </summary>
         public void Dispose()
         {
             m_user.Dispose();
             Stopwatch l_Watch = Stopwatch.StartNew();
-            while (Ui(() => Application.OpenForms.OfType<Form>().Any(form => form != Window && form.Visible)) && l_Watch.ElapsedMilliseconds < TimeoutMs)
+            while (Ui(() => !Window.Enabled || Application.OpenForms.OfType<Form>().Any(form => form != Window && form.Visible)) && l_Watch.ElapsedMilliseconds < TimeoutMs)
             {
                 Thread.Sleep(1000);
                 Cancel<Form>();
             }
             Do(Window, Window.Close);
-            Assert.True(m_thread.Join(TimeoutMs), "The console does not close.");
+            // A message loop that the console nests while it finishes a connection can take the
+            // closed window's quit message: the window's thread is told to end once more.
+            l_Watch.Restart();
+            while (!m_thread.Join(5000) && l_Watch.ElapsedMilliseconds < TimeoutMs)
+            {
+                if (Window.IsDisposed)
+                {
+                    m_context.Post(state => Application.ExitThread(), null);
+                }
+            }
+            Assert.False(m_thread.IsAlive, "The console does not close.");
             WindowsFormsSynchronizationContext.AutoInstall = m_autoInstall;
         }
 
