@@ -110,20 +110,33 @@ namespace Obvilix.Server.CoreServer
         /// Opens one service (an instance, or a type made per session) at its endpoints: pairs
         /// of contract type and name. Each endpoint listens on a loopback port of its own, which
         /// the service port passes its connections on to. Mono's default throttle (10 sessions a
-        /// service) would hold up every console's connection after a few.
+        /// service) would hold up every console's connection after a few. A free port found for
+        /// an endpoint may be taken by another connection before the service opens: the service
+        /// then opens on other ports.
         /// </summary>
         private void Host(object service, params object[] endpoints)
         {
-            ServiceHost host = service is Type ? new ServiceHost((Type)service) : new ServiceHost(service);
-            host.Description.Behaviors.Add(new System.ServiceModel.Description.ServiceThrottlingBehavior { MaxConcurrentCalls = 1000, MaxConcurrentSessions = 1000, MaxConcurrentInstances = 1000 });
-            for (int i = 0; i < endpoints.Length; i += 2)
+            for (int attempt = 1; ; attempt++)
             {
-                string name = (string)endpoints[i + 1];
-                host.AddServiceEndpoint((Type)endpoints[i], WcfObjectFactory.CreateBinding(), "net.tcp://localhost:" + Port + "/" + name,
-                                        new Uri("net.tcp://127.0.0.1:" + m_port.Add("/" + name) + "/" + name));
+                ServiceHost host = service is Type ? new ServiceHost((Type)service) : new ServiceHost(service);
+                host.Description.Behaviors.Add(new System.ServiceModel.Description.ServiceThrottlingBehavior { MaxConcurrentCalls = 1000, MaxConcurrentSessions = 1000, MaxConcurrentInstances = 1000 });
+                for (int i = 0; i < endpoints.Length; i += 2)
+                {
+                    string name = (string)endpoints[i + 1];
+                    host.AddServiceEndpoint((Type)endpoints[i], WcfObjectFactory.CreateBinding(), "net.tcp://localhost:" + Port + "/" + name,
+                                            new Uri("net.tcp://127.0.0.1:" + m_port.Add("/" + name) + "/" + name));
+                }
+                try
+                {
+                    host.Open();
+                    m_hosts.Add(host);
+                    return;
+                }
+                catch (System.Net.Sockets.SocketException) when (attempt < 5)
+                {
+                    host.Abort();
+                }
             }
-            host.Open();
-            m_hosts.Add(host);
         }
 
         #endregion

@@ -105,13 +105,13 @@ namespace Obvilix.Tests
             }
         }
 
-        /// <summary>Needs the console's task factory (Factory.CreateTask), which the actions issue joins.</summary>
+        /// <summary>OFFICE-PC01 is offline: its check fails. Needs the console's task factory (Factory.CreateTask).</summary>
         [Fact]
         public void J40_RunAgainOnTheFailedWorkstationsCreatesANewTask()
         {
             using (Mmc l_Mmc = Connect(out CoreServerNode l_Node))
             {
-                TaskId l_Task = Enqueue(l_Node, "Check LAB", ETaskTense.Immediate, "LAB-PC01", "LAB-PC02");
+                TaskId l_Task = Enqueue(l_Node, "Check", ETaskTense.Immediate, "LAB-PC01", "OFFICE-PC01");
                 TasksNode l_Tasks = (TasksNode)l_Node.Children[1];
                 TaskNode l_Past = TaskNode(l_Mmc, l_Tasks.History, l_Task);
                 int l_Failed = l_Node.CoreService.TaskProcessor.GetTaskStatus(l_Task).WorkstationsSummary.FailedWorkstations;
