@@ -330,18 +330,21 @@ namespace Obvilix.Tests
             }, "the pane item " + string.Join(" > ", path));
         }
 
-        /// <summary>Selects the rows of the shown list that show the names, as ctrl-clicks on them do.</summary>
+        /// <summary>
+        /// Selects the rows of the shown list that show the names, as ctrl-clicks on them do, until
+        /// the actions pane shows the selection's actions (a list filled again meanwhile, as when
+        /// a workstation's status comes in, has lost the selection).
+        /// </summary>
         public void SelectRows(params string[] names)
         {
+            string l_Header = names.Length == 1 ? names[0] : names.Length + " items selected";
             When(() =>
             {
                 ListViewItem[] l_Rows = Controls(Window).OfType<ListView>().Where(list => list.Visible)
                     .SelectMany(list => list.Items.Cast<ListViewItem>()).ToArray();
                 Array.ForEach(l_Rows, row => row.Selected = names.Contains(row.Text));
-                return l_Rows.Count(row => row.Selected) == names.Length;
-            }, "the rows " + string.Join(", ", names));
-            string l_Header = names.Length == 1 ? names[0] : names.Length + " items selected";
-            When(() => Controls(Window).OfType<Label>().Any(label => label.Visible && label.Text == l_Header), "the selection's actions");
+                return l_Rows.Count(row => row.Selected) == names.Length && Controls(Window).OfType<Label>().Any(label => label.Visible && label.Text == l_Header);
+            }, "the rows " + string.Join(", ", names) + " with the selection's actions");
         }
 
         /// <summary>The cells of the shown list's rows, first cell first; on the UI thread.</summary>
@@ -471,7 +474,11 @@ namespace Obvilix.Tests
             T l_Value;
             while (null == (l_Value = value()))
             {
-                Assert.True(l_Watch.ElapsedMilliseconds < TimeoutMs, "No " + what + " in " + TimeoutMs / 1000 + " s.");
+                if (l_Watch.ElapsedMilliseconds >= TimeoutMs)
+                {
+                    Assert.True(false, "No " + what + " in " + TimeoutMs / 1000 + " s. Shown: " + string.Join(" / ", Application.OpenForms.OfType<Form>().Where(form => form.Visible)
+                        .Select(form => form.Text + ": " + string.Join(" ", Controls(form).OfType<Label>().Where(label => label.Visible).Select(label => label.Text)))));
+                }
                 Thread.Sleep(100);
             }
             return l_Value;
