@@ -59,7 +59,7 @@ namespace Obvilix.Console.SDK
 
     /// <summary>
     /// A product's role: a named set of privileges. Users hold roles by the group's Identifier,
-    /// "product:name", or the name alone for the core load-in.
+    /// "product:name".
     /// </summary>
     [Serializable]
     public class PrivilegeGroup
@@ -106,19 +106,11 @@ namespace Obvilix.Console.SDK
         }
 
         /// <summary>
-        /// The role name: the group's name for the core load-in, "product:name" for any other
-        /// product.
+        /// The role name, "product:name", for the core load-in as for any other product.
         /// </summary>
         public string Identifier
         {
-            get
-            {
-                if (String.Equals(ProductId, ObvilixCoreConstants.CoreLoadinProductId.ToString(), StringComparison.OrdinalIgnoreCase))
-                {
-                    return Name;
-                }
-                return ProductId + ":" + Name;
-            }
+            get { return ProductId + ":" + Name; }
         }
 
         #endregion

@@ -65,10 +65,12 @@ namespace Obvilix.Tests
             get { return "localhost:" + Port; }
         }
 
-        public void Start()
+        /// <param name="setUp">Whether the server starts as set up, with the administrator admin;
+        /// otherwise it starts as its data folder says.</param>
+        public void Start(bool setUp = true)
         {
             var l_Info = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CoreServer.exe"),
-                "--port " + Port + " --admin admin --password " + Password + m_arguments)
+                "--port " + Port + (setUp ? " --admin admin --password " + Password : "") + m_arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -92,6 +94,12 @@ namespace Obvilix.Tests
             Stop();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_localData);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_roamingData);
+        }
+
+        /// <summary>A file of the server's data folder.</summary>
+        public string DataFile(string name)
+        {
+            return Path.Combine(m_folder, "server", name);
         }
     }
 
@@ -173,7 +181,8 @@ namespace Obvilix.Tests
 
     /// <summary>
     /// The console as mmc.exe opens it, on a UI thread of its own, and its user: the user
-    /// answers the 007 load-in's customization-code question with Cancel whenever it comes.
+    /// answers the 007 load-in's customization-code question with CustomizationCode, or with
+    /// Cancel while that is null, whenever it comes.
     /// </summary>
     internal sealed class Mmc : IDisposable
     {
@@ -182,6 +191,7 @@ namespace Obvilix.Tests
         private readonly bool m_autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
         private readonly Thread m_thread;
         private readonly System.Threading.Timer m_user;
+        private readonly HashSet<Form> m_prompts = new HashSet<Form>();
         private UiContext m_context;
 
         public Mmc()
@@ -199,7 +209,7 @@ namespace Obvilix.Tests
             m_thread.Start();
             Window = Until(() => ConsoleWindow.Instance, "the console window");
             Root = Until(() => Ui(() => null == SnapInBase.s_current ? null : ((ConsoleSnapin)SnapInBase.s_current).ConsoleRootNode), "the root node");
-            m_user = new System.Threading.Timer(state => Cancel<CustomizationCodeDlg>(), null, 200, 200);
+            m_user = new System.Threading.Timer(state => AnswerCustomizationCode(), null, 200, 200);
         }
 
         public Form Window { get; private set; }
@@ -245,9 +255,19 @@ namespace Obvilix.Tests
             form.BeginInvoke(action);
         }
 
-        public void Click(Form form, string buttonName)
+        /// <summary>Clicks the form's control of that name: a button, a check box, ...</summary>
+        public void Click(Form form, string name)
         {
-            Do(form, () => ((Button)form.Controls.Find(buttonName, true).Single()).PerformClick());
+            Do(form, () =>
+            {
+                Control l_Control = form.Controls.Find(name, true).Single();
+                if (l_Control is IButtonControl)
+                {
+                    ((IButtonControl)l_Control).PerformClick();
+                    return;
+                }
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(l_Control, new object[] { EventArgs.Empty });
+            });
         }
 
         /// <summary>Fills the connect dialog with the server and the account, and connects.</summary>
@@ -404,13 +424,15 @@ namespace Obvilix.Tests
         /// <summary>
         /// Closes the console once no dialog of it is open and its modal loop has ended (closed
         /// meanwhile, the window would leave its message loop running: Mono closes no window that
-        /// a modal dialog disables); a dialog that a failed test left open is cancelled.
+        /// a modal dialog disables); a dialog that a failed test left open is cancelled. A dialog
+        /// closed by a posted click ends its loop only at the next message of a window (Mono runs
+        /// posted calls within the wait for one): the window repaints meanwhile.
         /// </summary>
         public void Dispose()
         {
             m_user.Dispose();
             Stopwatch l_Watch = Stopwatch.StartNew();
-            while (Ui(() => !Window.Enabled || Application.OpenForms.OfType<Form>().Any(form => form != Window && form.Visible)) && l_Watch.ElapsedMilliseconds < TimeoutMs)
+            while (Ui(() => { Window.Invalidate(); return !Window.Enabled || Application.OpenForms.OfType<Form>().Any(form => form != Window && form.Visible); }) && l_Watch.ElapsedMilliseconds < TimeoutMs)
             {
                 Thread.Sleep(1000);
                 Cancel<Form>();
@@ -493,6 +515,64 @@ namespace Obvilix.Tests
         private static TreeNode[] Items(TreeNodeCollection items)
         {
             return items.Cast<TreeNode>().SelectMany(item => new[] { item }.Concat(Items(item.Nodes))).ToArray();
+        }
+
+        /// <summary>The code the user answers the customization-code question with.</summary>
+        public string CustomizationCode { get; set; }
+
+        /// <summary>How often the customization-code question came while CustomizationCode was set.</summary>
+        public int CustomizationPrompts
+        {
+            get { return m_prompts.Count; }
+        }
+
+        /// <summary>The form's control of that name.</summary>
+        public static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>The node's property sheet, on the tab of that title, once its Properties verb was clicked.</summary>
+        public Form Sheet(ScopeNode node, string tab)
+        {
+            Form l_Sheet = Dialog<Form>(form => form.Text == node.DisplayName + " Properties");
+            When(() =>
+            {
+                TabControl l_Tabs = l_Sheet.Controls.OfType<TabControl>().Single();
+                l_Tabs.SelectedTab = l_Tabs.TabPages.Cast<TabPage>().Single(page => page.Text == tab);
+                return true;
+            }, "the tab " + tab);
+            return l_Sheet;
+        }
+
+        /// <summary>Clicks the form's button that shows the text (OK, Cancel of a sheet), once it is enabled.</summary>
+        public void Press(Form form, string text)
+        {
+            Do(form, When(() => Controls(form).OfType<Button>().FirstOrDefault(button => button.Text == text && button.Visible && button.Enabled), "the button " + text).PerformClick);
+        }
+
+        private void AnswerCustomizationCode()
+        {
+            if (null == CustomizationCode)
+            {
+                Cancel<CustomizationCodeDlg>();
+                return;
+            }
+            try
+            {
+                Window.BeginInvoke((MethodInvoker)(() =>
+                {
+                    foreach (CustomizationCodeDlg l_Prompt in Application.OpenForms.OfType<CustomizationCodeDlg>().Where(f => f.Visible && m_prompts.Add(f)).ToArray())
+                    {
+                        Controls(l_Prompt).OfType<TextBox>().ToList().ForEach(box => box.Text = CustomizationCode);
+                        Do(l_Prompt, ((Button)l_Prompt.AcceptButton).PerformClick);
+                    }
+                }));
+            }
+            catch (Exception)
+            {
+                // The window closes.
+            }
         }
     }
 }

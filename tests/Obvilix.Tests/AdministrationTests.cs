@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.ManagementConsole;
+using Obvilix.Console.Common;
+using Obvilix.Console.MMC;
+using Obvilix.Console.MMC.InternalClasses;
+using Obvilix.Server.TaskProcessor;
+using Obvilix.Server.WebConsole;
+using Xunit;
+
+namespace Obvilix.Tests
+{
+    /// <summary>
+    /// The administration of a Core Server from the console (J9, J13, J15, J16, J18, J20), as the
+    /// console joins it: the setup wizard's administrator, the certificate, the server's pages,
+    /// and what the server keeps of them over a restart.
+    /// </summary>
+    public class AdministrationTests : IDisposable
+    {
+        private readonly Server m_server = new Server();
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+        }
+
+        /// <summary>
+        /// The connection the console's set-up of its local server makes (without credentials),
+        /// to the test's server rather than to the default port.
+        /// </summary>
+        private class SetupClient : UICoreServiceClient
+        {
+            public SetupClient(ConsoleSnapin snapin, int port)
+                : base(snapin, "localhost", port)
+            {
+                EnableNamedPipeBinding = true;
+            }
+        }
+
+        /// <summary>Connects the console's first dialog to the server and selects its node.</summary>
+        private CoreServerNode Connect(Mmc mmc)
+        {
+            mmc.Connect(mmc.FirstConnectDialog(), m_server, Server.Password);
+            CoreServerNode l_Node = mmc.Connected();
+            mmc.Select(l_Node);
+            return l_Node;
+        }
+
+        /// <summary>The server node's property sheet, on the tab of that title.</summary>
+        private static Form OpenSheet(Mmc mmc, CoreServerNode node, string tab)
+        {
+            mmc.ClickPane(StandardVerbs.Properties.ToString());
+            return mmc.Sheet(node, tab);
+        }
+
+        [Fact]
+        public void J9_TheSetupWizardsAdministratorHasTheAdministratorsActions()
+        {
+            // A server set up but for its administrator: its membership database is new.
+            m_server.Stop();
+            File.Delete(m_server.DataFile("Membership.xml"));
+            string l_Config = m_server.DataFile("ServerConfig.xml");
+            File.WriteAllText(l_Config, Regex.Replace(File.ReadAllText(l_Config), "<MembershipDatabaseStatus>\\w+<", "<MembershipDatabaseStatus>DoesNotExist<"));
+            m_server.Start(false);
+
+            using (Mmc l_Mmc = new Mmc())
+            {
+                l_Mmc.Click(l_Mmc.FirstConnectDialog(), "button_Cancel");
+                // The wizard for the local server, as the root node runs it at start.
+                CoreServerNode l_Local = l_Mmc.Ui(() => new CoreServerNode(l_Mmc.Root));
+                Task l_Wizard = Task.Run(() =>
+                {
+                    l_Local.SilentConnectWithExceptions(new SetupClient(l_Mmc.Root.SnapIn, m_server.Port), new CoreServiceConnectStatus());
+                    typeof(ConsoleRootNode).GetMethod("ShowWizard", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(l_Mmc.Root, new object[] { l_Local });
+                });
+                CoreSetupForm l_Setup = l_Mmc.Dialog<CoreSetupForm>();
+                l_Mmc.Press(l_Setup, "Next >");
+                l_Mmc.When(() => l_Setup.CoreAdministratorState.Visible, "the administrator page");
+                l_Mmc.Do(l_Setup, () =>
+                {
+                    Mmc.Find<TextBox>(l_Setup, "textBoxCoreAdministrator").Text = "labadmin";
+                    Mmc.Find<TextBox>(l_Setup, "textBoxPassword").Text = "Labadmin9";
+                    Mmc.Find<TextBox>(l_Setup, "textBoxConfirmPassword").Text = "Labadmin9";
+                });
+                l_Mmc.Press(l_Setup, "Next >");
+                l_Mmc.Press(l_Setup, "Apply");
+                l_Mmc.Press(l_Setup, "Finish");
+                Assert.True(l_Wizard.Wait(Mmc.TimeoutMs), "The wizard does not end.");
+
+                CoreServerNode l_Node = l_Mmc.When(() => l_Mmc.Root.ServerNodes.FirstOrDefault(node => node.Initialized && node.CoreService.Credentials.UserName == "labadmin"), "the administrator's connection");
+                l_Mmc.When(() => Mmc.Offers(l_Node, "tag_csn_ManageUsersActionName") && Mmc.Offers(l_Node, "tag_csn_ExportCertificateActionName"), "the administrator's actions");
+            }
+        }
+    }
+}
