@@ -1,7 +1,7 @@
 namespace Obvilix.Server.Common
 {
     /// <summary>
-    /// Settings of the server's certificate.
+    /// Settings of the server's certificate: the simple name of its subject and its thumbprint.
     /// </summary>
     public class CertificateConfig : ServerConfigXmlBase
     {
@@ -9,5 +9,9 @@ namespace Obvilix.Server.Common
         /// Set once the server has its certificate.
         /// </summary>
         public bool Configured { get; set; }
+
+        public string Name { get; set; }
+
+        public string Thumbprint { get; set; }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in Core Server (CoreServer.exe): its configuration service (CoreConfiguration.svc), which
-// stands in for the Core Server's own. The settings are kept in memory as the core load-in's
-// server configuration; the data store's server name and the set-up state are the server's
-// settings (ServerConfig.xml).
+// stands in for the Core Server's own. The settings are the core load-in's server configuration,
+// which the server keeps in its data folder; the address mode, the events' expiry, the data
+// store's server, the certificate and the set-up state are the server's settings
+// (ServerConfig.xml).
 
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Text;
+using Obvilix.Common.CertificateManager;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
@@ -30,35 +32,51 @@ namespace Obvilix.Server.CoreServer
         #region Fields
 
         private readonly Subscribers<ICoreConfigCallbackContract> m_subscribers = new Subscribers<ICoreConfigCallbackContract>();
+        private readonly CoreServer m_server;
         private readonly Loadin m_coreLoadin;
-        private CertificateConfiguration m_certificate = new CertificateConfiguration();
 
         #endregion
 
         #region Construction
 
-        public ConfigurationService(Loadin coreLoadin)
+        /// <summary>
+        /// The settings the server kept (the core load-in's), or the first ones; the machine and
+        /// ServerConfig.xml give the parts they hold.
+        /// </summary>
+        public ConfigurationService(CoreServer server)
         {
             ServerConfig config = ServerConfig.Instance;
             string host = Dns.GetHostName();
-            m_coreLoadin = coreLoadin;
-            m_coreLoadin.ServerConfiguration = new CoreConfiguration
+            m_server = server;
+            m_coreLoadin = server.Loadins.CoreLoadin;
+            CoreConfiguration core = m_coreLoadin.ServerConfiguration as CoreConfiguration ?? new CoreConfiguration
             {
                 Product = ObvilixCoreConstants.CoreLoadinProductId,
-                HostName = host,
-                IpAddresses = Addresses(host),
                 WorkstationPort = 7725,
                 EventReceiverPort = 7724,
-                AddressingMode = config.AddressMode,
-                LogEventsHistoryExpiryDays = config.LogEventsExpiry.Days,
                 TaskHistoryExpiryDays = 7,
-                ServerVersion = config.Version,
-                OSVersion = Environment.OSVersion.Version,
-                DataStore = new SqlConfiguration { HostName = config.DataStore.DataSource },
-                WebConsole = new WebConsoleConfiguration(),
+                WebConsole = new WebConsoleConfiguration { PortNumber = 8080 },
                 Alerts = new AlertsConfiguration(),
                 SmtpServer = new SmtpServerConfiguration()
             };
+            core.HostName = host;
+            core.IpAddresses = Addresses(host);
+            core.AddressingMode = config.AddressMode;
+            core.LogEventsHistoryExpiryDays = config.LogEventsExpiry.Days;
+            core.ServerVersion = config.Version;
+            core.OSVersion = Environment.OSVersion.Version;
+            core.DataStore = new SqlConfiguration { HostName = config.DataStore.DataSource };
+            m_coreLoadin.ServerConfiguration = core;
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>The certificate the server made for itself.</summary>
+        private static string CertificateFile
+        {
+            get { return ServerConstants.ServerConfigPath + "ServerCertificate.pfx"; }
         }
 
         #endregion
@@ -94,6 +112,29 @@ namespace Obvilix.Server.CoreServer
             Subscribers<ICoreConfigCallbackContract>.NotifyCaller(callback => callback.OnInitializeWebWolResult(result));
         }
 
+        /// <summary>
+        /// Sets up the server's certificate as the setup wizard does, unless it has one: a new
+        /// self-signed certificate named ObvilixCore, kept with its private key in the data folder
+        /// (protected by the server's id), and its name and thumbprint in the settings.
+        /// </summary>
+        public static void SetUpCertificate()
+        {
+            CertificateConfig settings = ServerConfig.Instance.DefaultCertificate;
+            if (settings.Configured && !String.IsNullOrEmpty(settings.Thumbprint))
+            {
+                return;
+            }
+            using (CryptContext context = new CryptContext())
+            {
+                context.Open();
+                X509Certificate2 certificate = context.CreateSelfSignedCertificate(new SelfSignedCertProperties { Name = new X500DistinguishedName("cn=ObvilixCore") });
+                new CertificateManager(certificate, true).ExportPrivateKey(CertificateFile, ServerConfig.Instance.MachineId);
+                settings.Name = "ObvilixCore";
+                settings.Thumbprint = certificate.Thumbprint;
+                settings.Configured = true;
+            }
+        }
+
         #endregion
 
         #region ICoreConfigContract
@@ -114,7 +155,9 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
-        /// Keeps the settings; the data store's server is the one the settings name.
+        /// Keeps the settings as the core load-in's (the server keeps them in its data folder);
+        /// ServerConfig.xml keeps the address mode, the events' expiry and the data store's
+        /// server.
         /// </summary>
         public void SetCoreConfiguration(CoreConfiguration configuration)
         {
@@ -122,24 +165,32 @@ namespace Obvilix.Server.CoreServer
             {
                 configuration.Product = ObvilixCoreConstants.CoreLoadinProductId;
                 m_coreLoadin.ServerConfiguration = configuration;
+                ServerConfig.Instance.AddressMode = configuration.AddressingMode;
+                ServerConfig.Instance.LogEventsExpiry = TimeSpan.FromDays(configuration.LogEventsHistoryExpiryDays);
                 if (null != configuration.DataStore)
                 {
                     ServerConfig.Instance.DataStore.DataSource = configuration.DataStore.ServerName;
-                    ServerConfig.Save();
                 }
+                ServerConfig.Save();
             }
-            NotifyChanged(ObvilixCoreConstants.CoreLoadinProductId);
+            m_server.SaveConfiguration(configuration);
         }
 
         public CertificateConfiguration GetCertificateConfiguration()
         {
-            return m_certificate;
+            CertificateConfig settings = ServerConfig.Instance.DefaultCertificate;
+            return new CertificateConfiguration { Name = settings.Name, Thumbprint = settings.Thumbprint };
         }
 
+        /// <summary>
+        /// The server's certificate is the machine's that the settings name (ServerConfig.xml).
+        /// </summary>
         public void SetCertificateConfiguration(CertificateConfiguration configuration)
         {
-            m_certificate = configuration;
-            ServerConfig.Instance.DefaultCertificate.Configured = true;
+            CertificateConfig settings = ServerConfig.Instance.DefaultCertificate;
+            settings.Name = configuration.Name;
+            settings.Thumbprint = configuration.Thumbprint;
+            settings.Configured = true;
             ServerConfig.Save();
         }
 
@@ -167,22 +218,18 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
-        /// Exports the certificate of the settings from the machine's Personal store; null when
-        /// the store has no such certificate.
+        /// Exports the certificate of the settings with its private key: the one the server made
+        /// for itself, or the one of the machine's Personal store; null when neither is there.
         /// </summary>
         public FileId CreateServerCertificate(string password)
         {
-            X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadOnly);
-            try
+            CertificateConfig settings = ServerConfig.Instance.DefaultCertificate;
+            X509Certificate2 certificate = File.Exists(CertificateFile) ? new X509Certificate2(CertificateFile, ServerConfig.Instance.MachineId, X509KeyStorageFlags.Exportable) : null;
+            if (null == certificate || certificate.Thumbprint != settings.Thumbprint)
             {
-                X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, m_certificate.Thumbprint ?? String.Empty, false);
-                return 0 == found.Count ? null : FileService.Instance.Keep(found[0].Export(X509ContentType.Pfx, password));
+                certificate = new CertificateManager(settings.Name).GetCertificateFromStore(settings.Name, settings.Thumbprint ?? String.Empty, StoreName.My, StoreLocation.LocalMachine);
             }
-            finally
-            {
-                store.Close();
-            }
+            return null == certificate ? null : FileService.Instance.Keep(certificate.Export(X509ContentType.Pfx, password));
         }
 
         public bool IsPortAvailable(int port)

@@ -6,15 +6,19 @@
 
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using Obvilix.Common.Loadins;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Common.Services;
+using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Console.SDK.Groups;
+using Obvilix.Server.Common;
 using Obvilix.Server.Core;
 using Obvilix.Server.TaskProcessor;
 
@@ -30,6 +34,7 @@ namespace Obvilix.Server.CoreServer
 
         private readonly List<ServiceHost> m_hosts = new List<ServiceHost>();
         private readonly ServicePort m_port;
+        private readonly object m_settingsLock = new object();
 
         #endregion
 
@@ -41,10 +46,14 @@ namespace Obvilix.Server.CoreServer
             m_port = new ServicePort(port);
             Groups = new GroupsService();
             Loadins = new LoadinManagerServer(this);
+            foreach (Loadin loadin in Loadins.Loadins)
+            {
+                loadin.ServerConfiguration = KeptConfiguration(loadin.ProductInfo.ProductId) ?? loadin.ServerConfiguration;
+            }
             Groups.AddProductGroups(Loadins);
             AlertsService.Instance.AddModels(Loadins.Loadins.SelectMany(loadin => loadin.AlertModels));
             TaskProcessor = new TaskProcessorServer(this, Loadins);
-            Configuration = new ConfigurationService(Loadins.CoreLoadin);
+            Configuration = new ConfigurationService(this);
         }
 
         #endregion
@@ -107,6 +116,29 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
+        /// The file of the data folder that keeps a product's load-in settings.
+        /// </summary>
+        private static string SettingsFile(ProductId product)
+        {
+            return ServerConstants.ServerConfigPath + "Loadin" + product + ".xml";
+        }
+
+        /// <summary>
+        /// The load-in settings that the server kept for the product; null when it kept none.
+        /// </summary>
+        private static ServerLoadinConfiguration KeptConfiguration(ProductId product)
+        {
+            if (!File.Exists(SettingsFile(product)))
+            {
+                return null;
+            }
+            using (FileStream file = File.OpenRead(SettingsFile(product)))
+            {
+                return (ServerLoadinConfiguration)new NetDataContractSerializer().ReadObject(file);
+            }
+        }
+
+        /// <summary>
         /// Opens one service (an instance, or a type made per session) at its endpoints: pairs
         /// of contract type and name. Each endpoint listens on a loopback port of its own, which
         /// the service port passes its connections on to. Mono's default throttle (10 sessions a
@@ -164,12 +196,21 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
-        /// The load-in keeps its settings itself; the consoles hear that they changed.
+        /// Keeps the load-in's settings in the data folder, so that a restart keeps them; the
+        /// consoles hear that they changed.
         /// </summary>
         public void SaveConfiguration(ServerLoadinConfiguration configuration)
         {
             Loadin owner = Loadins.Loadins.FirstOrDefault(loadin => ReferenceEquals(loadin.ServerConfiguration, configuration));
-            Configuration.NotifyChanged(null != owner ? owner.ProductInfo.ProductId : configuration.Product);
+            ProductId product = null != owner ? owner.ProductInfo.ProductId : configuration.Product;
+            lock (m_settingsLock)
+            {
+                using (FileStream file = File.Create(SettingsFile(product)))
+                {
+                    new NetDataContractSerializer().WriteObject(file, configuration);
+                }
+            }
+            Configuration.NotifyChanged(product);
         }
 
         #endregion

@@ -70,7 +70,7 @@ namespace Obvilix.Server.CoreServer
             }
             if (null != admin)
             {
-                config.DefaultCertificate.Configured = true;
+                ConfigurationService.SetUpCertificate();
                 config.DataStore = new SqlConfig(Environment.MachineName, config.DataStore.CommandTimeout)
                 {
                     Configured = true,

@@ -97,5 +97,86 @@ namespace Obvilix.Tests
                 l_Mmc.When(() => Mmc.Offers(l_Node, "tag_csn_ManageUsersActionName") && Mmc.Offers(l_Node, "tag_csn_ExportCertificateActionName"), "the administrator's actions");
             }
         }
+
+        [Fact]
+        public void J13_TheExportedServerCertificateHoldsItsPrivateKey()
+        {
+            string l_File = m_server.DataFile("Exported.pfx");
+            using (Mmc l_Mmc = new Mmc())
+            {
+                Connect(l_Mmc);
+                l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_csn_ExportCertificateActionName"));
+                ExportCertificateDialog l_Dialog = l_Mmc.Dialog<ExportCertificateDialog>();
+                l_Mmc.Do(l_Dialog, () =>
+                {
+                    Mmc.Find<TextBox>(l_Dialog, "textBoxPfxFilePath").Text = l_File;
+                    Mmc.Find<TextBox>(l_Dialog, "textBoxPassword").Text = "Certpw123";
+                    Mmc.Find<TextBox>(l_Dialog, "textBoxConfirmPassword").Text = "Certpw123";
+                });
+                l_Mmc.Click(l_Dialog, "button_Export");
+                l_Mmc.When(() => !l_Dialog.Visible, "the exported certificate");
+            }
+
+            X509Certificate2 l_Certificate = new X509Certificate2(l_File, "Certpw123");
+            Assert.Equal("CN=ObvilixCore", l_Certificate.Subject);
+            Assert.True(l_Certificate.HasPrivateKey);
+        }
+
+        [Fact]
+        public void J15_TheServerPagesSettingsSurviveARestartOfTheServer()
+        {
+            string l_Tab = ConsoleResourceMgr.GetString("tag_app_Server_title");
+            using (Mmc l_Mmc = new Mmc())
+            {
+                Form l_Sheet = OpenSheet(l_Mmc, Connect(l_Mmc), l_Tab);
+                l_Mmc.Do(l_Sheet, () =>
+                {
+                    Mmc.Find<RadioButton>(l_Sheet, "radioButton_ConnectByName").Checked = true;
+                    Mmc.Find<NumericUpDown>(l_Sheet, "numericUpDown_DeleteEventsOlderThanDays").Value = 9;
+                    Mmc.Find<NumericUpDown>(l_Sheet, "numericUpDown_DeleteTasksOlderThanDays").Value = 12;
+                    Mmc.Find<RadioButton>(l_Sheet, "radioButton_AllExceptReboot").Checked = true;
+                });
+                l_Mmc.Press(l_Sheet, "OK");
+                l_Mmc.When(() => !l_Sheet.Visible, "the sheet closed");
+            }
+            m_server.Stop();
+            m_server.Start();
+
+            using (Mmc l_Mmc = new Mmc())
+            {
+                CoreServerNode l_Node = l_Mmc.Connected();
+                l_Mmc.Select(l_Node);
+                Form l_Sheet = OpenSheet(l_Mmc, l_Node, l_Tab);
+                l_Mmc.Ui(() =>
+                {
+                    Assert.True(Mmc.Find<RadioButton>(l_Sheet, "radioButton_ConnectByName").Checked);
+                    Assert.Equal(9, Mmc.Find<NumericUpDown>(l_Sheet, "numericUpDown_DeleteEventsOlderThanDays").Value);
+                    Assert.Equal(12, Mmc.Find<NumericUpDown>(l_Sheet, "numericUpDown_DeleteTasksOlderThanDays").Value);
+                    Assert.True(Mmc.Find<RadioButton>(l_Sheet, "radioButton_AllExceptReboot").Checked);
+                    return true;
+                });
+                l_Mmc.Press(l_Sheet, "Cancel");
+            }
+        }
+
+        [Fact]
+        public void J20_The007CustomizationCodeSurvivesARestartOfTheServer()
+        {
+            using (Mmc l_Mmc = new Mmc { CustomizationCode = "mycode123" })
+            {
+                Connect(l_Mmc);
+                l_Mmc.When(() => 1 == l_Mmc.CustomizationPrompts && !Application.OpenForms.OfType<CustomizationCodeDlg>().Any(), "the code answered");
+            }
+            m_server.Stop();
+            m_server.Start();
+
+            using (Mmc l_Mmc = new Mmc { CustomizationCode = "mycode123" })
+            {
+                CoreServerNode l_Node = l_Mmc.Connected();
+                DFLoadinServerConfiguration l_Settings = (DFLoadinServerConfiguration)l_Mmc.Ui(() => l_Node.CoreService.Loadins.OfType<DeepFreezeLoadIn>().Single().ServerConfiguration);
+                Assert.NotEmpty(l_Settings.CustmizationCode);
+                Assert.Equal(0, l_Mmc.CustomizationPrompts);
+            }
+        }
     }
 }

@@ -51,5 +51,31 @@ namespace Obvilix.Tests
             Assert.Equal(l_Manager.CertificateThumbPrint, l_Public.CertificateThumbPrint);
             Assert.False(l_Public.Certificate.HasPrivateKey);
         }
+
+        /// <summary>
+        /// J13: a certificate imported with its key (as Import Certificate stores it) is found in
+        /// the store with its key, so the server exports it with the key.
+        /// </summary>
+        [Fact]
+        public void AStoredCertificateIsFoundWithItsPrivateKey()
+        {
+            X509Certificate2 l_Certificate;
+            using (CryptContext l_Context = new CryptContext())
+            {
+                l_Context.Open();
+                l_Certificate = l_Context.CreateSelfSignedCertificate(new SelfSignedCertProperties { Name = new X500DistinguishedName("cn=ObvilixImported") });
+            }
+            CertificateManager l_Manager = new CertificateManager(new X509Certificate2(l_Certificate.Export(X509ContentType.Pfx, "Secret#1"), "Secret#1", X509KeyStorageFlags.Exportable), true);
+            l_Manager.StoreCertificate(StoreName.My, StoreLocation.CurrentUser);
+            try
+            {
+                X509Certificate2 l_Stored = l_Manager.GetCertificateFromStore("ObvilixImported", l_Certificate.Thumbprint, StoreName.My, StoreLocation.CurrentUser);
+                Assert.True(new X509Certificate2(l_Stored.Export(X509ContentType.Pfx, "Secret#2"), "Secret#2").HasPrivateKey);
+            }
+            finally
+            {
+                l_Manager.RemoveCertificate(l_Certificate, StoreName.My, StoreLocation.CurrentUser);
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Obvilix.Common.CertificateManager
@@ -71,6 +72,11 @@ namespace Obvilix.Common.CertificateManager
 
         #region Methods
 
+        /// <summary>
+        /// Puts the certificate into the store, with its private key when it has one: Mono's
+        /// stores keep only the certificate, so the key goes into the key container of the
+        /// store's location that the certificate's thumbprint names.
+        /// </summary>
         public void StoreCertificate(StoreName storeName, StoreLocation storeLocation)
         {
             X509Store store = new X509Store(storeName, storeLocation);
@@ -83,6 +89,28 @@ namespace Obvilix.Common.CertificateManager
             {
                 store.Close();
             }
+            if (Certificate.HasPrivateKey)
+            {
+                using (RSACryptoServiceProvider key = new RSACryptoServiceProvider(KeyContainer(Certificate.Thumbprint, storeLocation, false)))
+                {
+                    key.PersistKeyInCsp = true;
+                    key.ImportParameters(Certificate.GetRSAPrivateKey().ExportParameters(true));
+                }
+            }
+        }
+
+        private static CspParameters KeyContainer(string thumbprint, StoreLocation storeLocation, bool existing)
+        {
+            CspParameters container = new CspParameters { KeyContainerName = thumbprint };
+            if (StoreLocation.LocalMachine == storeLocation)
+            {
+                container.Flags |= CspProviderFlags.UseMachineKeyStore;
+            }
+            if (existing)
+            {
+                container.Flags |= CspProviderFlags.UseExistingKey;
+            }
+            return container;
         }
 
         public void RemoveCertificate(X509Certificate2 certificate, StoreName storeName, StoreLocation storeLocation)
@@ -100,7 +128,8 @@ namespace Obvilix.Common.CertificateManager
         }
 
         /// <summary>
-        /// The stored certificate with this thumbprint and simple name, or null.
+        /// The stored certificate with this thumbprint and simple name, or null; with its private
+        /// key when StoreCertificate kept one.
         /// </summary>
         public X509Certificate2 GetCertificateFromStore(string certificateName, string thumbprint, StoreName storeName, StoreLocation storeLocation)
         {
@@ -112,7 +141,7 @@ namespace Obvilix.Common.CertificateManager
                 {
                     if (certificate.GetNameInfo(X509NameType.SimpleName, false) == certificateName)
                     {
-                        return certificate;
+                        return certificate.HasPrivateKey ? certificate : WithKey(certificate, storeLocation);
                     }
                 }
                 return null;
@@ -120,6 +149,19 @@ namespace Obvilix.Common.CertificateManager
             finally
             {
                 store.Close();
+            }
+        }
+
+        private static X509Certificate2 WithKey(X509Certificate2 certificate, StoreLocation storeLocation)
+        {
+            try
+            {
+                return certificate.CopyWithPrivateKey(new RSACryptoServiceProvider(KeyContainer(certificate.Thumbprint, storeLocation, true)));
+            }
+            catch (CryptographicException)
+            {
+                // No key was kept for it.
+                return certificate;
             }
         }
 
