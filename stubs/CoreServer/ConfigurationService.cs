@@ -2,7 +2,7 @@
 // stands in for the Core Server's own. The settings are the core load-in's server configuration,
 // which the server keeps in its data folder; the address mode, the events' expiry, the data
 // store's server, the certificate and the set-up state are the server's settings
-// (ServerConfig.xml).
+// (ServerConfig.xml). IIS cannot be had: the web console's set-up is taken as done.
 
 using System;
 using System.Collections.Generic;
@@ -23,8 +23,9 @@ namespace Obvilix.Server.CoreServer
 {
     /// <summary>
     /// The server's settings as the consoles edit them, its certificate, the files it makes for
-    /// consoles, and the web console set-up, which this machine cannot do (it has no IIS): each
-    /// part reports its failure. Subscribed consoles hear of every product's changed settings.
+    /// consoles, and the web console set-up: without a web server here, the set-up keeps the
+    /// settings and reports each part done. Subscribed consoles hear of every product's changed
+    /// settings.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     internal class ConfigurationService : ICoreConfigContract
@@ -104,12 +105,33 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
-        /// Reports a failed part of the web console set-up to the console that asked.
+        /// Reports the parts of the web console set-up as done to the console that asked, in
+        /// their order.
         /// </summary>
-        private static void ReportNoIIS(EModuleType module, EPackageManagerErrorCodes error)
+        private static void ReportDone(params EModuleType[] modules)
         {
-            WebConsoleInstallResult result = new WebConsoleInstallResult { Module = module, Succeeded = false, ManagerError = error };
-            Subscribers<ICoreConfigCallbackContract>.NotifyCaller(callback => callback.OnInitializeWebWolResult(result));
+            Subscribers<ICoreConfigCallbackContract>.NotifyCaller(callback =>
+            {
+                foreach (EModuleType module in modules)
+                {
+                    callback.OnInitializeWebWolResult(new WebConsoleInstallResult { Module = module, Succeeded = true });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Keeps the web console's settings as set up (the site created at the port they name),
+        /// with the changes of the part set up, and reports it done.
+        /// </summary>
+        private void SetUpWebConsole(WebConsoleConfiguration configuration, Action<WebConsoleConfiguration, string> part)
+        {
+            CoreConfiguration core = GetCoreConfiguration();
+            configuration.Created = true;
+            configuration.AspNetEnabled = true;
+            part(configuration, "http://" + core.HostName + ":" + configuration.PortNumber + "/");
+            core.WebConsole = configuration;
+            SetCoreConfiguration(core);
+            ReportDone(EModuleType.WebManager);
         }
 
         /// <summary>
@@ -252,24 +274,37 @@ namespace Obvilix.Server.CoreServer
             return false;
         }
 
+        /// <summary>
+        /// The features of the web server that the web console needs.
+        /// </summary>
         public List<string> GetIISPackagesRequiredForWebConsole()
         {
-            return new List<string>();
+            return new List<string> { "IIS-WebServerRole", "IIS-WebServer", "IIS-StaticContent", "IIS-DefaultDocument", "IIS-ASPNET", "IIS-NetFxExtensibility", "IIS-ISAPIExtensions", "IIS-ISAPIFilter" };
         }
 
         public void ConfigureIIS()
         {
-            ReportNoIIS(EModuleType.PackageManager, EPackageManagerErrorCodes.CannotFindFile);
+            ReportDone(EModuleType.PackageManager, EModuleType.IISManager);
         }
 
         public void InitializeWebWolConsole(WebConsoleConfiguration configuration)
         {
-            ReportNoIIS(EModuleType.WebManager, EPackageManagerErrorCodes.None);
+            SetUpWebConsole(configuration, (web, site) =>
+            {
+                web.Mapped = true;
+                web.Enable = true;
+                web.URL = site + "ObvilixCoreWebConsole/Wol/";
+            });
         }
 
         public void InitializeWakeupService(WebConsoleConfiguration configuration)
         {
-            ReportNoIIS(EModuleType.WebManager, EPackageManagerErrorCodes.None);
+            SetUpWebConsole(configuration, (web, site) =>
+            {
+                web.WakeupApiMapped = true;
+                web.WakeupApiEnabled = true;
+                web.WakeupApiURL = site + "WakeupApi/WakeupApiService.svc";
+            });
         }
 
         #endregion

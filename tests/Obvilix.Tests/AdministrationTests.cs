@@ -160,6 +160,28 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void J18_TheWolWebPageIsSetUpAndTheWolEmailActionAppears()
+        {
+            using (Mmc l_Mmc = new Mmc())
+            {
+                CoreServerNode l_Node = Connect(l_Mmc);
+                Form l_Sheet = OpenSheet(l_Mmc, l_Node, ConsoleResourceMgr.GetString("tag_lhpp_WOL_Web_Service"));
+                Assert.Equal(8080, l_Mmc.Ui(() => Mmc.Find<NumericUpDown>(l_Sheet, "numericPortNumber").Value));
+                l_Mmc.Click(l_Sheet, "checkBoxEnableWol");
+                WebConsoleCreatorForm l_Creator = l_Mmc.Dialog<WebConsoleCreatorForm>();
+                l_Mmc.Click(l_Creator, "buttonInstall");
+                l_Mmc.When(() => Mmc.Find<Button>(l_Creator, "buttonOK").Visible, "the web page set up");
+                l_Mmc.Click(l_Creator, "buttonOK");
+                l_Mmc.Press(l_Sheet, "OK");
+                l_Mmc.When(() => !l_Sheet.Visible, "the sheet closed");
+
+                l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
+                l_Mmc.SelectRows("LAB-PC01");
+                l_Mmc.When(() => l_Mmc.PaneOffers(ConsoleResourceMgr.GetString("tag_wlv_ActionSendWOLEmail")), "the Wake-on-LAN e-mail action");
+            }
+        }
+
+        [Fact]
         public void J20_The007CustomizationCodeSurvivesARestartOfTheServer()
         {
             using (Mmc l_Mmc = new Mmc { CustomizationCode = "mycode123" })

@@ -116,6 +116,8 @@ namespace Obvilix.Server.WebConsole
             // never runs.
             List<string> requiredPackages = CoreClient.Configuration.GetIISPackagesRequiredForWebConsole();
 
+            // The box takes its items while it can select: Mono selects the first item of a new
+            // data source, which a box that selects nothing refuses.
             this.listBoxPackages.DataSource = requiredPackages;
             this.listBoxPackages.SelectionMode = SelectionMode.None;
 
@@ -370,7 +372,6 @@ namespace Obvilix.Server.WebConsole
             resources.ApplyResources(this.listBoxPackages, "listBoxPackages");
             this.listBoxPackages.MultiColumn = true;
             this.listBoxPackages.Name = "listBoxPackages";
-            this.listBoxPackages.SelectionMode = System.Windows.Forms.SelectionMode.None;
             this.listBoxPackages.TabStop = false;
             // 
             // buttonCancel
