@@ -160,6 +160,55 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void J16_ActionBehaviourEditedForTwoActionsIsShownAgainOnReopening()
+        {
+            using (Mmc l_Mmc = new Mmc())
+            {
+                Form l_Sheet = OpenSheet(l_Mmc, Connect(l_Mmc), ConsoleResourceMgr.GetString("tag_app_Server_title"));
+                ConfigureActionBehaviour l_Dialog = OpenActionBehaviour(l_Mmc, l_Sheet);
+                string[] l_Before = Rows(l_Mmc, l_Dialog);
+                EditAction(l_Mmc, l_Dialog, 0, "m_ActiveCheckBox");
+                EditAction(l_Mmc, l_Dialog, 1, "m_AutoWolCheckBox");
+                string[] l_Edited = Rows(l_Mmc, l_Dialog);
+                Assert.NotEqual(l_Before[0], l_Edited[0]);
+                Assert.NotEqual(l_Before[1], l_Edited[1]);
+                l_Mmc.Click(l_Dialog, "button2");
+                l_Mmc.When(() => !l_Dialog.Visible, "the dialog closed");
+
+                l_Dialog = OpenActionBehaviour(l_Mmc, l_Sheet);
+                Assert.Equal(l_Edited, Rows(l_Mmc, l_Dialog));
+                l_Mmc.Click(l_Dialog, "button4");
+                l_Mmc.When(() => !l_Dialog.Visible, "the dialog closed");
+                l_Mmc.Press(l_Sheet, "Cancel");
+            }
+        }
+
+        private static ConfigureActionBehaviour OpenActionBehaviour(Mmc mmc, Form sheet)
+        {
+            mmc.Click(sheet, "button_ConfigureActionBehaviour");
+            return mmc.Dialog<ConfigureActionBehaviour>();
+        }
+
+        /// <summary>The texts of the rows of the actions' list.</summary>
+        private static string[] Rows(Mmc mmc, ConfigureActionBehaviour dialog)
+        {
+            ListView l_List = Mmc.Find<ListView>(dialog, "m_ActionsListView");
+            return mmc.Ui(() => l_List.Items.Cast<ListViewItem>().Select(item => string.Join("|", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text))).ToArray());
+        }
+
+        /// <summary>Edits the action of that row: a click on the behaviour's check box, and OK.</summary>
+        private static void EditAction(Mmc mmc, ConfigureActionBehaviour dialog, int row, string checkBox)
+        {
+            ListView l_List = Mmc.Find<ListView>(dialog, "m_ActionsListView");
+            mmc.Do(dialog, () => l_List.Items[row].Selected = true);
+            mmc.Click(dialog, "m_EditBtn");
+            EditActionBehaviour l_Edit = mmc.Dialog<EditActionBehaviour>();
+            mmc.Click(l_Edit, checkBox);
+            mmc.Click(l_Edit, "button_OK");
+            mmc.When(() => !l_Edit.Visible, "the action edited");
+        }
+
+        [Fact]
         public void J18_TheWolWebPageIsSetUpAndTheWolEmailActionAppears()
         {
             using (Mmc l_Mmc = new Mmc())
