@@ -200,7 +200,11 @@ namespace Obvilix.Tests
         private static void EditAction(Mmc mmc, ConfigureActionBehaviour dialog, int row, string checkBox)
         {
             ListView l_List = Mmc.Find<ListView>(dialog, "m_ActionsListView");
-            mmc.Do(dialog, () => l_List.Items[row].Selected = true);
+            mmc.When(() =>
+            {
+                l_List.Items.Cast<ListViewItem>().ToList().ForEach(item => item.Selected = item.Index == row);
+                return l_List.SelectedIndices.Count == 1;
+            }, "the row " + row + " alone selected");
             mmc.Click(dialog, "m_EditBtn");
             EditActionBehaviour l_Edit = mmc.Dialog<EditActionBehaviour>();
             mmc.Click(l_Edit, checkBox);
