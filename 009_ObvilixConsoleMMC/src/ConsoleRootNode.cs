@@ -109,7 +109,7 @@ namespace Obvilix.Console.MMC
             {
                 RefreshHtmlIntoPage(true /* show local page initially */ );
 
-                EnabledStandardVerbs |= StandardVerbs.Rename;
+                EnabledStandardVerbs |= StandardVerbs.Rename | StandardVerbs.Properties;
             }
         }
 
