@@ -121,7 +121,8 @@ namespace Microsoft.ManagementConsole
 
         /// <summary>
         /// Opens the console on a new instance of the snap-in type: OnInitialize when the window
-        /// loads, OnShutdown when it closes.
+        /// loads, OnShutdown when it closes. An exception that a handler of the snap-in's dialogs
+        /// lets out is shown like MMC does, and the console goes on.
         /// </summary>
         internal static void Run(Type snapInType)
         {
@@ -130,7 +131,19 @@ namespace Microsoft.ManagementConsole
             ConsoleWindow window = new ConsoleWindow();
             s_instance = window;
             window.m_snapIn = (SnapIn)Activator.CreateInstance(snapInType, true);
-            Application.Run(window);
+            ThreadExceptionEventHandler report = (sender, e) => ShowError(e.Exception);
+            ClickFocus clickFocus = new ClickFocus();
+            Application.ThreadException += report;
+            Application.AddMessageFilter(clickFocus);
+            try
+            {
+                Application.Run(window);
+            }
+            finally
+            {
+                Application.RemoveMessageFilter(clickFocus);
+                Application.ThreadException -= report;
+            }
         }
 
         protected override void OnLoad(EventArgs e)
@@ -156,6 +169,28 @@ namespace Microsoft.ManagementConsole
             Guard(() => m_snapIn.DoShutdown(status));
             s_instance = null;
             base.OnFormClosed(e);
+        }
+
+        /// <summary>
+        /// Mono gives a dialog the focus back, once a dialog it opened has closed, only through a
+        /// window manager; where none runs (Xvfb), a click on its controls leaves it without the
+        /// focus (a list then selects a row that it hides, as a list without the focus does). A
+        /// click gives the form under it the focus, as a window manager would.
+        /// </summary>
+        private sealed class ClickFocus : IMessageFilter
+        {
+            private const int WM_LBUTTONDOWN = 0x201;
+
+            public bool PreFilterMessage(ref Message m)
+            {
+                Control control = WM_LBUTTONDOWN == m.Msg ? Control.FromHandle(m.HWnd) : null;
+                Form form = control == null ? null : control.FindForm();
+                if (form != null && !form.ContainsFocus)
+                {
+                    form.Focus();
+                }
+                return false;
+            }
         }
 
         #endregion
@@ -316,6 +351,7 @@ namespace Microsoft.ManagementConsole
                 m_tree.Invalidate();
             }
             Text = root == null ? "Console" : root.DisplayName + " - Console";
+            m_header.Text = m_selected == null ? string.Empty : m_selected.DisplayName;
             if (m_selected != null && !m_treeNodes.ContainsKey(m_selected))
             {
                 item = ancestors.FirstOrDefault(ancestor => m_treeNodes.ContainsValue(ancestor));
