@@ -192,7 +192,6 @@ namespace Obvilix.Tests
         private readonly Thread m_thread;
         private readonly System.Threading.Timer m_user;
         private readonly HashSet<Form> m_prompts = new HashSet<Form>();
-        private UiContext m_context;
 
         public Mmc()
         {
@@ -200,8 +199,7 @@ namespace Obvilix.Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
             m_thread = new Thread(() =>
             {
-                m_context = new UiContext();
-                SynchronizationContext.SetSynchronizationContext(m_context);
+                SynchronizationContext.SetSynchronizationContext(new UiContext());
                 ConsoleWindow.Run(typeof(ConsoleSnapin));
             });
             m_thread.SetApartmentState(ApartmentState.STA);
@@ -439,16 +437,30 @@ namespace Obvilix.Tests
             }
             Do(Window, Window.Close);
             // A message loop that the console nests while it finishes a connection can take the
-            // closed window's quit message: the window's thread is told to end once more.
+            // closed window's quit message, and Mono posts another only to the window, which is
+            // gone: the window's thread is ended. A window that a dialog disabled meanwhile
+            // refused to close: it is closed once more.
             l_Watch.Restart();
             while (!m_thread.Join(5000) && l_Watch.ElapsedMilliseconds < TimeoutMs)
             {
                 if (Window.IsDisposed)
                 {
-                    m_context.Post(state => Application.ExitThread(), null);
+                    m_thread.Abort();
+                }
+                else
+                {
+                    Cancel<Form>();
+                    try
+                    {
+                        Do(Window, () => Window.Close());
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // Closed meanwhile.
+                    }
                 }
             }
-            Assert.False(m_thread.IsAlive, "The console does not close.");
+            Assert.False(m_thread.IsAlive, "The console does not close: " + (Window.IsDisposed ? "closed" : Window.Enabled ? "enabled" : "disabled"));
             WindowsFormsSynchronizationContext.AutoInstall = m_autoInstall;
         }
 
