@@ -306,7 +306,7 @@ namespace Obvilix.Tests
         public void AConsoleRunsATaskOverWcfWithTheRightsOfItsUsersRole()
         {
             File.WriteAllText(ServerConstants.ServerConfigPath + "Membership.xml",
-                "<Membership><User name=\"operator\" active=\"true\"><Role>User</Role></User><User name=\"guest\" active=\"true\"><Role>Guest</Role></User></Membership>");
+                "<Membership><User name=\"operator\" active=\"true\"><Role>" + ObvilixCoreConstants.CoreLoadinProductId + ":User</Role></User><User name=\"guest\" active=\"true\"><Role>" + ObvilixCoreConstants.CoreLoadinProductId + ":Guest</Role></User></Membership>");
             int l_Port = FreePort();
             TaskProcessorServer l_Server = StartServer();
             ServiceHost l_Host = new ServiceHost(l_Server, new Uri("net.tcp://localhost:" + l_Port + "/"));
