@@ -115,7 +115,7 @@ namespace Obvilix.Tests
                 Assert.False(l_Node.CoreClient.LdapGroupsProxy.GetGroupData(l_Node.m_LdapGroupData.Id).Connection.m_bOnlyGroupsWithComputers);
 
                 l_Mmc.ClickPane(StandardVerbs.Delete.ToString());
-                Form l_Query = l_Mmc.Message(string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQuery"), l_Node.DisplayName));
+                Form l_Query = l_Mmc.Dialog<Form>(form => form.Text == ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQueryTitle"));
                 l_Mmc.Do(l_Query, () => l_Query.DialogResult = DialogResult.Yes);
                 l_Mmc.When(() => 0 == l_Connections.Children.Count, "the connection's node removed");
                 Assert.Empty(l_Node.CoreClient.LdapGroupsProxy.GetAllConnections());
