@@ -32,7 +32,7 @@ namespace Obvilix.Tests
                 l_Mmc.Select(l_Mmc.Connected());
                 l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_csn_ManageUsersActionName"));
                 ManageUsersDlg l_Users = l_Mmc.Dialog<ManageUsersDlg>();
-                ListView l_List = Find<ListView>(l_Users, "listView_UsersAndRoles");
+                ListView l_List = Mmc.Find<ListView>(l_Users, "listView_UsersAndRoles");
 
                 l_Mmc.Click(l_Users, "button_CreateUser");
                 CreateEditUserDlg l_Create = l_Mmc.Dialog<CreateEditUserDlg>();
@@ -45,7 +45,7 @@ namespace Obvilix.Tests
                 SelectRow(l_Mmc, l_List, "alice");
                 l_Mmc.Click(l_Users, "button_EditUser");
                 CreateEditUserDlg l_Edit = l_Mmc.Dialog<CreateEditUserDlg>();
-                TreeView l_Tree = Find<TreeView>(l_Edit, "treeView_ProductRolesAndPriveleges");
+                TreeView l_Tree = Mmc.Find<TreeView>(l_Edit, "treeView_ProductRolesAndPriveleges");
                 l_Mmc.Ui(() =>
                 {
                     Assert.Equal(new[] { 0, 1, 0, 0, 0 }, l_Tree.Nodes[0].Nodes.Cast<TreeNode>().Select(role => role.ImageIndex));
@@ -83,11 +83,6 @@ namespace Obvilix.Tests
             }
         }
 
-        private static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
-        }
-
         /// <summary>Answers the message box of that title.</summary>
         private static void Answer(Mmc mmc, string title, DialogResult result)
         {
@@ -116,7 +111,7 @@ namespace Obvilix.Tests
         /// <summary>Clicks the radio image of the 007 product's role of that place.</summary>
         private static void PickRole(Mmc mmc, CreateEditUserDlg dialog, int role)
         {
-            TreeView l_Tree = Find<TreeView>(dialog, "treeView_ProductRolesAndPriveleges");
+            TreeView l_Tree = Mmc.Find<TreeView>(dialog, "treeView_ProductRolesAndPriveleges");
             mmc.Do(dialog, () =>
             {
                 l_Tree.Nodes[0].Expand();
@@ -138,7 +133,7 @@ namespace Obvilix.Tests
                     list.Focus();
                     l_Row.Selected = true;
                 }
-                return Find<Button>(l_Dialog, "button_EditUser").Enabled && Find<Button>(l_Dialog, "button_RemoveUser").Enabled;
+                return Mmc.Find<Button>(l_Dialog, "button_EditUser").Enabled && Mmc.Find<Button>(l_Dialog, "button_RemoveUser").Enabled;
             }, "Edit and Remove for " + user);
         }
     }
