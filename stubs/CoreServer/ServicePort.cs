@@ -31,9 +31,14 @@ namespace Obvilix.Server.CoreServer
 
         #region Construction
 
+        /// <summary>
+        /// Listens at once, so that no service's port found by Add can be the server's port;
+        /// connections wait until Start.
+        /// </summary>
         public ServicePort(int port)
         {
             m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_listener.Start();
         }
 
         #endregion
@@ -55,7 +60,6 @@ namespace Obvilix.Server.CoreServer
 
         public void Start()
         {
-            m_listener.Start();
             Accept();
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -45,7 +47,15 @@ namespace Obvilix.Common.CertificateManager
 
             RsaKeyPairGenerator keyGenerator = new RsaKeyPairGenerator();
             keyGenerator.Init(new KeyGenerationParameters(m_random, 2048));
-            AsymmetricCipherKeyPair keys = keyGenerator.GenerateKeyPair();
+            // Mono writes a key into a .pfx with its numbers cut to their significant bytes, and
+            // its import of such a file then drops the key: a key whose numbers do not fill their
+            // full length is drawn again, so that the certificate's .pfx can be read back with it.
+            AsymmetricCipherKeyPair keys;
+            do
+            {
+                keys = keyGenerator.GenerateKeyPair();
+            }
+            while (!FillsItsLength((RsaPrivateCrtKeyParameters)keys.Private));
 
             X509Name name = X509Name.GetInstance(Asn1Object.FromByteArray(properties.Name.RawData));
             X509V3CertificateGenerator generator = new X509V3CertificateGenerator();
@@ -67,6 +77,12 @@ namespace Obvilix.Common.CertificateManager
                 return new X509Certificate2(pfx.ToArray(), password,
                     X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
             }
+        }
+
+        private static bool FillsItsLength(RsaPrivateCrtKeyParameters key)
+        {
+            int half = key.Modulus.BitLength / 2;
+            return key.Exponent.BitLength > 2 * half - 8 && new[] { key.P, key.Q, key.DP, key.DQ, key.QInv }.All(number => number.BitLength > half - 8);
         }
 
         public void Dispose()
