@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using Tracing = Obvilix.Console.Common.Tracing;
 
@@ -7,7 +10,11 @@ namespace Obvilix.Common.ServiceInfrastructure
     /// <summary>
     /// Base of the console's proxies to one Core Server service. Contract opens the channel (with
     /// a channel factory of its own) on first use and again after the connection was lost; the
-    /// proxy's methods catch every exception of a call and pass it to HandleError.
+    /// proxy's methods catch every exception of a call and pass it to HandleError. The calls of
+    /// one channel are made one at a time: Mono hands a channel's replies to its waiting calls in
+    /// the order the calls were queued, without a lock, so calls of several threads at once (the
+    /// UI's and the callbacks') took each other's replies or none and waited out their time-out,
+    /// and two threads opening the same channel failed.
     /// </summary>
     public class WcfClient<I>
     {
@@ -18,6 +25,7 @@ namespace Obvilix.Common.ServiceInfrastructure
         private readonly string m_objectName;
         private ChannelFactory<I> m_channelFactory;
         private I m_channel;
+        private I m_calls;
         private bool m_hadChannel;
 
         #endregion
@@ -58,11 +66,12 @@ namespace Obvilix.Common.ServiceInfrastructure
                             throw new ContractIsNullException();
                         }
                         m_channel = m_channelFactory.CreateChannel();
+                        m_calls = (I)new OneCallAtATime(m_channel).GetTransparentProxy();
                         OnChannelCreated(m_channelFactory, m_channel);
                         reopened = m_hadChannel;
                         m_hadChannel = true;
                     }
-                    channel = m_channel;
+                    channel = m_calls;
                 }
                 if (reopened)
                 {
@@ -146,7 +155,46 @@ namespace Obvilix.Common.ServiceInfrastructure
                 m_channelFactory.Abort();
             }
             m_channel = default(I);
+            m_calls = default(I);
             m_channelFactory = null;
+        }
+
+        #endregion
+
+        #region OneCallAtATime
+
+        /// <summary>
+        /// Passes each call on to the channel once the channel's call before it has returned.
+        /// </summary>
+        private class OneCallAtATime : RealProxy
+        {
+            private readonly I m_channel;
+            private readonly object m_gate = new object();
+
+            public OneCallAtATime(I channel)
+                : base(typeof(I))
+            {
+                m_channel = channel;
+            }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)message;
+                object[] arguments = call.Args;
+                try
+                {
+                    object result;
+                    lock (m_gate)
+                    {
+                        result = call.MethodBase.Invoke(m_channel, arguments);
+                    }
+                    return new ReturnMessage(result, arguments, arguments.Length, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e)
+                {
+                    return new ReturnMessage(e.InnerException, call);
+                }
+            }
         }
 
         #endregion
