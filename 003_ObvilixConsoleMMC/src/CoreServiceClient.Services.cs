@@ -49,6 +49,7 @@ namespace Obvilix.Console.MMC
         private readonly object m_lock = new object();
         private readonly Tracing m_tracer = new Tracing("CoreConsole", "CoreServiceClient");
         private readonly StatusClient m_statusClient;
+        private readonly List<Action> m_channelClosers = new List<Action>();
         private volatile bool m_connected;
         private CoreStatus m_serverStatus;
         private System.Threading.Timer m_keepAliveTimer;
@@ -374,6 +375,13 @@ namespace Obvilix.Console.MMC
             m_membershipManagerProxy = new MembershipManagerProxy(this);
             m_roleManagerProxy = new RoleManagerProxy(this);
             m_fileManager = new FileManagerClient(this);
+            m_channelClosers.AddRange(new Action[]
+            {
+                m_loadinManagerClient.CloseChannel, m_taskProcessorHelper.CloseChannel, m_configuration.CloseChannel,
+                m_updateManager.CloseChannel, m_groupsManager.CloseChannel, m_alertsManager.CloseChannel,
+                m_netNeighbourhoodProxy.CloseChannel, m_ldapGroupsProxy.CloseChannel, m_membershipManagerProxy.CloseChannel,
+                m_roleManagerProxy.CloseChannel, m_fileManager.CloseChannel, m_statusClient.CloseChannel
+            });
         }
 
         /// <summary>Ends the sessions of the services; the caller holds m_lock.</summary>
@@ -385,7 +393,11 @@ namespace Obvilix.Console.MMC
                 m_keepAliveTimer.Dispose();
                 m_keepAliveTimer = null;
             }
-            CloseChannels();
+            foreach (Action close in m_channelClosers)
+            {
+                close();
+            }
+            m_channelClosers.Clear();
         }
 
         /// <summary>The console sends its e-mail through the server's mail server.</summary>

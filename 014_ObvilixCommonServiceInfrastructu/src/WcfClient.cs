@@ -37,7 +37,6 @@ namespace Obvilix.Common.ServiceInfrastructure
             m_factory = factory;
             m_objectName = objectName;
             Tracer = tracer;
-            factory.AddChannelCloser(CloseChannel);
         }
 
         #endregion

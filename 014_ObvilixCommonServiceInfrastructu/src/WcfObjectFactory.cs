@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -19,12 +18,6 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         private const string CredentialsHeaderName = "Credentials";
         private const string CredentialsHeaderNamespace = "Obvilix.Services.Security";
-
-        #endregion
-
-        #region Fields
-
-        private readonly List<Action> m_channelClosers = new List<Action>();
 
         #endregion
 
@@ -129,29 +122,6 @@ namespace Obvilix.Common.ServiceInfrastructure
         /// </summary>
         protected internal virtual void OnClientError(Exception error)
         {
-        }
-
-        internal void AddChannelCloser(Action close)
-        {
-            lock (m_channelClosers)
-            {
-                m_channelClosers.Add(close);
-            }
-        }
-
-        /// <summary>
-        /// Ends the sessions of every client made with this factory; a client's next call opens a
-        /// new one. Under Mono each open duplex session holds a pool thread, so sessions left open
-        /// starved the pool.
-        /// </summary>
-        public void CloseChannels()
-        {
-            List<Action> closers;
-            lock (m_channelClosers)
-            {
-                closers = new List<Action>(m_channelClosers);
-            }
-            closers.ForEach(close => close());
         }
 
         private static string[] ReadCallerCredentials()
