@@ -13,7 +13,12 @@ namespace Obvilix.Common.ServiceInfrastructure
     /// which then takes the reply as a request (and the callback a client's next request). Under
     /// Mono this element therefore reads each service session channel itself and hands replies
     /// (messages that relate to a request) to Receive, which the callback uses, and everything
-    /// else to TryReceive, which the dispatcher uses. Elsewhere it adds nothing.
+    /// else to TryReceive, which the dispatcher uses. It also sends the messages of all the
+    /// sessions of one service one at a time: Mono's TCP channels of one listener share one
+    /// binary encoder, on which each session sets its own dictionary session while it writes a
+    /// message, so messages written at once by two sessions took each other's dictionary strings
+    /// and the other end could not read them ("XmlDictionaryString ID n not defined"): a reply or
+    /// callback lost. Elsewhere it adds nothing.
     /// </summary>
     internal class CallbackReplyBindingElement : BindingElement
     {
@@ -67,6 +72,7 @@ namespace Obvilix.Common.ServiceInfrastructure
         private class Listener : ChannelListenerBase<IDuplexSessionChannel>
         {
             private readonly IChannelListener<IDuplexSessionChannel> m_inner;
+            private readonly object m_sends = new object();
 
             public Listener(IChannelListener<IDuplexSessionChannel> inner)
             {
@@ -85,7 +91,7 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             private IDuplexSessionChannel Wrap(IDuplexSessionChannel channel)
             {
-                return null == channel ? null : new Channel(this, channel);
+                return null == channel ? null : new Channel(this, channel, m_sends);
             }
 
             protected override IDuplexSessionChannel OnAcceptChannel(TimeSpan timeout)
@@ -167,14 +173,18 @@ namespace Obvilix.Common.ServiceInfrastructure
             private readonly TryReceiveHandler m_tryReceive;
             private readonly Func<TimeSpan, bool> m_waitForMessage;
             private readonly Action<TimeSpan> m_open;
+            private readonly Action<Message, TimeSpan> m_send;
+            private readonly object m_sends;
             private bool m_ended;
 
             private delegate bool TryReceiveHandler(TimeSpan timeout, out Message message);
 
-            public Channel(ChannelManagerBase manager, IDuplexSessionChannel inner)
+            public Channel(ChannelManagerBase manager, IDuplexSessionChannel inner, object sends)
                 : base(manager)
             {
                 m_inner = inner;
+                m_sends = sends;
+                m_send = Send;
                 m_receive = Receive;
                 m_tryReceive = TryReceive;
                 m_waitForMessage = WaitForMessage;
@@ -351,27 +361,30 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             public void Send(Message message)
             {
-                m_inner.Send(message);
+                Send(message, DefaultSendTimeout);
             }
 
             public void Send(Message message, TimeSpan timeout)
             {
-                m_inner.Send(message, timeout);
+                lock (m_sends)
+                {
+                    m_inner.Send(message, timeout);
+                }
             }
 
             public IAsyncResult BeginSend(Message message, AsyncCallback callback, object state)
             {
-                return m_inner.BeginSend(message, callback, state);
+                return BeginSend(message, DefaultSendTimeout, callback, state);
             }
 
             public IAsyncResult BeginSend(Message message, TimeSpan timeout, AsyncCallback callback, object state)
             {
-                return m_inner.BeginSend(message, timeout, callback, state);
+                return m_send.BeginInvoke(message, timeout, callback, state);
             }
 
             public void EndSend(IAsyncResult result)
             {
-                m_inner.EndSend(result);
+                m_send.EndInvoke(result);
             }
 
             #endregion

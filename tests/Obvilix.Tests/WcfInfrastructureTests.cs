@@ -99,6 +99,36 @@ namespace Obvilix.Tests
             Assert.Equal(1, l_Client.Resets);
         }
 
+        [Fact]
+        public void RepliesOfManySessionsSentAtOnceAreAllRead()
+        {
+            LockClient[] l_Clients = new LockClient[8];
+            for (int i = 0; i < l_Clients.Length; i++)
+            {
+                l_Clients[i] = NewClient("user" + i);
+            }
+            Thread[] l_Threads = new Thread[l_Clients.Length];
+            for (int i = 0; i < l_Clients.Length; i++)
+            {
+                LockClient l_Client = l_Clients[i];
+                l_Threads[i] = new Thread(() =>
+                {
+                    for (int j = 0; j < 10; j++)
+                    {
+                        TaskId l_Task = new TaskId();
+                        l_Client.Unlock(l_Client.Lock(l_Task), l_Task);
+                    }
+                });
+                l_Threads[i].Start();
+            }
+            foreach (Thread l_Thread in l_Threads)
+            {
+                Assert.True(l_Thread.Join(TimeSpan.FromMinutes(2)));
+            }
+
+            Assert.All(l_Clients, c => Assert.Equal(0, c.Errors));
+        }
+
         #region Test service and client
 
         [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
