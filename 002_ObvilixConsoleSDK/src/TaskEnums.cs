@@ -109,7 +109,8 @@ namespace Obvilix.Console.SDK
         /// <summary>The task was replaced by an edited copy (its schedule may have changed).</summary>
         TaskUpdated = 0x200,
         TaskScheduleChange = TaskUpdated,
-        OnTaskScheduleChanged = TaskUpdated,
+        /// <summary>The scheduled tasks' view's name: also a change of tense, as when a one-time task fires.</summary>
+        OnTaskScheduleChanged = TaskUpdated | TASK_RESULT_CHANGED,
 
         /// <summary>Workstations were added to or removed from the task.</summary>
         TaskWorkstationsUpdated = 0x400,

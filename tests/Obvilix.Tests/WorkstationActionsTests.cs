@@ -108,7 +108,11 @@ namespace Obvilix.Tests
                     l_Dialog.AcceptButton.PerformClick();
                 });
                 l_Mmc.When(() => TaskNodes(l_Node).FirstOrDefault(task => task.DisplayName.StartsWith("Scheduled check") && ETaskTense.Scheduled == task.TaskStatus.Tense), "the scheduled task");
+                l_Mmc.Select(((TasksNode)l_Node.Children[1]).Scheduled);
+                l_Mmc.When(() => l_Mmc.Rows().Any(row => row[0].StartsWith("Scheduled check")), "the scheduled task in Scheduled Tasks");
                 AssertResults(FinishedTask(l_Mmc, l_Node, "Scheduled check"));
+                // The open list drops the task that ran, with no new selection.
+                l_Mmc.WhenRows();
             }
         }
 
