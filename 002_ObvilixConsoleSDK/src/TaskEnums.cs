@@ -112,8 +112,8 @@ namespace Obvilix.Console.SDK
         /// <summary>The scheduled tasks' view's name: also a change of tense, as when a one-time task fires.</summary>
         OnTaskScheduleChanged = TaskUpdated | TASK_RESULT_CHANGED,
 
-        /// <summary>Workstations were added to or removed from the task.</summary>
-        TaskWorkstationsUpdated = 0x400,
+        /// <summary>Workstations were added to or removed from the task: a change of its workstations' states, which the task's views follow.</summary>
+        TaskWorkstationsUpdated = TASK_WORKSTATION_STATUS_CHANGED,
 
         /// <summary>Every workstation that could be reached has been handled.</summary>
         TASK_FINISHED_AVAILABLE_WORKSTATIONS = 0x800,

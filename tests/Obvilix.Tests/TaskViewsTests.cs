@@ -69,6 +69,13 @@ namespace Obvilix.Tests
             return mmc.When(() => task.Children.OfType<TaskStatusNode>().FirstOrDefault(node => node.taskNodeType == type), "the " + type + " node of " + task.DisplayName);
         }
 
+        /// <summary>Waits until the shown task summary, open as it is, counts the workstations.</summary>
+        private static void WhenTotal(Mmc mmc, int workstations)
+        {
+            string l_Total = ConsoleResourceMgr.GetString("tag_tssl_TotalWorsktations");
+            mmc.When(() => mmc.Rows().Any(row => row[0] == l_Total && row[1] == workstations.ToString()), "the summary's " + workstations + " workstations");
+        }
+
         [Fact]
         public void J37_TasksThatRanStayInTaskHistoryAfterTheConsoleRestarts()
         {
@@ -138,7 +145,9 @@ namespace Obvilix.Tests
                 l_Mmc.SelectRows("LAB-PC01", "LAB-PC02");
                 l_Mmc.ClickPane(StandardVerbs.Copy.ToString());
                 l_Mmc.Select(l_Nightly);
+                WhenTotal(l_Mmc, 1);
                 l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                WhenTotal(l_Mmc, 3);
                 l_Mmc.Select(StatusNode(l_Mmc, l_Nightly, ETaskNodeType.all));
                 l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC01", "LAB-PC02");
 
@@ -146,7 +155,9 @@ namespace Obvilix.Tests
                 l_Mmc.SelectRows("LAB-PC02");
                 l_Mmc.ClickPane(StandardVerbs.Cut.ToString());
                 l_Mmc.Select(l_Weekly);
+                WhenTotal(l_Mmc, 1);
                 l_Mmc.ClickPane(StandardVerbs.Paste.ToString());
+                WhenTotal(l_Mmc, 2);
                 l_Mmc.Select(StatusNode(l_Mmc, l_Weekly, ETaskNodeType.all));
                 l_Mmc.WhenRows("OFFICE-PC01", "LAB-PC02");
 
@@ -158,6 +169,7 @@ namespace Obvilix.Tests
                 string l_Title = ConsoleResourceMgr.GetString("tag_cl_EnterpriseConsoleCore");
                 Form l_Question = l_Mmc.Dialog<Form>(form => form.Text == l_Title);
                 l_Mmc.Do(l_Question, () => l_Question.DialogResult = DialogResult.Yes);
+                l_Mmc.WhenRows("OFFICE-PC01");
                 l_Mmc.When(() => l_Node.CoreService.TaskProcessor.GetTaskWorkstationsStatus(l_Nightly.TaskId).All.Select(wks => wks.WorkstationDisplayName).SequenceEqual(new[] { "OFFICE-PC01" }),
                     "LAB-PC01 deleted from the task");
             }
