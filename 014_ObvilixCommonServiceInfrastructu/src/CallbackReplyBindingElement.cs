@@ -18,7 +18,11 @@ namespace Obvilix.Common.ServiceInfrastructure
     /// binary encoder, on which each session sets its own dictionary session while it writes a
     /// message, so messages written at once by two sessions took each other's dictionary strings
     /// and the other end could not read them ("XmlDictionaryString ID n not defined"): a reply or
-    /// callback lost. Elsewhere it adds nothing.
+    /// callback lost. A client's session channel is read the same way, all messages going to
+    /// TryReceive and Receive, so that the end of the session (the server stopped) aborts the
+    /// channel: Mono's channel only answers "no message" then, its duplex client asks again at
+    /// once, and the calls made on it waited out their time-out instead of failing at once.
+    /// Elsewhere it adds nothing.
     /// </summary>
     internal class CallbackReplyBindingElement : BindingElement
     {
@@ -47,7 +51,12 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         public override IChannelFactory<TChannel> BuildChannelFactory<TChannel>(BindingContext context)
         {
-            return context.BuildInnerChannelFactory<TChannel>();
+            IChannelFactory<TChannel> inner = context.BuildInnerChannelFactory<TChannel>();
+            if (s_isMono && typeof(TChannel) == typeof(IDuplexSessionChannel))
+            {
+                return (IChannelFactory<TChannel>)(object)new Factory((IChannelFactory<IDuplexSessionChannel>)inner);
+            }
+            return inner;
         }
 
         public override bool CanBuildChannelListener<TChannel>(BindingContext context)
@@ -91,7 +100,7 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             private IDuplexSessionChannel Wrap(IDuplexSessionChannel channel)
             {
-                return null == channel ? null : new Channel(this, channel, m_sends);
+                return null == channel ? null : new Channel(this, channel, m_sends, true);
             }
 
             protected override IDuplexSessionChannel OnAcceptChannel(TimeSpan timeout)
@@ -162,6 +171,58 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         #endregion
 
+        #region Factory
+
+        private class Factory : ChannelFactoryBase<IDuplexSessionChannel>
+        {
+            private readonly IChannelFactory<IDuplexSessionChannel> m_inner;
+            private readonly object m_sends = new object();
+
+            public Factory(IChannelFactory<IDuplexSessionChannel> inner)
+            {
+                m_inner = inner;
+            }
+
+            public override T GetProperty<T>()
+            {
+                return m_inner.GetProperty<T>();
+            }
+
+            protected override IDuplexSessionChannel OnCreateChannel(EndpointAddress address, Uri via)
+            {
+                return new Channel(this, m_inner.CreateChannel(address, via), m_sends, false);
+            }
+
+            protected override void OnOpen(TimeSpan timeout)
+            {
+                m_inner.Open(timeout);
+            }
+
+            protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state)
+            {
+                return m_inner.BeginOpen(timeout, callback, state);
+            }
+
+            protected override void OnEndOpen(IAsyncResult result)
+            {
+                m_inner.EndOpen(result);
+            }
+
+            protected override void OnClose(TimeSpan timeout)
+            {
+                base.OnClose(timeout);
+                m_inner.Close(timeout);
+            }
+
+            protected override void OnAbort()
+            {
+                base.OnAbort();
+                m_inner.Abort();
+            }
+        }
+
+        #endregion
+
         #region Channel
 
         private class Channel : ChannelBase, IDuplexSessionChannel
@@ -175,15 +236,17 @@ namespace Obvilix.Common.ServiceInfrastructure
             private readonly Action<TimeSpan> m_open;
             private readonly Action<Message, TimeSpan> m_send;
             private readonly object m_sends;
+            private readonly bool m_sortReplies;
             private bool m_ended;
 
             private delegate bool TryReceiveHandler(TimeSpan timeout, out Message message);
 
-            public Channel(ChannelManagerBase manager, IDuplexSessionChannel inner, object sends)
+            public Channel(ChannelManagerBase manager, IDuplexSessionChannel inner, object sends, bool sortReplies)
                 : base(manager)
             {
                 m_inner = inner;
                 m_sends = sends;
+                m_sortReplies = sortReplies;
                 m_send = Send;
                 m_receive = Receive;
                 m_tryReceive = TryReceive;
@@ -234,7 +297,7 @@ namespace Obvilix.Common.ServiceInfrastructure
                         }
                         lock (m_requests)
                         {
-                            (null != message.Headers.RelatesTo ? m_replies : m_requests).Enqueue(message);
+                            (m_sortReplies && null != message.Headers.RelatesTo ? m_replies : m_requests).Enqueue(message);
                             Monitor.PulseAll(m_requests);
                         }
                     }
@@ -280,7 +343,11 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             public bool TryReceive(TimeSpan timeout, out Message message)
             {
-                return Take(m_requests, timeout, out message);
+                if (!Take(m_requests, timeout, out message) && m_ended && !m_sortReplies)
+                {
+                    throw new CommunicationObjectAbortedException("The session has ended.");
+                }
+                return null != message;
             }
 
             public IAsyncResult BeginTryReceive(TimeSpan timeout, AsyncCallback callback, object state)
@@ -329,7 +396,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             public Message Receive(TimeSpan timeout)
             {
                 Message message;
-                if (!Take(m_replies, timeout, out message))
+                if (!Take(m_sortReplies ? m_replies : m_requests, timeout, out message))
                 {
                     if (m_ended)
                     {
@@ -366,6 +433,10 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             public void Send(Message message, TimeSpan timeout)
             {
+                if (m_ended)
+                {
+                    throw new CommunicationObjectAbortedException("The session has ended.");
+                }
                 lock (m_sends)
                 {
                     m_inner.Send(message, timeout);
