@@ -3,6 +3,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -556,6 +557,7 @@ namespace Microsoft.ManagementConsole
                     AddItems(view.ActionsPaneItems.ToArray(), 0, action => RunAsync(status => view.DoAction(action, status)));
                 }
                 AddVerbs(node.EnabledStandardVerbs, s_scopeVerbs, verb => NodeVerb(node, verb));
+                AddHelp(node.HelpTopic);
                 AddItems(node.ActionsPaneHelpItems.ToArray(), 0, action => RunAsync(status => node.DoAction(action, status)));
             }
             MmcListView list = view as MmcListView;
@@ -565,6 +567,7 @@ namespace Microsoft.ManagementConsole
                 AddHeader(list.SelectedNodes.Count == 1 ? list.SelectedNodes[0].DisplayName : list.SelectedNodes.Count + " items selected");
                 AddItems(data.ActionsPaneItems.ToArray(), 0, action => RunAsync(status => list.DoSelectionAction(action, status)));
                 AddVerbs(data.EnabledStandardVerbs, s_selectionVerbs, verb => SelectionVerb(list, verb));
+                AddHelp(data.HelpTopic);
                 AddItems(data.ActionsPaneHelpItems.ToArray(), 0, action => RunAsync(status => list.DoSelectionAction(action, status)));
             }
             m_pane.ResumeLayout();
@@ -611,6 +614,26 @@ namespace Microsoft.ManagementConsole
                 {
                     AddButton(verb.ToString(), 0, () => handler(verb));
                 }
+            }
+        }
+
+        /// <summary>
+        /// MMC's Help for a node or selection with a help topic: the system's viewer opens the
+        /// topic (elsewhere than Windows, xdg-open).
+        /// </summary>
+        private void AddHelp(string helpTopic)
+        {
+            if (!string.IsNullOrEmpty(helpTopic))
+            {
+                AddButton("Help", 0, () =>
+                {
+                    if (PlatformID.Unix != Environment.OSVersion.Platform)
+                    {
+                        Help.ShowHelp(this, helpTopic);
+                        return;
+                    }
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + helpTopic + "\"") { UseShellExecute = false }).Dispose();
+                });
             }
         }
 

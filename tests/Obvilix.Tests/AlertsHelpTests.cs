@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.ManagementConsole;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Xunit;
@@ -45,11 +46,43 @@ namespace Obvilix.Tests
         [Fact]
         public void J50_TheHelpItemOfTheWorkstationsNodeOpensTheCoresHelpPageAtItsSection()
         {
-            // The system's viewer is a script that notes what it is asked to open.
+            Uri l_Topic = OpenedHelp(1, mmc =>
+            {
+                mmc.Select(mmc.Connected().Children[0]);
+                mmc.ClickPane("Obvilix Core");
+            }).Single();
+
+            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), l_Topic.LocalPath);
+            string l_Heading = "<h2 id=\"" + l_Topic.Fragment.Substring(1) + "\">" + ConsoleResourceMgr.GetString("tag_crn_WorkstationsOrgNodeName") + "</h2>";
+            Assert.Contains(l_Heading, File.ReadAllText(l_Topic.LocalPath));
+        }
+
+        [Fact]
+        public void J50_MmcsHelpOnTheRootTheServerAndReportsOpensTheCoresHelpPageAtTheirSections()
+        {
+            Uri[] l_Topics = OpenedHelp(3, mmc =>
+            {
+                foreach (ScopeNode l_Node in new ScopeNode[] { mmc.Root, mmc.Connected(), mmc.Root.ReportsNode })
+                {
+                    mmc.Select(l_Node);
+                    mmc.ClickPane(l_Node.DisplayName, "Help");
+                }
+            });
+
+            Assert.All(l_Topics, topic => Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), topic.LocalPath));
+            Assert.Equal(new[] { "#console", "#reports", "#server" }, l_Topics.Select(topic => topic.Fragment).OrderBy(fragment => fragment));
+        }
+
+        /// <summary>
+        /// The help topics that the system's viewer was asked to open, as many as awaited, while
+        /// the user took the steps on the connected console: the viewer is a script that notes them.
+        /// </summary>
+        private Uri[] OpenedHelp(int count, Action<Mmc> steps)
+        {
             string l_Folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
             string l_Opened = Path.Combine(l_Folder, "opened.txt");
             Directory.CreateDirectory(l_Folder);
-            File.WriteAllText(Path.Combine(l_Folder, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + l_Opened + "\n");
+            File.WriteAllText(Path.Combine(l_Folder, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + l_Opened + "\n");
             Process.Start("chmod", "+x " + Path.Combine(l_Folder, "xdg-open")).WaitForExit();
             string l_Path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", l_Folder + ":" + l_Path);
@@ -58,20 +91,15 @@ namespace Obvilix.Tests
                 using (Mmc l_Mmc = new Mmc())
                 {
                     l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
-                    l_Mmc.Select(l_Mmc.Connected().Children[0]);
-                    l_Mmc.ClickPane("Obvilix Core");
-                    l_Mmc.When(() => File.Exists(l_Opened), "the help page opened");
+                    steps(l_Mmc);
+                    l_Mmc.When(() => File.Exists(l_Opened) && count == File.ReadAllLines(l_Opened).Length, "the help topics opened");
                 }
             }
             finally
             {
                 Environment.SetEnvironmentVariable("PATH", l_Path);
             }
-
-            Uri l_Topic = new Uri(File.ReadAllText(l_Opened).Trim());
-            Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), l_Topic.LocalPath);
-            string l_Heading = "<h2 id=\"" + l_Topic.Fragment.Substring(1) + "\">" + ConsoleResourceMgr.GetString("tag_crn_WorkstationsOrgNodeName") + "</h2>";
-            Assert.Contains(l_Heading, File.ReadAllText(l_Topic.LocalPath));
+            return File.ReadAllLines(l_Opened).Select(topic => new Uri(topic.Trim())).ToArray();
         }
 
         /// <summary>Configure Alerts, opened from the Alerts node of the connected server.</summary>
