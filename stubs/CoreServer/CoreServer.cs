@@ -95,8 +95,9 @@ namespace Obvilix.Server.CoreServer
             Host(FileService.Instance, typeof(IFileManagerContract), "FileManager.svc");
             Host(Groups, typeof(IGroupsManagerContract), "GroupsManager.svc");
             Host(AlertsService.Instance, typeof(IAlertsManagerContract), "AlertsManager.svc");
-            Host(new NetNeighbourhoodService(Groups), typeof(INetNeighbourhoodManagerContract), "NetNeighbourhoodManager.svc");
-            Host(new LdapService(), typeof(ILdapGroupsManagerContract), "LdapGroupsManager.svc");
+            NetNeighbourhoodService network = new NetNeighbourhoodService(Groups);
+            Host(network, typeof(INetNeighbourhoodManagerContract), "NetNeighbourhoodManager.svc");
+            Host(new LdapService(network), typeof(ILdapGroupsManagerContract), "LdapGroupsManager.svc");
             m_port.Start();
             Online = true;
         }

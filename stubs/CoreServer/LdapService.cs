@@ -1,6 +1,8 @@
 // Stand-in Core Server (CoreServer.exe): its directory connections (LdapGroupsManager.svc), which
 // stand in for the Core Server's own. The connections are kept in memory; the directory is the
-// file directory.xml beside the program, which answers for its server name and account only.
+// file directory.xml beside the program, which answers for its server name and account only. The
+// groups manager keeps a group for each container and group of a connection, as for the network's
+// domains.
 
 using System;
 using System.Collections.Generic;
@@ -11,6 +13,9 @@ using System.ServiceModel;
 using System.Xml.Linq;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
+using Obvilix.Console.DataStore;
+using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Groups;
 using Obvilix.Server.Common;
 
 namespace Obvilix.Server.CoreServer
@@ -32,6 +37,16 @@ namespace Obvilix.Server.CoreServer
         private readonly RemoteLockManager<LdapGroupId, ILdapGroupsManagerCallback> m_locks =
             new RemoteLockManager<LdapGroupId, ILdapGroupsManagerCallback>(ServerConfig.Instance.GroupsManager.LockKeepAlivePeriod);
         private readonly Subscribers<ILdapGroupsManagerCallback> m_subscribers = new Subscribers<ILdapGroupsManagerCallback>();
+        private readonly NetNeighbourhoodService m_network;
+
+        #endregion
+
+        #region Construction
+
+        public LdapService(NetNeighbourhoodService network)
+        {
+            m_network = network;
+        }
 
         #endregion
 
@@ -108,6 +123,29 @@ namespace Obvilix.Server.CoreServer
             }
         }
 
+        /// <summary>
+        /// Keeps the group of the connection's container and of each container and group below
+        /// it, by the path of its console node ("LDAP/&lt;connection's node&gt;/&lt;name&gt;/..."),
+        /// with a filter of its computers (a computer the data store does not know is added to it
+        /// as discovered).
+        /// </summary>
+        private void PutGroups(LdapGroupData connection)
+        {
+            XElement top = Entry(connection.Connection, connection.Path);
+            using (DataStoreAccessServer store = new DataStoreAccessServer(false))
+            {
+                foreach (XElement entry in top.DescendantsAndSelf().Where(found => null != found.Attribute("rdn") && found.Name != "computer"))
+                {
+                    LdapConnectionResult result;
+                    string path = String.Concat(entry.AncestorsAndSelf().TakeWhile(found => found != top).Reverse().Select(found => "/" + NameOf(DistinguishedName(found))));
+                    List<WorkstationId> computers = GetContents(new LdapGroupData(connection.Connection, connection.Id, null) { Path = DistinguishedName(entry) }, out result)
+                        .SelectMany(computer => AgentReports.Network.Where(machine => String.Equals(machine.Name, computer.m_sName, StringComparison.OrdinalIgnoreCase)))
+                        .Select(machine => NetNeighbourhoodService.WorkstationOf(store, machine)).ToList();
+                    m_network.PutGroup(new GroupId("LDAP/" + connection.Connection.GetNodeName() + path, false), computers);
+                }
+            }
+        }
+
         #endregion
 
         #region Connections
@@ -154,6 +192,7 @@ namespace Obvilix.Server.CoreServer
 
         public LdapConnectionResult AddGroup(LdapGroupData group)
         {
+            PutGroups(group);
             lock (m_connections)
             {
                 if (m_connections.ContainsKey(group.Id))

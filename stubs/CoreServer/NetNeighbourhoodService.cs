@@ -98,7 +98,7 @@ namespace Obvilix.Server.CoreServer
         /// <summary>
         /// Keeps the group of the place, with a filter of the computers found there.
         /// </summary>
-        private void PutGroup(GroupId group, List<WorkstationId> found)
+        internal void PutGroup(GroupId group, List<WorkstationId> found)
         {
             DiscoveredWorkstationsClause clause = new DiscoveredWorkstationsClause();
             clause.Workstations.AddRange(found);
@@ -116,7 +116,7 @@ namespace Obvilix.Server.CoreServer
         /// The data store's id of the machine of that name, which is added as discovered when the
         /// store does not know it.
         /// </summary>
-        private static WorkstationId WorkstationOf(DataStoreAccessServer store, AgentReports.Machine machine)
+        internal static WorkstationId WorkstationOf(DataStoreAccessServer store, AgentReports.Machine machine)
         {
             foreach (KeyValuePair<WorkstationId, string> known in store.GetAllWksNames())
             {

@@ -13,7 +13,8 @@ namespace Obvilix.Tests
     /// <summary>
     /// J24 and J35 through the server's own task path: the console's task processor client runs
     /// actions on CoreServer.exe, whose workstations' agents (stand-ins, with the DfShl stand-in)
-    /// answer on loopback addresses of the test's own.
+    /// answer on loopback addresses of the test's own; J35 also as the console's group action on
+    /// an LDAP container.
     /// </summary>
     public class AgentTests
     {
@@ -66,6 +67,28 @@ namespace Obvilix.Tests
                 Assert.False(Status(l_Server, l_Computer, WorkstationStatusExtensions.StatusItems.versionStatusItemId).IsNull());
                 Assert.Contains(l_Computer, new GroupsManager(new AdminConnection(l_Server)).GetGroupContents(new GroupId(ConsoleConstants.ManagedWorkstationsGroupId)).Workstations);
                 Assert.True(l_Tasks.Run(CheckWksStatusActionProcessor.GetActionParams(), l_Computer).Succeeded);
+            }
+        }
+
+        [Fact]
+        public void InstallAgentAsAGroupActionOfAnLdapContainerMakesItsComputerAManagedWorkstation()
+        {
+            using (Server l_Server = new Server(true))
+            using (Mmc l_Mmc = new Mmc())
+            {
+                l_Mmc.Connect(l_Mmc.FirstConnectDialog(), l_Server, Server.Password);
+                LdapConnectionsScopeNode l_Connections = l_Mmc.Node<LdapConnectionsScopeNode>();
+                // The connection to the domain that the console's LDAP dialog adds.
+                LdapConnectionInfo l_Connection = new LdapConnectionInfo("ldap.lab.local", "ldapreader", "ldapsecret", String.Empty, String.Empty, true, true,
+                    LdapConnectionInfo.AuthenticationMode.Simple, "DC=lab,DC=local", "lab.local");
+                l_Connections.CoreClient.LdapGroupsProxy.AddGroup(new LdapGroupData(l_Connection, new LdapGroupId(), l_Connection.GetNodeName()));
+                LdapConnectionNode l_Domain = l_Mmc.Node<LdapConnectionNode>(node => node.Parent == l_Connections);
+                l_Mmc.Select(l_Domain);
+
+                l_Mmc.Select(l_Mmc.Node<LdapConnectionNode>(node => node.Parent == l_Domain && node.DisplayName == "Computers"));
+                l_Mmc.ClickPane("Group Actions", "Install agent");
+                l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
+                l_Mmc.Lists("LAB-PC01", "LAB-PC02", "OFFICE-PC02");
             }
         }
     }
