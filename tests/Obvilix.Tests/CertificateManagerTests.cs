@@ -54,7 +54,7 @@ namespace Obvilix.Tests
 
         /// <summary>
         /// J13: a certificate imported with its key (as Import Certificate stores it) is found in
-        /// the store with its key, so the server exports it with the key.
+        /// the store with its own key, so the server exports it with the key.
         /// </summary>
         [Fact]
         public void AStoredCertificateIsFoundWithItsPrivateKey()
@@ -70,7 +70,9 @@ namespace Obvilix.Tests
             try
             {
                 X509Certificate2 l_Stored = l_Manager.GetCertificateFromStore("ObvilixImported", l_Certificate.Thumbprint, StoreName.My, StoreLocation.CurrentUser);
-                Assert.True(new X509Certificate2(l_Stored.Export(X509ContentType.Pfx, "Secret#2"), "Secret#2").HasPrivateKey);
+                X509Certificate2 l_Exported = new X509Certificate2(l_Stored.Export(X509ContentType.Pfx, "Secret#2"), "Secret#2");
+                Assert.True(l_Exported.HasPrivateKey);
+                Assert.Equal(l_Certificate.GetRSAPublicKey().ExportParameters(false).Modulus, l_Exported.GetRSAPrivateKey().ExportParameters(false).Modulus);
             }
             finally
             {

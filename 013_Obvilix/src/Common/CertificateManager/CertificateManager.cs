@@ -93,8 +93,8 @@ namespace Obvilix.Common.CertificateManager
             {
                 using (RSACryptoServiceProvider key = new RSACryptoServiceProvider(KeyContainer(Certificate.Thumbprint, storeLocation, false)))
                 {
-                    key.PersistKeyInCsp = true;
                     key.ImportParameters(Certificate.GetRSAPrivateKey().ExportParameters(true));
+                    key.PersistKeyInCsp = true;
                 }
             }
         }
