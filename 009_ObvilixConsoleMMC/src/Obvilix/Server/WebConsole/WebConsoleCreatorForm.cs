@@ -173,6 +173,11 @@ namespace Obvilix.Server.WebConsole
         /// </summary>
         private void UpdateUI(WebConsoleInstallResult result)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<WebConsoleInstallResult>(UpdateUI), result);
+                return;
+            }
             bool failInstall = false;
 
             // Package manager results only change the status text. They never set an installed
@@ -260,6 +265,8 @@ namespace Obvilix.Server.WebConsole
 
             if (IISManagerInstalled && WebSiteManagerInstalled)
             {
+                // Unsubscribing leaves a later set-up's results to its own form.
+                CoreClient.Configuration.OnWebWolInitializationResult -= UpdateUI;
                 textBoxInstallInProgress.Text = finishedOKMsg;
                 // Switching to continuous with range 1..2 and Value 2 shows a full bar.
                 progressBarCmdProcess.Style = ProgressBarStyle.Continuous;
