@@ -910,9 +910,9 @@ namespace Obvilix.Console.MMC
                 WOLReminderEmail reminderEmail = new WOLReminderEmail(selectedWks, CoreClient);
                 if (DialogResult.OK == SnapIn.ShowDialog(reminderEmail))
                 {
-                    // The dialog's m_sMessage is handed to the shell, so it must be something
-                    // Process.Start can open, such as a mailto link.
-                    Process.Start(reminderEmail.m_sMessage);
+                    // The dialog's m_sMessage is a mailto link: the shell opens it on Windows,
+                    // elsewhere xdg-open does (Mono's Process.Start opens no link).
+                    Process.Start(PlatformID.Unix != Environment.OSVersion.Platform ? new ProcessStartInfo(reminderEmail.m_sMessage) : new ProcessStartInfo("xdg-open", "\"" + reminderEmail.m_sMessage + "\"") { UseShellExecute = false });
                 }
             }
             catch (Exception)

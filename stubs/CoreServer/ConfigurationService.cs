@@ -193,9 +193,23 @@ namespace Obvilix.Server.CoreServer
                 {
                     ServerConfig.Instance.DataStore.DataSource = configuration.DataStore.ServerName;
                 }
+                if (null != configuration.WebConsole)
+                {
+                    // The web console's addresses follow its port, which its page may change after the set-up.
+                    configuration.WebConsole.URL = AtPort(configuration.WebConsole.URL, configuration.WebConsole.PortNumber);
+                    configuration.WebConsole.WakeupApiURL = AtPort(configuration.WebConsole.WakeupApiURL, configuration.WebConsole.PortNumber);
+                }
                 ServerConfig.Save();
             }
             m_server.SaveConfiguration(configuration);
+        }
+
+        /// <summary>
+        /// The address at the port; none stays none.
+        /// </summary>
+        private static string AtPort(string address, int port)
+        {
+            return String.IsNullOrEmpty(address) ? address : new UriBuilder(address) { Port = port }.Uri.ToString();
         }
 
         public CertificateConfiguration GetCertificateConfiguration()

@@ -17,7 +17,7 @@ using Xunit;
 namespace Obvilix.Tests
 {
     /// <summary>
-    /// The administration of a Core Server from the console (J9, J13, J15, J16, J18, J20), as the
+    /// The administration of a Core Server from the console (J9, J13, J15, J16, J18, J20, J28), as the
     /// console joins it: the setup wizard's administrator, the certificate, the server's pages,
     /// and what the server keeps of them over a restart.
     /// </summary>
@@ -213,7 +213,7 @@ namespace Obvilix.Tests
         }
 
         [Fact]
-        public void J18_TheWolWebPageIsSetUpAndTheWolEmailActionAppears()
+        public void J18_J28_TheWolWebPageIsSetUpAtItsPortAndTheWolEmailLinksToIt()
         {
             using (Mmc l_Mmc = new Mmc())
             {
@@ -234,12 +234,22 @@ namespace Obvilix.Tests
                 l_Mmc.When(() => Mmc.Find<Button>(l_WakeupCreator, "buttonOK").Visible && !Mmc.Find<Button>(l_WakeupCreator, "buttonOK").InvokeRequired, "the wake-up service set up and OK shown on the form's thread");
                 l_Mmc.Click(l_WakeupCreator, "buttonOK");
                 l_Mmc.When(() => !l_WakeupCreator.Visible && DialogResult.OK == l_WakeupCreator.DialogResult, "the wake-up service's form closed with OK");
+                l_Mmc.Do(l_Sheet, () => Mmc.Find<NumericUpDown>(l_Sheet, "numericPortNumber").Value = 8123);
                 l_Mmc.Press(l_Sheet, "OK");
                 l_Mmc.When(() => !l_Sheet.Visible, "the sheet closed");
 
+                // J28: the e-mail's mailto link goes to the desktop's mail client, with the web page's link at its port.
                 l_Mmc.Select(l_Mmc.Node<ManagedWorkstationsScopeNode>());
                 l_Mmc.SelectRows("LAB-PC01");
-                l_Mmc.When(() => l_Mmc.PaneOffers(ConsoleResourceMgr.GetString("tag_wlv_ActionSendWOLEmail")), "the Wake-on-LAN e-mail action");
+                string l_Link = l_Mmc.Opened(() =>
+                {
+                    l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_wlv_ActionSendWOLEmail"));
+                    WOLReminderEmail l_Email = l_Mmc.Dialog<WOLReminderEmail>();
+                    l_Mmc.Do(l_Email, () => Mmc.Find<TextBox>(l_Email, "m_EmailsTextbox").Text = "alice@lab.local");
+                    l_Mmc.Click(l_Email, "m_SendEmailBtn");
+                });
+                Assert.StartsWith("mailto:alice@lab.local?", l_Link);
+                Assert.Contains(":8123/ObvilixCoreWebConsole/Wol/?", l_Link);
             }
         }
 

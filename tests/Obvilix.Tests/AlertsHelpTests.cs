@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -46,11 +45,13 @@ namespace Obvilix.Tests
         [Fact]
         public void J50_TheHelpItemOfTheWorkstationsNodeOpensTheCoresHelpPageAtItsSection()
         {
-            Uri l_Topic = OpenedHelp(1, mmc =>
+            Uri l_Topic;
+            using (Mmc l_Mmc = new Mmc())
             {
-                mmc.Select(mmc.Connected().Children[0]);
-                mmc.ClickPane("Obvilix Core");
-            }).Single();
+                l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
+                l_Mmc.Select(l_Mmc.Connected().Children[0]);
+                l_Topic = new Uri(l_Mmc.Opened(() => l_Mmc.ClickPane("Obvilix Core")));
+            }
 
             Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), l_Topic.LocalPath);
             string l_Heading = "<h2 id=\"" + l_Topic.Fragment.Substring(1) + "\">" + ConsoleResourceMgr.GetString("tag_crn_WorkstationsOrgNodeName") + "</h2>";
@@ -60,46 +61,19 @@ namespace Obvilix.Tests
         [Fact]
         public void J50_MmcsHelpOnTheRootTheServerAndReportsOpensTheCoresHelpPageAtTheirSections()
         {
-            Uri[] l_Topics = OpenedHelp(3, mmc =>
+            using (Mmc l_Mmc = new Mmc())
             {
-                foreach (ScopeNode l_Node in new ScopeNode[] { mmc.Root, mmc.Connected(), mmc.Root.ReportsNode })
+                l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
+                string[] l_Fragments = new ScopeNode[] { l_Mmc.Root, l_Mmc.Connected(), l_Mmc.Root.ReportsNode }.Select(node =>
                 {
-                    mmc.Select(l_Node);
-                    mmc.ClickPane(l_Node.DisplayName, "Help");
-                }
-            });
+                    l_Mmc.Select(node);
+                    Uri l_Topic = new Uri(l_Mmc.Opened(() => l_Mmc.ClickPane(node.DisplayName, "Help")));
+                    Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), l_Topic.LocalPath);
+                    return l_Topic.Fragment;
+                }).ToArray();
 
-            Assert.All(l_Topics, topic => Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObvilixCoreHelp.htm"), topic.LocalPath));
-            Assert.Equal(new[] { "#console", "#reports", "#server" }, l_Topics.Select(topic => topic.Fragment).OrderBy(fragment => fragment));
-        }
-
-        /// <summary>
-        /// The help topics that the system's viewer was asked to open, as many as awaited, while
-        /// the user took the steps on the connected console: the viewer is a script that notes them.
-        /// </summary>
-        private Uri[] OpenedHelp(int count, Action<Mmc> steps)
-        {
-            string l_Folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
-            string l_Opened = Path.Combine(l_Folder, "opened.txt");
-            Directory.CreateDirectory(l_Folder);
-            File.WriteAllText(Path.Combine(l_Folder, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + l_Opened + "\n");
-            Process.Start("chmod", "+x " + Path.Combine(l_Folder, "xdg-open")).WaitForExit();
-            string l_Path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", l_Folder + ":" + l_Path);
-            try
-            {
-                using (Mmc l_Mmc = new Mmc())
-                {
-                    l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
-                    steps(l_Mmc);
-                    l_Mmc.When(() => File.Exists(l_Opened) && count == File.ReadAllLines(l_Opened).Length, "the help topics opened");
-                }
+                Assert.Equal(new[] { "#console", "#server", "#reports" }, l_Fragments);
             }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", l_Path);
-            }
-            return File.ReadAllLines(l_Opened).Select(topic => new Uri(topic.Trim())).ToArray();
         }
 
         /// <summary>Configure Alerts, opened from the Alerts node of the connected server.</summary>

@@ -563,6 +563,31 @@ namespace Obvilix.Tests
             Do(form, When(() => Controls(form).OfType<Button>().FirstOrDefault(button => button.Text == text && button.Visible && button.Enabled), "the button " + text).PerformClick);
         }
 
+        /// <summary>
+        /// What the system's opener (xdg-open) is handed while the action runs: a script that
+        /// notes it stands in for the opener.
+        /// </summary>
+        public string Opened(MethodInvoker action)
+        {
+            string l_Folder = Path.Combine(Path.GetTempPath(), "obvilix-tests", Guid.NewGuid().ToString("N"));
+            string l_Opened = Path.Combine(l_Folder, "opened.txt");
+            Directory.CreateDirectory(l_Folder);
+            File.WriteAllText(Path.Combine(l_Folder, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + l_Opened + ".new\nmv " + l_Opened + ".new " + l_Opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(l_Folder, "xdg-open")).WaitForExit();
+            string l_Path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", l_Folder + ":" + l_Path);
+            try
+            {
+                action();
+                When(() => File.Exists(l_Opened), "the opener handed something");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", l_Path);
+            }
+            return File.ReadAllText(l_Opened).Trim();
+        }
+
         private void AnswerCustomizationCode()
         {
             if (null == CustomizationCode)
