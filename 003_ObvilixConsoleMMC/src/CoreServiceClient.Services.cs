@@ -233,6 +233,8 @@ namespace Obvilix.Console.MMC
                     if (!EnableNamedPipeBinding)
                     {
                         ConfigureEmail();
+                        // The server tells of its settings' changes, the SMTP settings' among them.
+                        m_configuration.OnLoadinConfigurationChanged += product => ConfigureEmail();
                     }
                     m_connected = true;
                     m_keepAliveTimer = new System.Threading.Timer(KeepAlive, null, KeepAlivePeriodMs, KeepAlivePeriodMs);
