@@ -30,13 +30,29 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         private static readonly bool s_isMono = null != Type.GetType("Mono.Runtime");
 
+        private readonly IDefaultCommunicationTimeouts m_timeouts;
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// The element keeps its binding's time-outs for the listener: Mono's binding context does
+        /// not carry them, and its dispatcher closes a session that sends nothing for the
+        /// listener's receive time-out (by default ten minutes: an idle console lost its sessions).
+        /// </summary>
+        public CallbackReplyBindingElement(IDefaultCommunicationTimeouts timeouts)
+        {
+            m_timeouts = timeouts;
+        }
+
         #endregion
 
         #region BindingElement
 
         public override BindingElement Clone()
         {
-            return new CallbackReplyBindingElement();
+            return new CallbackReplyBindingElement(m_timeouts);
         }
 
         public override T GetProperty<T>(BindingContext context)
@@ -69,7 +85,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             IChannelListener<TChannel> inner = context.BuildInnerChannelListener<TChannel>();
             if (s_isMono && typeof(TChannel) == typeof(IDuplexSessionChannel))
             {
-                return (IChannelListener<TChannel>)(object)new Listener((IChannelListener<IDuplexSessionChannel>)inner);
+                return (IChannelListener<TChannel>)(object)new Listener((IChannelListener<IDuplexSessionChannel>)inner, m_timeouts);
             }
             return inner;
         }
@@ -78,14 +94,40 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         #region Listener
 
-        private class Listener : ChannelListenerBase<IDuplexSessionChannel>
+        /// <summary>
+        /// Gives the dispatcher the binding's time-outs (Mono's ChannelListenerBase&lt;T&gt; answers its
+        /// defaults whatever time-outs it is given).
+        /// </summary>
+        private class Listener : ChannelListenerBase<IDuplexSessionChannel>, IDefaultCommunicationTimeouts
         {
             private readonly IChannelListener<IDuplexSessionChannel> m_inner;
+            private readonly IDefaultCommunicationTimeouts m_timeouts;
             private readonly object m_sends = new object();
 
-            public Listener(IChannelListener<IDuplexSessionChannel> inner)
+            public Listener(IChannelListener<IDuplexSessionChannel> inner, IDefaultCommunicationTimeouts timeouts)
             {
                 m_inner = inner;
+                m_timeouts = timeouts;
+            }
+
+            TimeSpan IDefaultCommunicationTimeouts.CloseTimeout
+            {
+                get { return m_timeouts.CloseTimeout; }
+            }
+
+            TimeSpan IDefaultCommunicationTimeouts.OpenTimeout
+            {
+                get { return m_timeouts.OpenTimeout; }
+            }
+
+            TimeSpan IDefaultCommunicationTimeouts.ReceiveTimeout
+            {
+                get { return m_timeouts.ReceiveTimeout; }
+            }
+
+            TimeSpan IDefaultCommunicationTimeouts.SendTimeout
+            {
+                get { return m_timeouts.SendTimeout; }
             }
 
             public override Uri Uri

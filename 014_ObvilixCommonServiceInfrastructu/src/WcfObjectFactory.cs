@@ -77,7 +77,10 @@ namespace Obvilix.Common.ServiceInfrastructure
             TcpTransportBindingElement transport = new TcpTransportBindingElement();
             transport.MaxReceivedMessageSize = Int32.MaxValue;
             transport.MaxBufferSize = Int32.MaxValue;
-            CustomBinding binding = new CustomBinding(new CallbackReplyBindingElement(), encoding, transport);
+            CustomBinding binding = new CustomBinding();
+            binding.Elements.Add(new CallbackReplyBindingElement(binding));
+            binding.Elements.Add(encoding);
+            binding.Elements.Add(transport);
             binding.ReceiveTimeout = TimeSpan.MaxValue;
             return binding;
         }

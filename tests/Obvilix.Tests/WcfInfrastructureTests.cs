@@ -129,6 +129,26 @@ namespace Obvilix.Tests
             Assert.All(l_Clients, c => Assert.Equal(0, c.Errors));
         }
 
+        [Fact]
+        public void AnIdleSessionLastsTheBindingsReceiveTimeOutAndACallOnItThenFailsAtOnce()
+        {
+            m_host.Abort();
+            System.ServiceModel.Channels.Binding l_Binding = WcfObjectFactory.CreateBinding();
+            l_Binding.ReceiveTimeout = TimeSpan.FromSeconds(2);
+            m_host = new ServiceHost(m_service);
+            m_host.AddServiceEndpoint(typeof(ILockableContract<TaskId>), l_Binding, String.Format("net.tcp://localhost:{0}/Lockable.svc", m_port));
+            m_host.Open();
+            LockClient l_Client = NewClient("alice");
+            Assert.False(l_Client.IsLocked(new TaskId()));
+
+            Thread.Sleep(TimeSpan.FromSeconds(5));
+            DateTime l_Start = DateTime.Now;
+            l_Client.IsLocked(new TaskId());
+
+            Assert.Equal(1, l_Client.Errors);
+            Assert.True(DateTime.Now - l_Start < TimeSpan.FromSeconds(3));
+        }
+
         #region Test service and client
 
         [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
