@@ -30,21 +30,16 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         private static readonly bool s_isMono = null != Type.GetType("Mono.Runtime");
 
-        private readonly IDefaultCommunicationTimeouts m_timeouts;
-
         #endregion
 
-        #region Construction
+        #region Properties
 
         /// <summary>
-        /// The element keeps its binding's time-outs for the listener: Mono's binding context does
-        /// not carry them, and its dispatcher closes a session that sends nothing for the
-        /// listener's receive time-out (by default ten minutes: an idle console lost its sessions).
+        /// The binding's time-outs, kept for the listener: Mono's binding context does not carry
+        /// them, and its dispatcher closes a session that sends nothing for the listener's receive
+        /// time-out (by default ten minutes: an idle console lost its sessions).
         /// </summary>
-        public CallbackReplyBindingElement(IDefaultCommunicationTimeouts timeouts)
-        {
-            m_timeouts = timeouts;
-        }
+        public IDefaultCommunicationTimeouts Timeouts { get; set; }
 
         #endregion
 
@@ -52,7 +47,7 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         public override BindingElement Clone()
         {
-            return new CallbackReplyBindingElement(m_timeouts);
+            return new CallbackReplyBindingElement { Timeouts = Timeouts };
         }
 
         public override T GetProperty<T>(BindingContext context)
@@ -85,7 +80,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             IChannelListener<TChannel> inner = context.BuildInnerChannelListener<TChannel>();
             if (s_isMono && typeof(TChannel) == typeof(IDuplexSessionChannel))
             {
-                return (IChannelListener<TChannel>)(object)new Listener((IChannelListener<IDuplexSessionChannel>)inner, m_timeouts);
+                return (IChannelListener<TChannel>)(object)new Listener((IChannelListener<IDuplexSessionChannel>)inner, Timeouts);
             }
             return inner;
         }

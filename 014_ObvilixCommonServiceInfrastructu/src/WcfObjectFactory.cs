@@ -77,10 +77,9 @@ namespace Obvilix.Common.ServiceInfrastructure
             TcpTransportBindingElement transport = new TcpTransportBindingElement();
             transport.MaxReceivedMessageSize = Int32.MaxValue;
             transport.MaxBufferSize = Int32.MaxValue;
-            CustomBinding binding = new CustomBinding();
-            binding.Elements.Add(new CallbackReplyBindingElement(binding));
-            binding.Elements.Add(encoding);
-            binding.Elements.Add(transport);
+            CallbackReplyBindingElement callbacks = new CallbackReplyBindingElement();
+            CustomBinding binding = new CustomBinding(callbacks, encoding, transport);
+            callbacks.Timeouts = binding;
             binding.ReceiveTimeout = TimeSpan.MaxValue;
             return binding;
         }
