@@ -126,6 +126,14 @@ namespace Obvilix.Server.CoreServer
         private void SetUpWebConsole(WebConsoleConfiguration configuration, Action<WebConsoleConfiguration, string> part)
         {
             CoreConfiguration core = GetCoreConfiguration();
+            if (null != core.WebConsole)
+            {
+                // What an earlier set-up made stays: the console's copy may predate it.
+                configuration.Mapped |= core.WebConsole.Mapped;
+                configuration.URL = configuration.URL ?? core.WebConsole.URL;
+                configuration.WakeupApiMapped |= core.WebConsole.WakeupApiMapped;
+                configuration.WakeupApiURL = configuration.WakeupApiURL ?? core.WebConsole.WakeupApiURL;
+            }
             configuration.Created = true;
             configuration.AspNetEnabled = true;
             part(configuration, "http://" + core.HostName + ":" + configuration.PortNumber + "/");
