@@ -30,6 +30,13 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         private static readonly bool s_isMono = null != Type.GetType("Mono.Runtime");
 
+        /// <summary>
+        /// The longest time-out Mono's TCP channel can take: it hands a receive time-out to its
+        /// socket as an int of milliseconds (TimeSpan.MaxValue became negative on x86-64 and the
+        /// socket refused it, so every session ended as it opened).
+        /// </summary>
+        internal static readonly TimeSpan Longest = TimeSpan.FromMilliseconds(Int32.MaxValue);
+
         #endregion
 
         #region Properties
@@ -328,7 +335,7 @@ namespace Obvilix.Common.ServiceInfrastructure
                     while (true)
                     {
                         Message message;
-                        if (!m_inner.TryReceive(TimeSpan.MaxValue, out message) || null == message)
+                        if (!m_inner.TryReceive(Longest, out message) || null == message)
                         {
                             break;
                         }
@@ -348,7 +355,15 @@ namespace Obvilix.Common.ServiceInfrastructure
                     m_ended = true;
                     Monitor.PulseAll(m_requests);
                 }
-                Abort();
+                try
+                {
+                    Abort();
+                }
+                catch (Exception)
+                {
+                    // Mono's channel may fail to end a session whose socket is already shut; the
+                    // session is over either way, and this thread must not end the process.
+                }
             }
 
             /// <summary>

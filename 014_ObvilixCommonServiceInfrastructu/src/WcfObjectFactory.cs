@@ -67,8 +67,9 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         /// <summary>
         /// The binding of both ends: TCP with binary messages (the NetTcpBinding's transport and
-        /// encoding) without security, large messages (data sets, files) and no idle time-out,
-        /// so that duplex sessions stay open while the console waits for events.
+        /// encoding) without security, large messages (data sets, files) and the longest idle
+        /// time-out that Mono takes (about 24 days), so that duplex sessions stay open while the
+        /// console waits for events.
         /// </summary>
         public static Binding CreateBinding()
         {
@@ -80,7 +81,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             CallbackReplyBindingElement callbacks = new CallbackReplyBindingElement();
             CustomBinding binding = new CustomBinding(callbacks, encoding, transport);
             callbacks.Timeouts = binding;
-            binding.ReceiveTimeout = TimeSpan.MaxValue;
+            binding.ReceiveTimeout = CallbackReplyBindingElement.Longest;
             return binding;
         }
 

@@ -7,8 +7,9 @@ namespace ComSchWrapper.TaskScheduler
 {
     /// <summary>
     /// The jobs of this computer's Windows Task Scheduler (the Task Scheduler 1.0 COM API).
-    /// Where that scheduler cannot be created, the wrapper holds no jobs: no job opens and none
-    /// is deleted.
+    /// Where that scheduler cannot be created, and outside Windows (where Mono may end the whole
+    /// process instead of throwing when asked for the COM object), the wrapper holds no jobs: no
+    /// job opens and none is deleted.
     /// </summary>
     public class ScheduledTasks : IDisposable
     {
@@ -22,6 +23,10 @@ namespace ComSchWrapper.TaskScheduler
 
         public ScheduledTasks()
         {
+            if (PlatformID.Unix == Environment.OSVersion.Platform)
+            {
+                return;
+            }
             try
             {
                 m_scheduler = (ITaskScheduler)Activator.CreateInstance(Type.GetTypeFromCLSID(TaskSchedulerIds.CLSID_CTaskScheduler, true));
