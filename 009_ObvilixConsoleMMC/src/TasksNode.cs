@@ -763,8 +763,8 @@ namespace Obvilix.Console.MMC
                         AddPastTask(nodeToUpdate, toStatus);
                         break;
                     case ETaskTense.Scheduled:
-                        //Shouldnt be a transition from a future task to something
-                        m_tracer.Error("should not be here");
+                        //A recurring task stays scheduled when it fires (a clone of it runs).
+                        m_scheduledTasks.Children.Add(nodeToUpdate);
                         break;
                     default:
                         m_tracer.Error("should not be here");

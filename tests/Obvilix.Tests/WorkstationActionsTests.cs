@@ -108,11 +108,29 @@ namespace Obvilix.Tests
                     l_Dialog.AcceptButton.PerformClick();
                 });
                 l_Mmc.When(() => TaskNodes(l_Node).FirstOrDefault(task => task.DisplayName.StartsWith("Scheduled check") && ETaskTense.Scheduled == task.TaskStatus.Tense), "the scheduled task");
-                l_Mmc.Select(((TasksNode)l_Node.Children[1]).Scheduled);
-                l_Mmc.When(() => l_Mmc.Rows().Any(row => row[0].StartsWith("Scheduled check")), "the scheduled task in Scheduled Tasks");
+
+                // A daily task, which stays scheduled when it runs.
+                l_Mmc.ClickPane("2 items selected", "Schedule", "Check online status");
+                TaskSchedulerDlg l_Daily = l_Mmc.Dialog<TaskSchedulerDlg>(dialog => dialog != l_Dialog);
+                l_Mmc.Do(l_Daily, () =>
+                {
+                    Mmc.Controls(l_Daily).OfType<TextBox>().First().Text = "Daily check";
+                    Mmc.Controls(l_Daily).OfType<ComboBox>().Single().SelectedIndex = 1;
+                    Mmc.Controls(l_Daily).OfType<DateTimePicker>().Single().Value = DateTime.Now.AddSeconds(20);
+                    l_Daily.AcceptButton.PerformClick();
+                });
+                TasksNode l_Tasks = (TasksNode)l_Node.Children[1];
+                l_Mmc.Select(l_Tasks.Scheduled);
+                l_Mmc.When(() => l_Mmc.Rows().Any(row => row[0].StartsWith("Scheduled check")) && l_Mmc.Rows().Any(row => row[0].StartsWith("Daily check")), "the scheduled tasks in Scheduled Tasks");
                 AssertResults(FinishedTask(l_Mmc, l_Node, "Scheduled check"));
-                // The open list drops the task that ran, with no new selection.
-                l_Mmc.WhenRows();
+                AssertResults(FinishedTask(l_Mmc, l_Node, "Daily check"));
+                // The open list drops the task that ran, with no new selection, and keeps the daily
+                // task, also when it is selected again.
+                Func<bool> l_DailyOnly = () => l_Mmc.Rows().Any() && l_Mmc.Rows().All(row => row[0].StartsWith("Daily check"));
+                l_Mmc.When(l_DailyOnly, "the daily task alone in Scheduled Tasks");
+                l_Mmc.Select(l_Tasks.History);
+                l_Mmc.Select(l_Tasks.Scheduled);
+                l_Mmc.When(l_DailyOnly, "the daily task alone in Scheduled Tasks selected again");
             }
         }
 
