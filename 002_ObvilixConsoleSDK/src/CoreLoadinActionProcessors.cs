@@ -31,8 +31,18 @@ namespace Obvilix.Console.SDK
         {
             ActionThreadProcInfo info = (ActionThreadProcInfo)actionThreadProcInfo;
             object[] outParams;
-            CommunicationResult call = NetComm.InvokeRemoteMethod(info.WorkstationId, info.ConnectionInfo,
-                CoreLoadinConstants.AgentClassPath, m_actionId.ToString(), new object[0], out outParams);
+            CommunicationResult call;
+            try
+            {
+                call = NetComm.InvokeRemoteMethod(info.WorkstationId, info.ConnectionInfo,
+                    CoreLoadinConstants.AgentClassPath, m_actionId.ToString(), new object[0], out outParams);
+            }
+            catch (System.ServiceModel.EndpointNotFoundException)
+            {
+                // The task processor retries an agent that cannot be reached, or fails it.
+                OnAgentCalled(info, false);
+                throw;
+            }
             OnAgentCalled(info, !call.Failed);
             if (call.Failed)
             {

@@ -51,8 +51,10 @@ namespace Obvilix.Console.MMC
             {
                 result = Process(actionInfo, GetStatusValue(actionInfo, DFLoadInConstants.m_sidDFStatus));
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is System.ServiceModel.EndpointNotFoundException))
             {
+                // An agent that cannot be reached is left to the task processor, which retries it
+                // while the task is active.
                 m_tracer.Trace("Exception in " + ActionId + ": " + e.Message);
                 result = new DFLoadinActionResult(DFLoadinActionFailureCode.Exception);
             }

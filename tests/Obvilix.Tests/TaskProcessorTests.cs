@@ -61,6 +61,7 @@ namespace Obvilix.Tests
         {
             public readonly List<ETaskEventType> Events = new List<ETaskEventType>();
             public readonly ManualResetEvent Completed = new ManualResetEvent(false);
+            public readonly ManualResetEvent AllOnlineAttempted = new ManualResetEvent(false);
 
             public void OnTaskEvent(TaskId taskId, Task task, ETaskEventType taskEventType)
             {
@@ -71,6 +72,10 @@ namespace Obvilix.Tests
                 if ((taskEventType & ETaskEventType.TASK_COMPLETED) != 0)
                 {
                     Completed.Set();
+                }
+                if ((taskEventType & ETaskEventType.COMPLETED_ALL_ONLINE_WORKSTATIONS) != 0)
+                {
+                    AllOnlineAttempted.Set();
                 }
             }
         }
@@ -121,9 +126,9 @@ namespace Obvilix.Tests
         /// Reports a workstation to the data store as its agent would, with the core status items
         /// that tell the task processor where the agent listens.
         /// </summary>
-        private static WorkstationId AddWorkstation(string name, int agentPort)
+        private static WorkstationId AddWorkstation(string name, int agentPort, WorkstationId id = null)
         {
-            WorkstationId l_Id = new WorkstationId(Guid.NewGuid().ToString());
+            WorkstationId l_Id = id ?? new WorkstationId(Guid.NewGuid().ToString());
             ProductId l_Core = ObvilixCoreConstants.CoreLoadinProductId;
             List<StatusItem> l_Items = new List<StatusItem>
             {
@@ -143,10 +148,8 @@ namespace Obvilix.Tests
         /// <summary>
         /// A workstation agent on loopback that answers every call with ResultCode 0.
         /// </summary>
-        private static HttpListener StartAgent(out int port)
+        private static HttpListener StartAgent(int port)
         {
-            port = FreePort();
-
             HttpListener l_Agent = new HttpListener();
             l_Agent.Prefixes.Add("http://127.0.0.1:" + port + "/");
             l_Agent.Start();
@@ -190,8 +193,8 @@ namespace Obvilix.Tests
         [Fact]
         public void ACheckOnlineTaskRunsOnEachWorkstationAndReportsItsEvents()
         {
-            int l_Port;
-            HttpListener l_Agent = StartAgent(out l_Port);
+            int l_Port = FreePort();
+            HttpListener l_Agent = StartAgent(l_Port);
             TaskProcessorServer l_Server = StartServer();
             try
             {
@@ -208,7 +211,7 @@ namespace Obvilix.Tests
                 TaskWorkstations l_Results = l_Server.GetTaskWorkstationsStatus(l_Task.Id);
                 Assert.Equal(EWksState.Succeeded, l_Results[l_Online].WksState);
                 Assert.Equal(EWksState.Failed, l_Results[l_Offline].WksState);
-                Assert.Equal((int)ETaskManagerActionFailureCode.wksAddressUnavailable, l_Results[l_Offline].ActionResult.ResultCode);
+                Assert.Equal((int)ETaskProcessorActionFailureCode.endpointNotFound, l_Results[l_Offline].ActionResult.ResultCode);
 
                 TaskStatus l_Status = l_Server.GetTaskStatus(l_Task.Id);
                 Assert.Equal(ETaskTense.History, l_Status.Tense);
@@ -225,6 +228,42 @@ namespace Obvilix.Tests
             {
                 l_Server.Shutdown();
                 l_Agent.Stop();
+            }
+        }
+
+        [Fact]
+        public void WithActiveTimeAWorkstationWhoseAgentCannotBeReachedWaitsAndSucceedsOnceItsAgentAnswers()
+        {
+            int l_Port = FreePort();
+            HttpListener l_Agent = null;
+            TaskProcessorServer l_Server = StartServer();
+            try
+            {
+                WorkstationId l_Wks = AddWorkstation("retried-wks", l_Port);
+                EventLog l_Log = new EventLog();
+                l_Server.SubscribeToTaskEvents(null, ETaskEventType.ALLMASK, l_Log);
+                Task l_Task = l_Server.Factory.CreateTask(new TaskActionParams(CoreLoadinConstants.getStatusActionId), l_Server.Factory.CreateTaskWorkstations(new[] { l_Wks }), ETaskTense.Immediate);
+                l_Task.Behaviour = new ActionBehaviour(TimeSpan.FromDays(1));
+                l_Server.EnqueueTask(l_Task);
+
+                Assert.True(l_Log.AllOnlineAttempted.WaitOne(60000));
+                Assert.False(l_Log.Completed.WaitOne(0));
+                WorkstationTaskStatus l_Waiting = l_Server.GetTaskWorkstationsStatus(l_Task.Id)[l_Wks];
+                Assert.Equal(EWksState.pending, l_Waiting.WksState);
+                Assert.Equal((int)ETaskProcessorActionFailureCode.endpointNotFound, l_Waiting.ActionResult.ResultCode);
+
+                l_Agent = StartAgent(l_Port);
+                AddWorkstation("retried-wks", l_Port, l_Wks);
+                Assert.True(l_Log.Completed.WaitOne(60000));
+                Assert.Equal(EWksState.Succeeded, l_Server.GetTaskWorkstationsStatus(l_Task.Id)[l_Wks].WksState);
+            }
+            finally
+            {
+                l_Server.Shutdown();
+                if (null != l_Agent)
+                {
+                    l_Agent.Stop();
+                }
             }
         }
 
@@ -329,7 +368,7 @@ namespace Obvilix.Tests
                     Assert.Equal(l_User, l_Status.Owner.Name);
                     Assert.Equal(ETaskTense.History, l_Status.Tense);
                     TaskActionResult l_Result = l_Console.GetTaskWorkstationsStatus(l_Task.Id)[l_Wks].ActionResult;
-                    Assert.Equal("operator" == l_User ? (int)ETaskManagerActionFailureCode.wksAddressUnavailable : (int)ETaskProcessorActionFailureCode.taskExecuteAccessDenied,
+                    Assert.Equal("operator" == l_User ? (int)ETaskProcessorActionFailureCode.endpointNotFound : (int)ETaskProcessorActionFailureCode.taskExecuteAccessDenied,
                         l_Result.ResultCode);
                     l_Console.UnsubscribeFromTaskEvents(null, l_Log);
                 }

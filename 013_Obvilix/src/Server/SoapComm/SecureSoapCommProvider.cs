@@ -16,8 +16,9 @@ namespace Obvilix.Server.SoapComm
     /// http://&lt;address&gt;:&lt;agent port&gt;/ObvilixAgent, where the address is the workstation's
     /// first IP address or else its name. Each parameter is a Param element with name and type
     /// attributes; the answer carries the out parameters the same way. A call that cannot reach
-    /// the agent or is refused gives a failed CommunicationResult with a code of
-    /// ETaskManagerActionFailureCode.
+    /// the agent throws an EndpointNotFoundException, which the task processor retries while the
+    /// task is active; a call that is refused or not answered in time gives a failed
+    /// CommunicationResult with a code of ETaskManagerActionFailureCode.
     /// </summary>
     public class SecureSoapCommProvider : INetworkCommunication
     {
@@ -113,7 +114,8 @@ namespace Obvilix.Server.SoapComm
                 {
                     return Failure(ETaskManagerActionFailureCode.PROCESSING_TIMEOUT, "The agent did not answer in time: " + e.Message);
                 }
-                return Failure(ETaskManagerActionFailureCode.wksAddressUnavailable, "The agent cannot be reached: " + e.Message);
+                m_tracer.Warning("The agent cannot be reached: " + e.Message);
+                throw new System.ServiceModel.EndpointNotFoundException("The agent cannot be reached: " + e.Message, e);
             }
             using (response)
             {
