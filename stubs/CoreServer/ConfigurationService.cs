@@ -108,9 +108,9 @@ namespace Obvilix.Server.CoreServer
         /// Reports the parts of the web console set-up as done to the console that asked, in
         /// their order.
         /// </summary>
-        private static void ReportDone(params EModuleType[] modules)
+        private void ReportDone(params EModuleType[] modules)
         {
-            Subscribers<ICoreConfigCallbackContract>.NotifyCaller(callback =>
+            m_subscribers.NotifyCaller(callback =>
             {
                 foreach (EModuleType module in modules)
                 {

@@ -19,6 +19,12 @@ namespace Obvilix.Server.CoreServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     internal class DatabaseService : IDatabaseManagerContract
     {
+        #region Fields
+
+        private readonly Subscribers<IDatabaseManagerContractCallback> m_callers = new Subscribers<IDatabaseManagerContractCallback>();
+
+        #endregion
+
         #region Constants
 
         /// <summary>The names the consoles give the databases (DatabaseManager, 013).</summary>
@@ -58,7 +64,7 @@ namespace Obvilix.Server.CoreServer
         public void DiscoverServerNames()
         {
             List<string> names = new List<string> { Environment.MachineName };
-            Subscribers<IDatabaseManagerContractCallback>.NotifyCaller(callback => callback.OnEndDiscoverServerNames(names));
+            m_callers.NotifyCaller(callback => callback.OnEndDiscoverServerNames(names));
         }
 
         public EDatabaseStatus GetDatabaseStatus(string databaseName, string hostName, string instanceName, AuthenticationInfo authInfo)
@@ -99,7 +105,7 @@ namespace Obvilix.Server.CoreServer
                 store.CoreDatabaseVersion = EDatabaseVersion.Current;
                 store.EnterpriseDatabaseStatus = EDatabaseStatus.Valid;
             });
-            Subscribers<IDatabaseManagerContractCallback>.NotifyCaller(callback => callback.OnEndInitializeDatabase(InitializeDatabaseResult.Success));
+            m_callers.NotifyCaller(callback => callback.OnEndInitializeDatabase(InitializeDatabaseResult.Success));
         }
 
         /// <summary>
@@ -110,7 +116,7 @@ namespace Obvilix.Server.CoreServer
         {
             SecurityService.SetUpUser(adminName, password, email, topLevelAdminGroupName);
             Configure(store => store.MembershipDatabaseStatus = EDatabaseStatus.Valid);
-            Subscribers<IDatabaseManagerContractCallback>.NotifyCaller(callback => callback.OnEndInitializeSecurityDatabase(true));
+            m_callers.NotifyCaller(callback => callback.OnEndInitializeSecurityDatabase(true));
         }
 
         public InitializeDatabaseResult InitializeReportingDatabase(AuthenticationInfo adminAuthInfo)

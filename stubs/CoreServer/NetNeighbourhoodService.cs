@@ -29,6 +29,7 @@ namespace Obvilix.Server.CoreServer
         private const string NetworkName = "Network";
 
         private readonly GroupsService m_groups;
+        private readonly Subscribers<INetNeighbourhoodManagerCallback> m_callers = new Subscribers<INetNeighbourhoodManagerCallback>();
 
         #endregion
 
@@ -73,7 +74,7 @@ namespace Obvilix.Server.CoreServer
                     PutGroup(group, found);
                 }
             }
-            Subscribers<INetNeighbourhoodManagerCallback>.NotifyCaller(callback => callback.OnEndDiscoverChildren(group, parentContainer, data));
+            m_callers.NotifyCaller(callback => callback.OnEndDiscoverChildren(group, parentContainer, data));
         }
 
         /// <summary>

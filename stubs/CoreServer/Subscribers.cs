@@ -84,12 +84,14 @@ namespace Obvilix.Server.CoreServer
         }
 
         /// <summary>
-        /// Within a service operation: the caller's callback, to answer one caller only.
+        /// Within a service operation: queues the event for the caller only, in order with the
+        /// other events (sent beside them, a callback and an event on one session took each
+        /// other's replies under Mono).
         /// </summary>
-        public static void NotifyCaller(Action<T> send)
+        public void NotifyCaller(Action<T> send)
         {
             T callback = OperationContext.Current.GetCallbackChannel<T>();
-            ThreadPool.QueueUserWorkItem(state =>
+            Post(() =>
             {
                 try
                 {
