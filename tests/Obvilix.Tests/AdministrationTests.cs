@@ -227,13 +227,10 @@ namespace Obvilix.Tests
                 l_Mmc.When(() => Mmc.Find<Button>(l_Creator, "buttonOK").Visible && !Mmc.Find<Button>(l_Creator, "buttonOK").InvokeRequired, "the web page set up and OK shown on the form's thread");
                 l_Mmc.Click(l_Creator, "buttonOK");
                 l_Mmc.When(() => !l_Creator.Visible && DialogResult.OK == l_Creator.DialogResult, "the web console form closed with OK");
-                // The wake-up service's set-up after it: its results reach its own form, not the closed one.
+                // The wake-up service's set-up after it runs on the site that the page's set-up made,
+                // without a form.
                 l_Mmc.Click(l_Sheet, "checkBoxEnableWakeupAPI");
-                WebConsoleCreatorForm l_WakeupCreator = l_Mmc.Dialog<WebConsoleCreatorForm>(form => form != l_Creator);
-                l_Mmc.Click(l_WakeupCreator, "buttonInstall");
-                l_Mmc.When(() => Mmc.Find<Button>(l_WakeupCreator, "buttonOK").Visible && !Mmc.Find<Button>(l_WakeupCreator, "buttonOK").InvokeRequired, "the wake-up service set up and OK shown on the form's thread");
-                l_Mmc.Click(l_WakeupCreator, "buttonOK");
-                l_Mmc.When(() => !l_WakeupCreator.Visible && DialogResult.OK == l_WakeupCreator.DialogResult, "the wake-up service's form closed with OK");
+                l_Mmc.When(() => Mmc.Find<TextBox>(l_Sheet, "textBoxWakeupAPIURL").Text.EndsWith(":8080/WakeupApi/WakeupApiService.svc"), "the wake-up service set up");
                 l_Mmc.Do(l_Sheet, () => Mmc.Find<NumericUpDown>(l_Sheet, "numericPortNumber").Value = 8123);
                 l_Mmc.Press(l_Sheet, "OK");
                 l_Mmc.When(() => !l_Sheet.Visible, "the sheet closed");
