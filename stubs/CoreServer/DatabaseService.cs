@@ -19,17 +19,17 @@ namespace Obvilix.Server.CoreServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     internal class DatabaseService : IDatabaseManagerContract
     {
-        #region Fields
-
-        private readonly Subscribers<IDatabaseManagerContractCallback> m_callers = new Subscribers<IDatabaseManagerContractCallback>();
-
-        #endregion
-
         #region Constants
 
         /// <summary>The names the consoles give the databases (DatabaseManager, 013).</summary>
         private const string CoreDatabaseName = "ObvilixCore";
         private const string SecurityDatabaseName = "FCCMembership";
+
+        #endregion
+
+        #region Fields
+
+        private readonly Subscribers<IDatabaseManagerContractCallback> m_callers = new Subscribers<IDatabaseManagerContractCallback>();
 
         #endregion
 

@@ -114,8 +114,9 @@ namespace Obvilix.Server.SoapComm
                 {
                     return Failure(ETaskManagerActionFailureCode.PROCESSING_TIMEOUT, "The agent did not answer in time: " + e.Message);
                 }
-                m_tracer.Warning("The agent cannot be reached: " + e.Message);
-                throw new System.ServiceModel.EndpointNotFoundException("The agent cannot be reached: " + e.Message, e);
+                string unreachable = "The agent cannot be reached: " + e.Message;
+                m_tracer.Warning(unreachable);
+                throw new System.ServiceModel.EndpointNotFoundException(unreachable, e);
             }
             using (response)
             {
