@@ -128,8 +128,11 @@ namespace Obvilix.Server.CoreServer
             CoreConfiguration core = GetCoreConfiguration();
             if (null != core.WebConsole)
             {
-                // What an earlier set-up made stays: the console's copy may predate it.
+                // What an earlier set-up made, and the parts that are on, stay: the console's copy
+                // may predate it (switching a part off is Apply's).
                 configuration.Mapped |= core.WebConsole.Mapped;
+                configuration.Enable |= core.WebConsole.Enable;
+                configuration.WakeupApiEnabled |= core.WebConsole.WakeupApiEnabled;
                 configuration.URL = configuration.URL ?? core.WebConsole.URL;
                 configuration.WakeupApiMapped |= core.WebConsole.WakeupApiMapped;
                 configuration.WakeupApiURL = configuration.WakeupApiURL ?? core.WebConsole.WakeupApiURL;

@@ -150,7 +150,14 @@ namespace Obvilix.Console.SDK.Datastore
                     if (0 == handlers.Count)
                     {
                         m_handlers.Remove(notifyType);
-                        Contract.UnsubscribeFromNotifications(notifyType);
+                        try
+                        {
+                            Contract.UnsubscribeFromNotifications(notifyType);
+                        }
+                        catch (System.ServiceModel.CommunicationException)
+                        {
+                            // The session has ended, and its subscriptions with it.
+                        }
                     }
                 }
             }

@@ -86,7 +86,8 @@ namespace Obvilix.Server.TaskProcessor
 
         private Trigger BuildTrigger()
         {
-            DateTime start = m_startPicker.Value;
+            // The date, hour and minute that the picker shows; its value may hold seconds too.
+            DateTime start = m_startPicker.Value.AddTicks(-(m_startPicker.Value.Ticks % TimeSpan.TicksPerMinute));
             short interval = (short)m_intervalUpDown.Value;
             switch (m_kindComboBox.SelectedIndex)
             {
