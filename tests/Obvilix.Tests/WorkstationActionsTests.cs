@@ -101,10 +101,13 @@ namespace Obvilix.Tests
                 l_Mmc.Do(l_Message, () => l_Message.DialogResult = DialogResult.OK);
                 l_Mmc.When(() => !l_Message.Visible && l_Dialog.Visible, "the schedule dialog again");
 
+                // A start that the dialog shows: a whole minute, 20 s to 80 s ahead.
+                DateTime l_Start = DateTime.Now.AddSeconds(80);
+                l_Start = l_Start.AddTicks(-(l_Start.Ticks % TimeSpan.TicksPerMinute));
                 l_Mmc.Do(l_Dialog, () =>
                 {
                     l_Name.Text = "Scheduled check";
-                    Mmc.Controls(l_Dialog).OfType<DateTimePicker>().Single().Value = DateTime.Now.AddSeconds(20);
+                    Mmc.Controls(l_Dialog).OfType<DateTimePicker>().Single().Value = l_Start;
                     l_Dialog.AcceptButton.PerformClick();
                 });
                 l_Mmc.When(() => TaskNodes(l_Node).FirstOrDefault(task => task.DisplayName.StartsWith("Scheduled check") && ETaskTense.Scheduled == task.TaskStatus.Tense), "the scheduled task");
@@ -116,7 +119,7 @@ namespace Obvilix.Tests
                 {
                     Mmc.Controls(l_Daily).OfType<TextBox>().First().Text = "Daily check";
                     Mmc.Controls(l_Daily).OfType<ComboBox>().Single().SelectedIndex = 1;
-                    Mmc.Controls(l_Daily).OfType<DateTimePicker>().Single().Value = DateTime.Now.AddSeconds(20);
+                    Mmc.Controls(l_Daily).OfType<DateTimePicker>().Single().Value = l_Start;
                     l_Daily.AcceptButton.PerformClick();
                 });
                 TasksNode l_Tasks = (TasksNode)l_Node.Children[1];
