@@ -140,7 +140,11 @@ namespace Obvilix.Console.Common {
       m_soapPortNo = src.m_soapPortNo;
       m_soapWksPortNo = src.m_soapWksPortNo;
       m_agentPassword = src.m_agentPassword;
+      m_agentPasswordSignature = src.m_agentPasswordSignature;
       m_requireAgentPassword = src.m_requireAgentPassword;
+      m_b64ServerPublicCertificate = src.m_b64ServerPublicCertificate;
+      m_ServerPublicCertificateName = src.m_ServerPublicCertificateName;
+      m_ServerPublicCertificateThumbprint = src.m_ServerPublicCertificateThumbprint;
       m_ReportingPeriodSec = src.m_ReportingPeriodSec;
       m_bActAsWolRelay = src.m_bActAsWolRelay;
       m_bOverrideErrors = src.m_bOverrideErrors;
@@ -278,6 +282,11 @@ namespace Obvilix.Console.Common {
         string forCoreProductId = ObvilixCoreConstants.CoreLoadinProductId.ToString().ToLower();
         // Set up the 'stub' of the XPath for string searches
         string baseStubString = string.Format("//ObvilixProductConfig[@docVer='1.0']/Product[@id='{0}']/", forCoreProductId);
+        // A configuration without the core product's element, such as another product's, is refused.
+        if (doc.SelectSingleNode(baseStubString.TrimEnd('/')) == null) {
+          m_tracer.Trace("AgentConfig.FromXml: the configuration has no core product element.");
+          return false;
+        }
         string eventStubString = baseStubString + "/Feature[@id='EventReporting']/";
         string miscStubString = baseStubString + "/Feature[@id='MiscConfig']/";
         string soapEventReportingStubString = baseStubString + "/Feature[@id='SoapEventReporting']/";
@@ -289,10 +298,10 @@ namespace Obvilix.Console.Common {
           XmlNode node;
           
           node = doc.SelectSingleNode(eventStubString + "ReportPeriodSeconds");
-          this.ReportingPeriodSeconds = uint.Parse(GetTextValue(node));
+          this.ReportingPeriodSeconds = node != null ? uint.Parse(GetTextValue(node)) : (uint?)null;
 
           node = doc.SelectSingleNode(miscStubString + "WolRelay");
-          this.ActAsWolRelay = GetTextValue(node) == "0" ? false : true;
+          this.ActAsWolRelay = node != null ? (GetTextValue(node) == "0" ? false : true) : (bool?)null;
 
           node = doc.SelectSingleNode(soapEventReportingStubString + "SoapServerName");
           this.ServerMachineName = GetTextValue(node);
@@ -336,6 +345,10 @@ namespace Obvilix.Console.Common {
 
     private string GetTextValue(XmlNode node) {
       string value = null;
+      if (node == null) {
+        // ToXml leaves out the elements of settings that are not set.
+        return value;
+      }
       if (node.HasChildNodes && node.ChildNodes.Count == 1) {
         XmlNode child = node.FirstChild;
         if(child.NodeType == XmlNodeType.Text || child.NodeType == XmlNodeType.CDATA) {

@@ -45,6 +45,22 @@ namespace Obvilix.Tests
         }
 
         [Fact]
+        public void SettingsThatAreNotSetAreLeftOutAndTheRestIsStillRead()
+        {
+            AgentConfig l_Config = new AgentConfig(7725, 7724);
+            l_Config.ProductId = ObvilixCoreConstants.CoreLoadinProductId;
+            l_Config.ServerMachineName = "core-server";
+            AgentConfig l_Read = new AgentConfig(1, 2);
+
+            Assert.True(l_Read.FromXml(l_Config.ToXml(false)));
+            Assert.Null(l_Read.ReportingPeriodSeconds);
+            Assert.Null(l_Read.ActAsWolRelay);
+            Assert.Null(l_Read.ServerCertificateName);
+            Assert.Equal("core-server", l_Read.ServerMachineName);
+            Assert.Equal("7725", l_Read.SoapWksPortNo);
+        }
+
+        [Fact]
         public void FirstInstallWritesTheInstallForceSetAttribute()
         {
             AgentConfig l_Config = NewConfig(ObvilixCoreConstants.CoreLoadinProductId);
