@@ -96,16 +96,23 @@ namespace Obvilix.Server.Core {
                 localStatus = InstallationStatus.Failure;
             }
 
-            // The match is on the full path, so a removal only succeeds when the watcher's path is
-            // spelled the same way as the path GetFiles returned for the configured directory.
-            m_LoadinInstallerFilePaths.Remove(e.FullPath);
+            string nextFileName = null;
+            lock (m_LoadinInstallerFilePaths) {
+                // The match is on the full path, so a removal only succeeds when the watcher's path is
+                // spelled the same way as the path GetFiles returned for the configured directory.
+                m_LoadinInstallerFilePaths.Remove(e.FullPath);
 
-            // The last deletion ends the run. The watcher is unhooked so later deletions in the
-            // folder are no longer reported.
-            if (m_LoadinInstallerFilePaths.Count == 0) {
-                are_all_loadins_installed = true;
-                m_watcher.Deleted -= new FileSystemEventHandler(watcher_FileDeleted);
-                m_watcher = null; //drop the watcher once we've installed all loadins
+                // The last deletion ends the run. The watcher is unhooked so later deletions in the
+                // folder are no longer reported.
+                if (m_LoadinInstallerFilePaths.Count == 0) {
+                    are_all_loadins_installed = true;
+                    if (m_watcher != null) {
+                        m_watcher.Deleted -= new FileSystemEventHandler(watcher_FileDeleted);
+                        m_watcher = null; //drop the watcher once we've installed all loadins
+                    }
+                } else {
+                    nextFileName = Path.GetFileName(m_LoadinInstallerFilePaths[0]);
+                }
             }
 
             this.NotifySubscribers(fileName, localStatus, are_all_loadins_installed);
@@ -113,8 +120,8 @@ namespace Obvilix.Server.Core {
             // The next remaining installer, in sorted order, is reported as in progress. For
             // example, with three installers, the first deletion reports the first file's result
             // and marks the second as in progress.
-            if (!are_all_loadins_installed && m_LoadinInstallerFilePaths.Count > 0) {
-                NotifySubscribers(Path.GetFileName(m_LoadinInstallerFilePaths[0]),
+            if (!are_all_loadins_installed && nextFileName != null) {
+                NotifySubscribers(nextFileName,
                                   InstallationStatus.InProgress,
                                   false);
             }
@@ -156,8 +163,10 @@ namespace Obvilix.Server.Core {
             // The updater gets the quoted error directory first, then each quoted installer path,
             // each followed by a space.
             arguments.Append("\"" + ServerConfig.Instance.AutoInstall.AutoInstallErrorDirectoryPath + "\" ");
-            foreach (string installerFile in m_LoadinInstallerFilePaths) {
-                arguments.Append("\"" + installerFile + "\" ");
+            lock (m_LoadinInstallerFilePaths) {
+                foreach (string installerFile in m_LoadinInstallerFilePaths) {
+                    arguments.Append("\"" + installerFile + "\" ");
+                }
             }
 
             string strArgs = arguments.ToString();
@@ -241,12 +250,14 @@ namespace Obvilix.Server.Core {
 
             // Each call replaces the tracked list. Full paths are kept for the updater and the
             // watcher, while callers get bare file names.
-            m_LoadinInstallerFilePaths.Clear();
-
             List<string> fileNames = new List<string>();
-            foreach (string file in files) {
-                m_LoadinInstallerFilePaths.Add(file);
-                fileNames.Add(Path.GetFileName(file));
+            lock (m_LoadinInstallerFilePaths) {
+                m_LoadinInstallerFilePaths.Clear();
+
+                foreach (string file in files) {
+                    m_LoadinInstallerFilePaths.Add(file);
+                    fileNames.Add(Path.GetFileName(file));
+                }
             }
             return fileNames;
         }
