@@ -191,6 +191,10 @@ namespace Obvilix.Console.DataStore
                     // Any element name not listed above ends the parse, so new element types in
                     // the schema file need a case here.
                     default:
+                        if (reader.NodeType == XmlNodeType.Comment)
+                        {
+                            break;
+                        }
                         reader.Close();
                         trace.Assert(false, "The element from XML file is not handled.");
                         return null;
@@ -664,6 +668,10 @@ namespace Obvilix.Console.DataStore
 
                         break;
                     default:
+                        if (reader.NodeType == XmlNodeType.Comment)
+                        {
+                            break;
+                        }
                         trace.Trace("Non recognized element for column details.");
                         return false;
                 }
@@ -807,6 +815,7 @@ namespace Obvilix.Console.DataStore
                         }
                         else
                         {
+                            reader.ReadString();
                             break;
                         }
                     case "nullable":
@@ -831,6 +840,10 @@ namespace Obvilix.Console.DataStore
                         }
                     default:
                         {
+                            if (reader.NodeType == XmlNodeType.Comment)
+                            {
+                                break;
+                            }
                             trace.Assert(false, "Unknown element in the column's constraint.");
                             trace.Trace("SetColumnConstraint failed ( reached default).");
                             return false;
