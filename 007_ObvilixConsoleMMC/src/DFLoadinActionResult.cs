@@ -243,13 +243,12 @@ namespace Obvilix.Console.MMC
                 return osInfo;
             }
 
-            // Bitness is read from the fixed index 10, not from an offset of b, so it depends on
-            // where each format puts that field.
-            if (osInfoItems[10].Equals("32"))
+            // Bitness is read from index b + 8, the field after the edition flag.
+            if (osInfoItems[b + 8].Equals("32"))
             {
                 osInfo.OsBits = OsBits.Bit32;
             }
-            if (osInfoItems[10].Equals("64"))
+            if (osInfoItems[b + 8].Equals("64"))
             {
                 osInfo.OsBits = OsBits.Bit64;
             }
@@ -294,8 +293,12 @@ namespace Obvilix.Console.MMC
                 // localized message. A code with no attribute falls back to its enum name.
                 DFLoadinActionFailureCode mappedResultCode = (DFLoadinActionFailureCode)m_resultCode;
                 // When m_resultCode is not a named member, ToString gives a number, GetField
-                // returns null, and the next line throws.
+                // returns null, and that number is returned.
                 FieldInfo fieldInfo = mappedResultCode.GetType().GetField(mappedResultCode.ToString());
+                if (fieldInfo == null)
+                {
+                    return mappedResultCode.ToString();
+                }
                 DescriptionAttribute[] attributes =
                     (DescriptionAttribute[])(fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false));
                 string strDes = attributes.Length > 0 ? DFLoadinResourceMgr.GetString(attributes[0].Description) : mappedResultCode.ToString();
