@@ -71,7 +71,9 @@ namespace Obvilix.Console.MMC
             Configuration = configuration;
             m_DirtyPage = false;
             // Loadin configuration changed
-            CoreClient.Configuration.OnLoadinConfigurationChanged += (product) => { ConfigChanged(); };
+            var coreConfiguration = CoreClient.Configuration;
+            coreConfiguration.OnLoadinConfigurationChanged += LoadinConfigurationChanged;
+            Disposed += (sender, e) => { coreConfiguration.OnLoadinConfigurationChanged -= LoadinConfigurationChanged; };
         }
         #endregion Public Constructors
 
@@ -135,6 +137,11 @@ namespace Obvilix.Console.MMC
         #endregion Public Methods
 
         #region Private Methods
+
+        private void LoadinConfigurationChanged(ProductId product)
+        {
+            ConfigChanged();
+        }
 
         private void OnValueChangedHandler()
         {
