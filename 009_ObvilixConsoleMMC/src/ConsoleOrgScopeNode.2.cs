@@ -62,7 +62,7 @@ namespace Obvilix.Console.MMC
             GroupId groupId = args.AffectedGroup;
             ConsoleScopeNode consoleScopeNode = FindSubgroup(groupId);
             GroupInfo groupInfo = this.CoreClient.GroupsManager.GetGroupInfo(groupId);
-            if (consoleScopeNode != null)
+            if (consoleScopeNode != null && groupInfo != null)
             {
                 consoleScopeNode.DisplayName = groupInfo.Name;
             }
@@ -78,6 +78,11 @@ namespace Obvilix.Console.MMC
             GroupId groupId = args.AffectedGroup;
             ConsoleScopeNode consoleScopeNode = FindSubgroup(groupId);
             GroupInfo groupInfo = this.CoreClient.GroupsManager.GetGroupInfo(groupId);
+            if (null == groupInfo)
+            {
+                m_tracer.Error("Cannot find group info for group: " + groupId);
+                return;
+            }
             // A group that became visible with no node goes through the added handler, which also
             // applies its group-type filter. A group that became hidden has its node detached from
             // its parent. Any other combination changes nothing.
