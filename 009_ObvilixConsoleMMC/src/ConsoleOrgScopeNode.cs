@@ -139,9 +139,9 @@ namespace Obvilix.Console.MMC
                     {
                         if ((r != null)
                             && (r.Count > 0)
-                            && CoreServerNode.LastViewRefreshArgs.StatusItemToSubNodeDictionary.ContainsKey(statusItem)
+                            && r.ContainsKey(statusItem)
                             &&
-                            CoreServerNode.LastViewRefreshArgs.StatusItemToSubNodeDictionary[statusItem].Equals(
+                            r[statusItem].Equals(
                                 ((ConsoleOrgScopeNodeWithDiscoveredDescendants)this).NetworkNeighbourhoodParentNode))
                         {
                             CoreServerNode.LastViewRefreshArgs.StatusItemToSubNodeDictionary.Add(statusItem, r[statusItem]);
