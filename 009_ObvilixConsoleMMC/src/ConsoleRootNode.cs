@@ -572,10 +572,11 @@ namespace Obvilix.Console.MMC
                     {
                         finished = true;
                     }
-                    else
-                    {
-                        Thread.Sleep(2000);
-                    }
+                }
+
+                if (!finished)
+                {
+                    Thread.Sleep(2000);
                 }
             }
 
