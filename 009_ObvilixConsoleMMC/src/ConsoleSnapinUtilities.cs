@@ -48,12 +48,7 @@ namespace Obvilix.Console.MMC
             try
             {
                 IPHostEntry myentry = new IPHostEntry();
-                string strIPHostname = "http://";
-                string strRemoved = urlPath.Substring(strIPHostname.Length);
-                string strIPHostname2 = ".com/";
-                int iPos = strRemoved.IndexOf(strIPHostname2);
-                string strFinal = strRemoved.Substring(0, iPos + strIPHostname2.Length);
-                strFinal = strFinal.TrimEnd(new char[] { '/' });
+                string strFinal = new Uri(urlPath).Host;
                 myentry = Dns.GetHostEntry(strFinal);
                 return true;
             }
