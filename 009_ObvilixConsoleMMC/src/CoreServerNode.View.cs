@@ -64,9 +64,10 @@ namespace Obvilix.Console.MMC
             {
                 // Loops until the node publishes args whose Status is null, re-reading
                 // LastViewRefreshArgs every pass so the newest status is used.
-                while (ScopeNode.LastViewRefreshArgs.Connecting)
+                CoreServerRefreshEventArgs args;
+                while ((args = ScopeNode.LastViewRefreshArgs).Connecting)
                 {
-                    var status = ScopeNode.LastViewRefreshArgs.Status;
+                    var status = args.Status;
                     // Skips the update while TotalWork is zero or negative, which also avoids
                     // dividing by zero.
                     if (status.TotalWork > 0)
