@@ -563,7 +563,7 @@ namespace Obvilix.Console.MMC
                     if ((statusInfo.Value == null) || (statusInfo.Value is System.DBNull))
                     {
                         // If no matching StatusItemInfo was found, columnInfo is still null here.
-                        displayString = columnInfo.NoValueDisplayString;
+                        displayString = (columnInfo != null) ? columnInfo.NoValueDisplayString : string.Empty;
                     }
                     else
                     {
