@@ -398,7 +398,7 @@ namespace Obvilix.Console.MMC {
             return bIsValidData;
         }
 
-        private bool ValidateUserName() {
+        private bool ValidateUserName(bool bCheckExists = true) {
             // Allows ASCII letters, digits and whitespace only.
             Regex regex = new Regex(@"^([a-zA-Z0-9\s])+$");
             string errMsg = string.Empty;
@@ -413,7 +413,7 @@ namespace Obvilix.Console.MMC {
             else if (!regex.IsMatch(userName)) {
                 errMsg = ConsoleResourceMgr.GetString("tag_um_InvalidUserNameFormat");
             }
-            else if (m_coreClient.MembershipManagerProxy.UserExists(userName)) {
+            else if (bCheckExists && m_coreClient.MembershipManagerProxy.UserExists(userName)) {
                 errMsg = ConsoleResourceMgr.GetString("tag_um_UserAlreadyExists");
             }
 
@@ -556,6 +556,9 @@ namespace Obvilix.Console.MMC {
             if (m_bIsPasswordUpdated) {
                 string message = string.Format(ConsoleResourceMgr.GetString("tag_edit_user_password_warning"), textBox_User.Text);
                 if (MessageBox.Show(this, message, m_Title, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK) {
+                    if (!ValidateUserName(false) || !ValidateEmail()) {
+                        return false;
+                    }
                     string[] currentRoles = m_coreClient.RoleManagerProxy.GetRolesForUser(m_CurrentUser.Name);
                     m_coreClient.RoleManagerProxy.RemoveUserFromRoles(m_CurrentUser.Name, currentRoles);
 
@@ -579,6 +582,12 @@ namespace Obvilix.Console.MMC {
                             MessageBox.Show(this, ConsoleResourceMgr.GetString("tag_um_UserUpdationFailedButUserDeleted"), m_Title, MessageBoxButtons.OK, MessageBoxIcon.Information);
                             return false;
                         }
+                        m_bIsPasswordUpdated = false;
+                        m_bIsRolesUpdated = false;
+                        m_UserAndRolesMap = ((this.Owner as ManageUsersDlg).CreateUserAndRolesMap(new string[] { m_CurrentUser.Name }));
+                    }
+                    else {
+                        m_coreClient.RoleManagerProxy.AddUserToRoles(m_CurrentUser.Name, currentRoles);
                     }
                 }
             }

@@ -29,7 +29,8 @@ namespace Obvilix.Tests
             using (Mmc l_Mmc = new Mmc())
             {
                 l_Mmc.Connect(l_Mmc.FirstConnectDialog(), m_server, Server.Password);
-                l_Mmc.Select(l_Mmc.Connected());
+                CoreServerNode l_Node = l_Mmc.Connected();
+                l_Mmc.Select(l_Node);
                 l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_csn_ManageUsersActionName"));
                 ManageUsersDlg l_Users = l_Mmc.Dialog<ManageUsersDlg>();
                 ListView l_List = Mmc.Find<ListView>(l_Users, "listView_UsersAndRoles");
@@ -64,6 +65,28 @@ namespace Obvilix.Tests
                 string l_Administrator = l_Mmc.Ui(() => l_Tree.Nodes[0].Nodes[3].Text);
                 l_Mmc.When(() => l_List.Items.Count == 2 && l_List.Items[1].SubItems[1].Text == "alice" && l_List.Items[1].SubItems[3].Text == l_Administrator,
                     "alice an administrator of the 007 product, bob removed");
+
+                // A new password is set by deleting and recreating the account: an e-mail stored
+                // elsewhere that the dialog's rules refuse stops it before the account is deleted.
+                Assert.True(l_Node.CoreService.MembershipManagerProxy.UpdateUser("alice", "alice@lab", true, false));
+                SelectRow(l_Mmc, l_List, "alice");
+                l_Mmc.Click(l_Users, "button_EditUser");
+                l_Edit = l_Mmc.Dialog<CreateEditUserDlg>();
+                l_Mmc.Do(l_Edit, () =>
+                {
+                    foreach (TextBox l_Password in new[] { Mmc.Find<TextBox>(l_Edit, "textBox_Password1"), Mmc.Find<TextBox>(l_Edit, "textBox_Password2") })
+                    {
+                        l_Password.Focus();
+                        l_Password.Text = "Userpw5678";
+                    }
+                });
+                l_Mmc.Click(l_Edit, "button_OK");
+                Answer(l_Mmc, l_Edit.Text, DialogResult.OK);
+                Form l_Refused = l_Mmc.Message(ConsoleResourceMgr.GetString("tag_um_InvalidEmailFormat"));
+                l_Mmc.Do(l_Refused, () => l_Refused.DialogResult = DialogResult.OK);
+                Assert.True(l_Node.CoreService.MembershipManagerProxy.UserExists("alice"));
+                l_Mmc.Click(l_Edit, "button_Cancel");
+                l_Mmc.When(() => !l_Edit.Visible, "the edit dialog closed");
                 l_Mmc.Click(l_Users, "button_Close");
             }
         }
