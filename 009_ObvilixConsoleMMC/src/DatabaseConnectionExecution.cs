@@ -337,6 +337,7 @@ namespace Obvilix.Console.MMC
 
             InitializeDatabaseResult res = InitializeDatabaseResult.FailedRetry;
             DatabaseManager dbMan = CoreClient.DatabaseManager;
+            bool bConfigSaved = false;
             // Only FailedRetry repeats the attempt. The loop keeps going as long as the user keeps
             // agreeing to give admin credentials, even if the dialog is cancelled.
             while (InitializeDatabaseResult.FailedRetry == res)
@@ -349,12 +350,14 @@ namespace Obvilix.Console.MMC
                 // Regardless or database creation result, try to save the config, if the databse was created.
                 try 
                 {
-                    // The configuration is saved after every attempt, whatever the result. Save
-                    // errors are only traced, so they never change the return value.
+                    // The configuration is saved after every attempt, whatever the result. A save
+                    // error is traced and makes the method report failure.
                     SaveDatabaseConfiguration(hostName, instanceName);
+                    bConfigSaved = true;
                 }
                 catch (Exception e)
                 {
+                    bConfigSaved = false;
                     m_Tracer.Trace("The database was created, but cannot save the configuration.", e);
                 }
 
@@ -438,7 +441,7 @@ namespace Obvilix.Console.MMC
             m_Tracer.Trace("Initialize database result: " + res.ToString());
 
             // Indicate Success or Failure.
-            return (InitializeDatabaseResult.Success == res);
+            return (InitializeDatabaseResult.Success == res) && bConfigSaved;
         }
 
         /// <summary>
