@@ -428,7 +428,7 @@ namespace Obvilix.Console.MMC
             tmpForm.Completed = delegate(object senderObj, RunWorkerCompletedEventArgs complArg)
             {
                 // Don't verify cancelled here, because we get here if the thread is virtually killed by Timeout.
-                if (null != complArg.Result)
+                if (null == complArg.Error && null != complArg.Result)
                 {
                     // Results are sorted before they are added; a null result adds nothing.
                     List<string> servers = (List<string>)complArg.Result;

@@ -230,7 +230,7 @@ namespace Obvilix.Console.MMC {
             });
 
             progressForm.Completed = new ProgressForm.RunWhenCompleted(delegate (Object senderObj, RunWorkerCompletedEventArgs complArg) {
-                if (null != complArg.Result) {
+                if (null == complArg.Error && !complArg.Cancelled && null != complArg.Result) {
                     List<String> servers = (List<String>)complArg.Result;
 
                     //add the available servers to the server instance combo box
@@ -501,7 +501,7 @@ namespace Obvilix.Console.MMC {
                 progress.Completed = new ProgressForm.RunWhenCompleted(delegate(Object sender, RunWorkerCompletedEventArgs args) {
                     // A null Result leaves initDbResult at Error, so the loop treats it like a
                     // permission failure and offers the admin prompt.
-                    if (null != args.Result) {
+                    if (null != args.Error || args.Cancelled || null != args.Result) {
                         if (null != args.Error) {
                             m_tracer.Trace("Error in Core Databse Creation :" + args.Error.Message);
                             initDbResult = InitializeDatabaseResult.DbCreationError;
