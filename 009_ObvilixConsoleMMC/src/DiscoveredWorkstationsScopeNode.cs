@@ -62,11 +62,15 @@ namespace Obvilix.Console.MMC
             {
                 dataStore.Filter = Filter;
                 wksIdList = dataStore.GetAllWorkstations(); //##CORE 457174
-                // The online check runs on the thread pool, but it captures dataStore, which is
-                // disposed when this using block ends.
+                // The online check runs on the thread pool with its own data store, since
+                // dataStore is disposed when this using block ends.
                 System.Threading.ThreadPool.QueueUserWorkItem(delegate(object state)
                     {
-                        UpdateWksOnlineStatus(dataStore, wksIdList); //##CORE 457174
+                        using (FilteredDataStoreAccess wksDataStore = CoreClient.CreateFilteredDataStore())
+                        {
+                            wksDataStore.Filter = Filter;
+                            UpdateWksOnlineStatus(wksDataStore, wksIdList); //##CORE 457174
+                        }
                     });
             }
         }
