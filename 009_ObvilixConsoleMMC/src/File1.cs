@@ -658,7 +658,7 @@ namespace Obvilix.Console.MMC
                     // if we were refreshing then we still want to update the
                     // connection so the user can see the status of the connection.
                     LdapGroupData ldapGroup = CoreClient.LdapGroupsProxy.GetGroupData(group);
-                    AddLdapGroupsFromServer(ldapGroup);
+                    ldapNode.m_LdapGroupData = ldapGroup;
                 }
             }
             else
