@@ -142,6 +142,7 @@ namespace Obvilix.Console.MMC
                     CertificateManager certificateMgrInner = new CertificateManager(certificateMgr.Certificate, false);
                     certificateMgrInner.RemoveCertificate(certificateMgr.Certificate, StoreName.My, StoreLocation.LocalMachine);
                     certificateMgrInner.RemoveCertificate(certificateMgr.Certificate, StoreName.TrustedPeople, StoreLocation.LocalMachine);
+                    success = false;
                 }
             }
             return success;
