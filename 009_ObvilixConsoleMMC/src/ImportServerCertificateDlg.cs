@@ -49,7 +49,15 @@ namespace Obvilix.Console.MMC
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 string certFile = ofd.FileName;
-                GenerateCertificateInfo(certFile);
+                try
+                {
+                    GenerateCertificateInfo(certFile);
+                }
+                catch (Exception)
+                {
+                    m_ImportedCertName = null;
+                    m_ImportedThumbprint = null;
+                }
                 if (IsCertificateValid())
                 {
                     success = ImportCertificate(certFile);
