@@ -340,6 +340,7 @@ namespace Obvilix.Console.MMC
             string filterText = this.textBox_UserOrEmailSearchText.Text;
             List<string> filteredUsers = new List<string>();
             string[] users = m_coreClient.MembershipManagerProxy.GetAllUsers();
+            CreateUserAndRolesMap(users);
             UserInfo userInfo = null;
             foreach (string user in users)
             {
@@ -404,6 +405,7 @@ namespace Obvilix.Console.MMC
             }
             writer.WriteLine(String.Join(",", columns));
             string[] users = m_coreClient.MembershipManagerProxy.GetAllUsers();
+            CreateUserAndRolesMap(users);
             UserInfo userInfo = null;
             foreach (string user in users)
             {
@@ -629,8 +631,8 @@ namespace Obvilix.Console.MMC
                 productAndRolesMap = userInfoRolesMapFromFile[userInfo] as Hashtable;
                 
                 // A user counts as existing when the name is a key in m_UserAndRolesMap. That map
-                // holds every user from the last LoadUserAndRoles, because filtering does not
-                // rebuild it.
+                // holds every user from the last full user list, because it is always built from
+                // GetAllUsers.
                 if (m_UserAndRolesMap.ContainsKey(userInfo.Name))
                 {
                     // we need to update user's information with the inforamtion present in the File
@@ -1058,6 +1060,7 @@ namespace Obvilix.Console.MMC
             {
                 this.textBox_UserOrEmailSearchText.Text = m_DefaultUserOrEmailSearchText;
                 string[] users = m_coreClient.MembershipManagerProxy.GetAllUsers();
+                CreateUserAndRolesMap(users);
                 AddUsersInListView(users);
             }
             else
