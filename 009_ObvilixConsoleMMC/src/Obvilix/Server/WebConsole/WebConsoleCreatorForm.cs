@@ -180,8 +180,9 @@ namespace Obvilix.Server.WebConsole
             }
             bool failInstall = false;
 
-            // Package manager results only change the status text. They never set an installed
-            // flag or reach the failure block.
+            // Package manager results only change the status text. A failure also ends the set-up
+            // for this form and enables Cancel; they never set an installed flag or reach the
+            // failure block.
             if (result.Module == EModuleType.PackageManager)
             {
                 if (result.Succeeded)
@@ -190,6 +191,8 @@ namespace Obvilix.Server.WebConsole
                 }
                 else
                 {
+                    CoreClient.Configuration.OnWebWolInitializationResult -= UpdateUI;
+                    this.buttonCancel.Enabled = true;
                     if (result.ManagerError == EPackageManagerErrorCodes.CannotFindFile)
                     {
                         textBoxInstallInProgress.Text = cannotFindFile;
