@@ -98,6 +98,7 @@ namespace Obvilix.Console.MMC
             }
 
             //create default mapping
+            iconMap.Clear();
             iconMap.Add(FilterMatchReason.Include, WorkstationIcon);
             iconMap.Add(FilterMatchReason.IncludeExclude, WorkstationIcon);
             iconMap.Add(FilterMatchReason.NoMatch, WorkstationIcon);
