@@ -834,6 +834,7 @@ namespace Obvilix.Console.MMC
                     action = (Microsoft.ManagementConsole.Action)item;
                     if (action.Tag is CoreConsoleActionTag && ((CoreConsoleActionTag)action.Tag).IsLoadinAction && ((CoreConsoleActionTag)action.Tag).ActionInfo.Equals(info))
                     {
+                        parent = actionCollection;
                         return true;
                     }
                 }
