@@ -54,13 +54,13 @@ namespace Obvilix.Console.MMC
                     foreach (Rule tmpRule in usgd.m_wksFilter.Rules)
                     {
                         List<Rule> masterRulesList = GetRootNode().MasterRulesList;
+                        ruleIndex = (masterRulesList != null) ? masterRulesList.IndexOf(tmpRule) : -1;
                         m_tracer.Assert(((ruleIndex >= 0) && (masterRulesList != null) && (ruleIndex < masterRulesList.Count)), "((ruleIndex >= 0) && (ruleIndex < MasterRulesList.Count))");
 
                         if ((ruleIndex >= 0) && (masterRulesList != null) && (ruleIndex < masterRulesList.Count))
                         {
                             Filter.AddRule(masterRulesList[ruleIndex]);
                         }
-                        ruleIndex++;
                     }
                 }
             }
