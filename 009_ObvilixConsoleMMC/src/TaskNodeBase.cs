@@ -208,8 +208,21 @@ namespace Obvilix.Console.MMC
                         pasteType = pasteType
                     };
 
-                    Thread newthread = new Thread(new ParameterizedThreadStart(ConfirmCutAllWksProc));
+                    // The confirmation thread takes over the lock and releases it when done.
+                    LockId heldLockId = lockId;
+                    Thread newthread = new Thread(delegate(object p)
+                    {
+                        try
+                        {
+                            ConfirmCutAllWksProc(p);
+                        }
+                        finally
+                        {
+                            CoreClient.TaskProcessorHelper.UnlockTask(heldLockId, TaskId);
+                        }
+                    });
                     newthread.Start(pasteParams);
+                    lockId = null;
                 }
                 else
                 {
@@ -311,7 +324,6 @@ namespace Obvilix.Console.MMC
             catch (Exception ex)
             {
                 m_tracer.Error("Got Exception in TaskNodeBase.ConfirmCutAllWksProc.", ex);
-                throw ex;
             }
         }
 
