@@ -96,7 +96,7 @@ namespace Obvilix.Console.MMC
             // match the ones used when the rows are added.
             if (taskStatus.Tense.Equals(ETaskTense.past) && SelectedNodes.Count == 1)
             {
-                if (SelectedNodes[0].DisplayName.Equals(ConsoleResourceMgr.GetString("tag_tssl_Summary")))
+                if (SelectedNodes[0].DisplayName.Equals(ConsoleResourceMgr.GetString("tag_tssl_TotalWorsktations")))
                 {
                     GetReExecuteActions(ETaskNodeType.summary, taskStatus);
                 }
@@ -345,7 +345,7 @@ namespace Obvilix.Console.MMC
             {
                 // Year 1 is DateTime.MinValue, which means the recurring task has never finished a
                 // run. Otherwise its last finish time is shown as "last run".
-                taskStartTimeString = taskStatus.Schedule.Recurrent && taskStatus.ProcessFinishTime.Year != 1 
+                taskStartTimeString = taskStatus.Schedule != null && taskStatus.Schedule.Recurrent && taskStatus.ProcessFinishTime.Year != 1 
                     ? taskStatus.ProcessFinishTime.ToString() 
                     : NotApplicable;
             }
@@ -410,7 +410,7 @@ namespace Obvilix.Console.MMC
                 }
                 AddResultNode(ConsoleResourceMgr.GetString("tag_tssl_NextRuntime"), nextRuntime, ConsoleSnapin.SmallIcon.clock);
 
-                var scheduleString = taskStatus.Schedule.GenerateString();
+                var scheduleString = taskStatus.Schedule != null ? taskStatus.Schedule.GenerateString() : NotApplicable;
                 AddResultNode(ConsoleResourceMgr.GetString("tag_tssl_Schedule"), scheduleString, ConsoleSnapin.SmallIcon.clock);
 
             }

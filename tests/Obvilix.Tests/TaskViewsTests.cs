@@ -129,6 +129,14 @@ namespace Obvilix.Tests
 
                 TaskNode l_Again = l_Mmc.When(() => Mmc.Descendants(l_Tasks).OfType<TaskNode>().FirstOrDefault(node => node.TaskId != l_Task), "the task run again");
                 Assert.Equal(l_Failed, l_Node.CoreService.TaskProcessor.GetTaskStatus(l_Again.TaskId).WorkstationsSummary.TotalWorkstations);
+
+                // The summary's total row runs it again on all of its workstations.
+                l_Mmc.Select(l_Past);
+                WhenTotal(l_Mmc, 2);
+                l_Mmc.SelectRows(ConsoleResourceMgr.GetString("tag_tssl_TotalWorsktations"));
+                l_Mmc.ClickPane(string.Format(ConsoleResourceMgr.GetString("tag_mmc_baseTaskSummaryView_reExecuteTaskAction"), 2));
+                TaskNode l_All = l_Mmc.When(() => Mmc.Descendants(l_Tasks).OfType<TaskNode>().FirstOrDefault(node => node.TaskId != l_Task && node.TaskId != l_Again.TaskId), "the task run again on all");
+                Assert.Equal(2, l_Node.CoreService.TaskProcessor.GetTaskStatus(l_All.TaskId).WorkstationsSummary.TotalWorkstations);
             }
         }
 
