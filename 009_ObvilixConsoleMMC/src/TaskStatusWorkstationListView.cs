@@ -848,6 +848,10 @@ namespace Obvilix.Console.MMC
             WorkstationTaskStatus[] listOfWorkstations = null;
             TaskWorkstations taskWorkstations = m_consoleTaskProcessor.GetTaskWorkstationsStatus(m_taskId);
             TaskStatus taskStatus = m_consoleTaskProcessor.GetTaskStatus(m_taskId);
+            if (taskWorkstations == null)
+            {
+                return workstations;
+            }
             switch (m_eInfoType)
             {
                 case ETaskNodeType.all:
