@@ -498,7 +498,7 @@ namespace Obvilix.Console.MMC
                 TaskStatus taskStatus = CoreClient.TaskProcessor.GetTaskStatus(taskId);
                 string strLoggedInUser = CoreClient.MembershipManagerProxy.GetLoggedInServiceUserName();
                 bool bActiveLoggedInUser = CoreClient.MembershipManagerProxy.IsActive(strLoggedInUser);
-                bool bLoggedInUserOwnsTask = strLoggedInUser.Equals(taskStatus.Owner.Name, StringComparison.CurrentCultureIgnoreCase);
+                bool bLoggedInUserOwnsTask = taskStatus != null && strLoggedInUser.Equals(taskStatus.Owner.Name, StringComparison.CurrentCultureIgnoreCase);
                 if (!bActiveLoggedInUser || !bLoggedInUserOwnsTask)
                 {
                     return false;
