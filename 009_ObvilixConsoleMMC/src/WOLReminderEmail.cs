@@ -215,7 +215,7 @@ namespace Obvilix.Console.MMC
                     {  // if no subject, the subject box is cleared
                         m_SubjectTextbox.Clear();
                         m_BodyTextbox.Text = line;
-                        m_BodyTextbox.Text += reader.ReadToEnd();
+                        m_BodyTextbox.Text += (reader.EndOfStream ? "" : Environment.NewLine) + reader.ReadToEnd();
                     }
                 }				
 			}

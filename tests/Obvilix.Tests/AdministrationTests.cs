@@ -247,6 +247,26 @@ namespace Obvilix.Tests
                 });
                 Assert.StartsWith("mailto:alice@lab.local?", l_Link);
                 Assert.Contains(":8123/ObvilixCoreWebConsole/Wol/?", l_Link);
+
+                // The e-mail is kept for the next one when it closes: without a subject, its body's lines stay apart.
+                string l_Body = "Line 1" + Environment.NewLine + "Line 2";
+                Func<WOLReminderEmail> l_Open = () =>
+                {
+                    l_Mmc.ClickPane(ConsoleResourceMgr.GetString("tag_wlv_ActionSendWOLEmail"));
+                    return l_Mmc.Dialog<WOLReminderEmail>();
+                };
+                WOLReminderEmail l_Template = l_Open();
+                l_Mmc.Do(l_Template, () =>
+                {
+                    Mmc.Find<TextBox>(l_Template, "m_SubjectTextbox").Text = string.Empty;
+                    Mmc.Find<TextBox>(l_Template, "m_BodyTextbox").Text = l_Body;
+                });
+                l_Mmc.Click(l_Template, "m_CancelBtn");
+                l_Mmc.When(() => !l_Template.Visible, "the e-mail closed");
+                l_Template = l_Open();
+                Assert.Equal(l_Body, l_Mmc.Ui(() => Mmc.Find<TextBox>(l_Template, "m_BodyTextbox").Text));
+                l_Mmc.Click(l_Template, "m_CancelBtn");
+                l_Mmc.When(() => !l_Template.Visible, "the e-mail closed again");
             }
         }
 
