@@ -1035,6 +1035,11 @@ namespace Obvilix.Server.Common
                 Tracer.Error("Serialization exception loading server config xml. Deleting file.", l_SE);
                 File.Delete(FileFullName);
             }
+            catch (InvalidOperationException l_IOE)
+            {
+                Tracer.Error("Serialization exception loading server config xml. Deleting file.", l_IOE);
+                File.Delete(FileFullName);
+            }
             catch (IOException io)
             {
                 Tracer.Trace("IO exception loading server config xml.  Re-throwing.", io);
