@@ -95,24 +95,30 @@ namespace Obvilix.Server.TaskProcessor
             // Sends immediately when delaying is off, the delay is zero, or no timer is pending
             // and the last send is older than the delay; otherwise a one-shot timer collects
             // events for one delay period.
-            if (DisableDelay || (timeout.Ticks == 0) || (timer == null && DateTime.Now.Subtract(lastNotifyTime) > timeout))
+            lock (sync)
             {
-                ProcessEvents();
-            }
-            else if (timer == null)
-            {
-                // A period of -1 ms makes this a single-shot timer.
-                timer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTimer), null, timeout, new TimeSpan(0, 0, 0, 0, -1));
+                if (DisableDelay || (timeout.Ticks == 0) || (timer == null && DateTime.Now.Subtract(lastNotifyTime) > timeout))
+                {
+                    ProcessEvents();
+                }
+                else if (timer == null)
+                {
+                    // A period of -1 ms makes this a single-shot timer.
+                    timer = new System.Threading.Timer(new System.Threading.TimerCallback(OnTimer), null, timeout, new TimeSpan(0, 0, 0, 0, -1));
+                }
             }
         }
 
         private void OnTimer(object none)
         {
-            timer.Dispose();
-            ProcessEvents();
-            // Cleared only after sending, so notifications arriving meanwhile start no second
-            // timer and are held until the next send.
-            timer = null;
+            lock (sync)
+            {
+                timer.Dispose();
+                ProcessEvents();
+                // Cleared only after sending, so notifications arriving meanwhile start no second
+                // timer and are held until the next send.
+                timer = null;
+            }
         }
 
         private void ProcessEvents()
