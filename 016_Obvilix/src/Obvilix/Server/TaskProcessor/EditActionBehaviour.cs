@@ -228,11 +228,14 @@ namespace Obvilix.Server.TaskProcessor
 		private void OkBtn_Click(object sender, EventArgs e)
 		{
 			// Update the Behaviour Class
-			TimeSpan processingTime = new TimeSpan(m_DaysRadioButton.Checked ? (int)m_TimeNumericUpDown.Value : 0,
+			TimeSpan processingTime = m_DaysRadioButton.Checked ? TimeSpan.FromDays((double)m_TimeNumericUpDown.Value) : new TimeSpan(0,
 				m_HoursRadioButton.Checked ? (int)m_TimeNumericUpDown.Value : 0,
 				m_MinutesRadioButton.Checked ? (int)m_TimeNumericUpDown.Value : 0,
 				0);
-			Behaviour.ActiveTime = processingTime;
+			if (Behaviour.IsActiveTimeEditable)
+			{
+				Behaviour.ActiveTime = processingTime;
+			}
 
 			Behaviour.EnableActiveTime = m_ActiveCheckBox.Checked;
 			Behaviour.AlwaysShowBehaviourPrompt = m_AlwaysPromptCheckBox.Checked;
