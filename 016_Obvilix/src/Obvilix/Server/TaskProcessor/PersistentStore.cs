@@ -192,7 +192,7 @@ namespace Obvilix.Server.TaskProcessor
                             String name = coreTask.Value.Name;
                             // The migrated tag is appended to the name so imported tasks can be
                             // told apart from ones created in the new version.
-                            coreTask.Value.Configuration.TaskName = String.Format(name + "({0})", Obvilix.Console.Common.ConsoleResourceMgr.GetString("tag_ps_Migrated"));
+                            coreTask.Value.Configuration.TaskName = String.Format("{0}({1})", name, Obvilix.Console.Common.ConsoleResourceMgr.GetString("tag_ps_Migrated"));
                             coreTask.Value.Schedule = schedule;
                             coreTask.Value.Owner = user;
                             restoredTasks.Add(coreTask.Key, coreTask.Value);
@@ -484,6 +484,7 @@ namespace Obvilix.Server.TaskProcessor
             catch (IOException exio)
             {
                 Tracer.Warning(String.Format("Error while loading data from the persistent storage. {0}", exio.Message));
+                throw;
             }
             catch (SerializationException exserial)
             {
