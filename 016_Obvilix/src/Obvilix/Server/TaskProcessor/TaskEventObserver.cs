@@ -289,23 +289,28 @@ namespace Obvilix.Server.TaskProcessor
                 {
                     return;
                 }
-                // If the base call throws, notifying stays true and every later add, remove and
-                // notify is queued or dropped.
+                // If the base call throws, queued changes are still applied and notifying is reset.
                 notifying = true;
-                base.NotifySubscribers(tid, eventFlags, includedTaskStatus);
-                foreach (SubscriberInfo s in m_toAdd)
+                try
                 {
-                    // Queued adds are applied before queued removes, so an add followed by a
-                    // remove in the same pass ends with the subscriber removed.
-                    base.AddSubscription(s.taskId, s.eventMask, s.subscriber);
+                    base.NotifySubscribers(tid, eventFlags, includedTaskStatus);
                 }
-                m_toAdd.Clear();
-                foreach (SubscriberToRemove s in m_toRemove)
+                finally
                 {
-                    base.RemoveSubscription(s.taskId, s.subscriber);
+                    foreach (SubscriberInfo s in m_toAdd)
+                    {
+                        // Queued adds are applied before queued removes, so an add followed by a
+                        // remove in the same pass ends with the subscriber removed.
+                        base.AddSubscription(s.taskId, s.eventMask, s.subscriber);
+                    }
+                    m_toAdd.Clear();
+                    foreach (SubscriberToRemove s in m_toRemove)
+                    {
+                        base.RemoveSubscription(s.taskId, s.subscriber);
+                    }
+                    m_toRemove.Clear();
+                    notifying = false;
                 }
-                m_toRemove.Clear();
-                notifying = false;
             }
         }
 
