@@ -530,11 +530,15 @@ namespace Obvilix.Server.TaskProcessor
                     }
                 }
 
-                // The queue is locked before the table here, while other paths take the table
-                // first and then the queue; this order has to stay in mind when adding locks.
-                if (queue.Count == 0)
+            }
+
+            // The table is locked before the queue here, the same order as the other paths, so
+            // the two locks cannot wait on each other.
+            lock (workstationTasks)
+            {
+                lock (queue)
                 {
-                    lock (workstationTasks)
+                    if (queue.Count == 0 && workstationTasks.ContainsKey(workstation) && workstationTasks[workstation] == queue)
                     {
                         workstationTasks.Remove(workstation);
                     }
@@ -1192,9 +1196,12 @@ namespace Obvilix.Server.TaskProcessor
             }
             info.Dispose();
 
-            if (removeFromBackoff && backOffTable.ContainsKey(w))
+            lock (backOffTable)
             {
-                backOffTable.Remove(w);
+                if (removeFromBackoff && backOffTable.ContainsKey(w))
+                {
+                    backOffTable.Remove(w);
+                }
             }
             // Sent once per process; AllWorkstationsAttempted counts backed-off workstations as
             // attempted.
@@ -1333,9 +1340,12 @@ namespace Obvilix.Server.TaskProcessor
             if (m_backOffTable != null)
             {
                 // Timers are cancelled so they stop setting the wait handle after the task ends.
-                foreach (BackoffInfo val in backOffTable.Values)
+                lock (backOffTable)
                 {
-                    val.Cancel();
+                    foreach (BackoffInfo val in backOffTable.Values)
+                    {
+                        val.Cancel();
+                    }
                 }
             }
         }
