@@ -62,18 +62,23 @@ namespace Obvilix.Server.TaskProcessor
 
             private void CpuMonitorThread()
             {
-                // 100 is divided by the core count of each processor row. One 4-core processor
-                // gives 25; two such rows give 100/4/4 = 6.25. A null core count counts as 1.
+                // 100 is divided by the total core count of all processor rows. One 4-core processor
+                // gives 25; two such rows give 100/8 = 12.5. A null core count counts as 1.
                 float numOfCpusFraction = 100;
                 string cpuQuery = "SELECT NumberOfCores FROM Win32_Processor";
                 uint numberOfCoresCpuBenchmarking;
+                uint totalCoresCpuBenchmarking = 0;
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery(cpuQuery)))
                 {
                     foreach (ManagementObject result in searcher.Get())
                     {
-                        numberOfCoresCpuBenchmarking = (uint)(result["NumberOfCores"] ?? 1);
-                        numOfCpusFraction /= numberOfCoresCpuBenchmarking;
+                        numberOfCoresCpuBenchmarking = (uint)(result["NumberOfCores"] ?? 1u);
+                        totalCoresCpuBenchmarking += numberOfCoresCpuBenchmarking;
                     }
+                }
+                if (totalCoresCpuBenchmarking > 0)
+                {
+                    numOfCpusFraction /= totalCoresCpuBenchmarking;
                 }
 
                 // Get the initial percent processor time
@@ -91,8 +96,8 @@ namespace Obvilix.Server.TaskProcessor
                 {
                     foreach (ManagementBaseObject queryObj in searcher.Get())
                     {
-                        prevProcessorTimePercent    = (UInt64)(queryObj["PercentProcessorTime"] ?? 0);
-                        prevSystemTimeMs            = (UInt64)(queryObj["Timestamp_Sys100NS"] ?? 0);
+                        prevProcessorTimePercent    = (UInt64)(queryObj["PercentProcessorTime"] ?? 0UL);
+                        prevSystemTimeMs            = (UInt64)(queryObj["Timestamp_Sys100NS"] ?? 0UL);
                     }
                 }
 
@@ -115,8 +120,8 @@ namespace Obvilix.Server.TaskProcessor
                     {
                         foreach (ManagementBaseObject queryObj in searcher.Get())
                         {
-                            processorTimePercent = (UInt64)(queryObj["PercentProcessorTime"] ?? 0);
-                            systemTimeMs = (UInt64)(queryObj["Timestamp_Sys100NS"] ?? 0);
+                            processorTimePercent = (UInt64)(queryObj["PercentProcessorTime"] ?? 0UL);
+                            systemTimeMs = (UInt64)(queryObj["Timestamp_Sys100NS"] ?? 0UL);
 
                             // Both counters advance in 100-nanosecond units. The previous values
                             // are replaced after each row so the next pass measures only the new
