@@ -439,7 +439,14 @@ namespace Obvilix.Server.TaskProcessor
                         ProductId productId = process.Task.Configuration.ActionId.ProductId;
                         Loadin loadin = LoadinManager.FindLoadin(productId);
                         // set the task's Owner to the Loadin
-                        step.Value.Owner = new LoadinUser(loadin.ProductInfo);
+                        if(loadin != null)
+                        {
+                            step.Value.Owner = new LoadinUser(loadin.ProductInfo);
+                        }
+                        else
+                        {
+                            m_tracer.Error("Cannot find loadin " + productId + " owning restored task " + step.Key);
+                        }
                     }
                 }
 
@@ -602,7 +609,10 @@ namespace Obvilix.Server.TaskProcessor
                 else if(TaskLockManager.IsAnyPartLocked(process.Task.Id))
                 {
                     // The task has been locked. We need to keep a copy of all the parameters so we can kick off the scheduled task once it is unlocked
-                    m_linkedTasks.Add(tid, taskToRun);
+                    lock(m_linkedTasks)
+                    {
+                        m_linkedTasks[tid] = taskToRun;
+                    }
                 }
                 else
                 {
@@ -1642,9 +1652,20 @@ namespace Obvilix.Server.TaskProcessor
             if(RetrieveTaskProcess(tid, out task))
             {
                 bool ret = TaskLockManager.Unlock(key, tid);
-                if(ret && m_linkedTasks.TryGetValue(tid, out delayedTask))
+                lock(m_linkedTasks)
                 {
-                    m_linkedTasks.Remove(tid);
+                    if(ret && m_linkedTasks.TryGetValue(tid, out delayedTask))
+                    {
+                        m_linkedTasks.Remove(tid);
+                    }
+                    else
+                    {
+                        delayedTask = null;
+                    }
+                }
+
+                if(delayedTask != null)
+                {
                     task.UnlockAndFire(delayedTask);
                 }
 
