@@ -200,9 +200,9 @@ namespace Obvilix.Server.TaskProcessor
                     // replacement.
                     string message = string.Format(ConsoleResourceMgr.GetString("tag_tph_ScheduledTaskNameConflictPrompt"), task.Name, uniqueTaskName);
                     string title = ConsoleResourceMgr.GetString("tag_tph_ScheduledTaskNameConflictTitle");
-                    // Unlike the dialogs above, this call has no fallback for a null
+                    // Like the dialogs above, this call is shown standalone when there is no
                     // m_OwnerConsole.
-                    confirm = m_OwnerConsole.ShowMessageBox(message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
+                    confirm = (m_OwnerConsole != null) ? m_OwnerConsole.ShowMessageBox(message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) : MessageBox.Show(message, title, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
                     if (confirm == DialogResult.Yes)
                     {
                         task.Configuration.TaskName = uniqueTaskName;
@@ -402,36 +402,39 @@ namespace Obvilix.Server.TaskProcessor
                     // Tasks that no longer exist, or that their display options hide from their
                     // monitor, are reported as Deleted, and their cache entries are left as they
                     // are.
-                    if (status == null || !ShouldNotifyTask(status))
+                    lock (m_lockTaskStatusCache)
                     {
-                        eventType = ETaskEventType.Deleted;
-                    }
-                    else if (m_TaskStatusCache.TryGetValue(id, out statusCacheEntry))
-                    {
-                        // A task already known gets Modified and Added together, plus ForkingDone
-                        // when the finish time moved and TenseChanged when the tense moved, all
-                        // computed against the old entry before it is overwritten.
-                        eventType |= ETaskEventType.Modified;
-                        if (statusCacheEntry.taskStatus != null)
+                        if (status == null || !ShouldNotifyTask(status))
                         {
-                            if (status.ProcessFinishTime != statusCacheEntry.taskStatus.ProcessFinishTime)
-                            {
-                                eventType |= ETaskEventType.ForkingDone;
-                            }
-                            if (status.Tense != statusCacheEntry.taskStatus.Tense)
-                            {
-                                eventType |= ETaskEventType.TenseChanged;
-                            }
+                            eventType = ETaskEventType.Deleted;
                         }
-                        // m_TaskStatusCache is written here without m_lockTaskStatusCache, unlike
-                        // the other writers.
-                        m_TaskStatusCache[id] = new TaskStatusCacheEntry(status, this); // update the cache
-                        eventType |= ETaskEventType.Added;
-                    }
-                    else
-                    {
-                        m_TaskStatusCache[id] = new TaskStatusCacheEntry(status, this); // update the cache
-                        eventType = ETaskEventType.Added;
+                        else if (m_TaskStatusCache.TryGetValue(id, out statusCacheEntry))
+                        {
+                            // A task already known gets Modified and Added together, plus ForkingDone
+                            // when the finish time moved and TenseChanged when the tense moved, all
+                            // computed against the old entry before it is overwritten.
+                            eventType |= ETaskEventType.Modified;
+                            if (statusCacheEntry.taskStatus != null)
+                            {
+                                if (status.ProcessFinishTime != statusCacheEntry.taskStatus.ProcessFinishTime)
+                                {
+                                    eventType |= ETaskEventType.ForkingDone;
+                                }
+                                if (status.Tense != statusCacheEntry.taskStatus.Tense)
+                                {
+                                    eventType |= ETaskEventType.TenseChanged;
+                                }
+                            }
+                            // m_TaskStatusCache is written here under m_lockTaskStatusCache, like
+                            // the other writers.
+                            m_TaskStatusCache[id] = new TaskStatusCacheEntry(status, this); // update the cache
+                            eventType |= ETaskEventType.Added;
+                        }
+                        else
+                        {
+                            m_TaskStatusCache[id] = new TaskStatusCacheEntry(status, this); // update the cache
+                            eventType = ETaskEventType.Added;
+                        }
                     }
                     Tracer.Trace("SynchronizeTaskList() Notifying " + id + ": " + eventType);
                     OnTaskStatusUpdate(id, eventType);
