@@ -16,6 +16,7 @@ namespace Obvilix.Server.TaskProcessor
         internal Thread ActionThread { get; private set; }
 
         Timer m_Timeout = null;
+        int m_ThreadFreed = 0;
 
         internal bool ThreadExpiredError { get; private set; }
         Task m_Task;
@@ -190,7 +191,7 @@ namespace Obvilix.Server.TaskProcessor
                 m_Timeout = null;
             }
 
-            if ( null != ActionThread )
+            if ( null != ActionThread && 0 == Interlocked.Exchange( ref m_ThreadFreed, 1 ) )
             {
                 TaskProcessor.ThreadManager.FreeThread();
             }
