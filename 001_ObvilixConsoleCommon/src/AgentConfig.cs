@@ -329,7 +329,7 @@ namespace Obvilix.Console.Common {
           /**** Read Security Info from ECID ****/
 
           node = doc.SelectSingleNode(securityConfigurationStubString + "Password");
-          // We don't want to overwrite a null (not-supplied) password with an empty string. Fix for F43374.
+          // We don't want to overwrite a null (not-supplied) password with an empty string.
           if (node != null) {
             this.AgentPassword = GetTextValue(node);
           }
@@ -450,7 +450,7 @@ namespace Obvilix.Console.Common {
         hashedPassword = plainTextPassword;
       } else {
 
-        // Ok, the "everything is working fine" scenario is handled without further elaboration.  (fix for F50424)
+        // Ok, the "everything is working fine" scenario is handled without further elaboration.
 
         if (hash == null) {
           throw new System.InvalidOperationException("'hashedPwdAsByteArr' should not be null after getting the hash when the hashing algorithm is not plain text. ");

@@ -42,8 +42,6 @@ namespace Obvilix.Console.MMC
         /// We need to encapsulate this information because the
         /// task might dynamically assume administrative priviledge
         /// if check for authenticated login has some Sql Server issue.
-        /// 
-        /// See: Issue #19467
         /// </summary>
         public AuthenticationInfo AdminAuthInfo { get; private set; }
 

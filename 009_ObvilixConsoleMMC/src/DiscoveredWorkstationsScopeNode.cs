@@ -24,7 +24,6 @@ namespace Obvilix.Console.MMC
 
         protected override StatusDataResult GetGroupContents()
         {
-            //##CORE 223954
             using (FilteredDataStoreAccess dataStore = CoreClient.CreateFilteredDataStore())
             {
                 // The filter is read from the group info for each call, not from this node's
@@ -61,7 +60,7 @@ namespace Obvilix.Console.MMC
             using (FilteredDataStoreAccess dataStore = CoreClient.CreateFilteredDataStore())
             {
                 dataStore.Filter = Filter;
-                wksIdList = dataStore.GetAllWorkstations(); //##CORE 457174
+                wksIdList = dataStore.GetAllWorkstations();
                 // The online check runs on the thread pool with its own data store, since
                 // dataStore is disposed when this using block ends.
                 System.Threading.ThreadPool.QueueUserWorkItem(delegate(object state)
@@ -69,7 +68,7 @@ namespace Obvilix.Console.MMC
                         using (FilteredDataStoreAccess wksDataStore = CoreClient.CreateFilteredDataStore())
                         {
                             wksDataStore.Filter = Filter;
-                            UpdateWksOnlineStatus(wksDataStore, wksIdList); //##CORE 457174
+                            UpdateWksOnlineStatus(wksDataStore, wksIdList);
                         }
                     });
             }

@@ -79,7 +79,7 @@ namespace Obvilix.Console.MMC
                 // StandardVerbs starts as None here, so this clearing has no effect on the value
                 // passed on; group nodes get their verbs only from RefreshNodeActions and
                 // HandleGetContentsComplete.
-                standardVerbs &= ~(StandardVerbs.Delete | StandardVerbs.Refresh); // turn off delete and refresh as per so-275355/DEV-12301
+                standardVerbs &= ~(StandardVerbs.Delete | StandardVerbs.Refresh); // turn off delete and refresh
             }
 
             DisplayName = name;
@@ -303,13 +303,13 @@ namespace Obvilix.Console.MMC
                 {
                     // Group nodes turn Refresh off again after loading; RefreshNodeActions turns
                     // it back on when there are managed workstations.
-                    EnabledStandardVerbs &= ~StandardVerbs.Refresh;  // disable LEAF refresh as per so-275355/DEV-12301
+                    EnabledStandardVerbs &= ~StandardVerbs.Refresh;  // disable LEAF refresh
 
                     List<WorkstationId> listManagedWorkstations = GetLdapsManagedWks();
 
                     if (listManagedWorkstations != null && listManagedWorkstations.Count > 0)
                     {
-                        using (DataStoreAccess dataStore = CoreClient.CreateDataStore(false))  // no need to filter here //##CORE 329243
+                        using (DataStoreAccess dataStore = CoreClient.CreateDataStore(false))  // no need to filter here
                         {
                             UpdateWksOnlineStatus(dataStore, listManagedWorkstations);
                         }
@@ -430,7 +430,7 @@ namespace Obvilix.Console.MMC
             {
                 WorkstationManager wksManagementHelper = CoreClient.WorkstationManager;
                 dataStore.Filter = Filter;
-                List<WorkstationId> wksIdList = dataStore.GetAllWorkstations(); //##CORE 234516
+                List<WorkstationId> wksIdList = dataStore.GetAllWorkstations();
 
                 if (wksIdList != null && wksIdList.Count > 0)
                 {

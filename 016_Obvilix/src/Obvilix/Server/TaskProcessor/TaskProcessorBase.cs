@@ -641,7 +641,7 @@ namespace Obvilix.Server.TaskProcessor
                 ev = CoreScheduler.GetEventDefinition(task.Id);
                 if(ev != null)
                 {
-                    // Already present, we do not modify the schedule (for bug 1520)
+                    // Already present, we do not modify the schedule
                     return;
                 }
 
