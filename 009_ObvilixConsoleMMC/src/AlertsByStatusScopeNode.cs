@@ -124,7 +124,7 @@ namespace Obvilix.Console.MMC
         /// the assertion reports it.
         /// </summary>
         private AlertsByStatusScopeNode()
-            : base( SDK.ConsoleNode.ALERT_STATUS, (CoreServerNode)null )
+            : base( SDK.ConsoleNode.ALERT_STATUS, null)
         {
             m_tracer.Assert( false, "AlertsByStatusScopeNode: Must not use default constructor." );
         }

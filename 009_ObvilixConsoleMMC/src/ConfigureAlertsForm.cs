@@ -69,7 +69,7 @@ namespace Obvilix.Console.MMC
         {
             // Loadin tabs follow the manager's loadin order, after the Status and Email tabs. A
             // loadin whose AlertModels is null or empty gets no tab.
-            foreach (Obvilix.Console.SDK.Loadin loadin in ((LoadinManagerBase)this.LoadinManager).Loadins)
+            foreach (Obvilix.Console.SDK.Loadin loadin in this.LoadinManager.Loadins)
             {
                 if (loadin.AlertModels != null && loadin.AlertModels.Count > 0)
                 {

@@ -162,10 +162,10 @@ namespace Obvilix.Console.MMC
             DisconnectDuetoLoadinVersionMismatch = false;
             // The handler is stored in a field so that the same delegate instance can later be
             // removed from CoreService.Faulted.
-            m_ConnectionFaultedHandler = (ConnectionChangedDelegate)((object sender, ConnectionEventArgs args) =>
+            m_ConnectionFaultedHandler = (object sender, ConnectionEventArgs args) =>
                                             {
                                                 HandleCoreServiceFault(args);
-                                            });
+                                            };
 
             ShowErrorDialogDuringInitialize = false;
             Initialized = false;

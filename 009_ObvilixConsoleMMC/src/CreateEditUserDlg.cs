@@ -545,7 +545,7 @@ namespace Obvilix.Console.MMC {
             // Editing requires the signed-in user to be active and to hold the canManageUsers
             // privilege. If the core loadin does not define that privilege, the edit is always
             // denied.
-            Privilege privilege = ((Obvilix.Common.Loadins.LoadinManagerBase)m_coreClient.LoadinManager).CoreLoadin.ProductPrivileges.SingleOrDefault(i => i.Name == "canManageUsers");
+            Privilege privilege = m_coreClient.LoadinManager.CoreLoadin.ProductPrivileges.SingleOrDefault(i => i.Name == "canManageUsers");
             if (privilege != null) bIsChangePasswordPrivilegeAssigned = m_coreClient.DoesUserHavePrivilege(m_LoggedInUserName, new Privilege[] { privilege });
 
             if (!bIsChangePasswordPrivilegeAssigned || !bIsUserActive) {
@@ -720,7 +720,7 @@ namespace Obvilix.Console.MMC {
 
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
 
-            string helpContext = ((Obvilix.Common.Loadins.LoadinManagerBase)m_coreClient.LoadinManager).CoreLoadin.HelpContexts.GetHelpContext(ConsoleNode.EditUser);
+            string helpContext = m_coreClient.LoadinManager.CoreLoadin.HelpContexts.GetHelpContext(ConsoleNode.EditUser);
             m_coreClient.ShowHelp(helpContext);
         }
 

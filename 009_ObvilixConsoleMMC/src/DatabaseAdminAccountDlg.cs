@@ -125,7 +125,7 @@ namespace Obvilix.Console.MMC
                 Cursor.Current = Cursors.WaitCursor;
                 // DatabaseManager must be a DatabaseManagerProxyClient, or the cast throws
                 // InvalidCastException. The wait cursor covers this blocking call.
-                Obvilix.Common.Services.TestConnectionResult rValue = ((Obvilix.Console.DataStore.DatabaseManagerProxyClient)m_coreClient.DatabaseManager).TestConnection(m_hostName, m_instanceName, dbAdminAuthInfo);
+                Obvilix.Common.Services.TestConnectionResult rValue = m_coreClient.DatabaseManager.TestConnection(m_hostName, m_instanceName, dbAdminAuthInfo);
                 Cursor.Current = tmpCursor;
 
                 if (rValue == Obvilix.Common.Services.TestConnectionResult.ConnectionSuccess)
@@ -148,7 +148,7 @@ namespace Obvilix.Console.MMC
                 if (bRes)
                 {
                     //check sysadmin rigtht
-                    if (false == ((Obvilix.Console.DataStore.DatabaseManagerProxyClient)m_coreClient.DatabaseManager).IsUserSysAdmin(m_hostName, m_instanceName, dbAdminAuthInfo))
+                    if (false == m_coreClient.DatabaseManager.IsUserSysAdmin(m_hostName, m_instanceName, dbAdminAuthInfo))
                     {
                         string message = ConsoleResourceMgr.GetString("tag_cs_ErrorOfAuthDBAdmin");
                         string title = ConsoleResourceMgr.GetString("tag_cs_ObvilixCoreSetupTitle");

@@ -179,7 +179,7 @@ namespace Obvilix.Console.MMC
                 }
                 // If the FCCMembership database reports powerOnWithoutData, it holds no user data
                 // and the administrator step is skipped.
-                if (EDatabaseStatus.powerOnWithoutData == ((DatabaseManagerProxyClient)Setup.CoreSrvNode.CoreService.DatabaseManager).GetDatabaseStatus("FCCMembership", sqlServer, sqlInstance, AdminAuthInfo))
+                if (EDatabaseStatus.powerOnWithoutData == Setup.CoreSrvNode.CoreService.DatabaseManager.GetDatabaseStatus("FCCMembership", sqlServer, sqlInstance, AdminAuthInfo))
                 {
                     Setup.SkipStepList.Add(CoreSetupStepsNames.CoreAdministrator);
                 }
@@ -400,7 +400,7 @@ namespace Obvilix.Console.MMC
                 try
                 {
                     //The server enumeration method will use a different CoreSrv, in case the currently connected one responds too slowly.
-                    List<string> servers = ((DatabaseManagerProxyClient)Setup.CoreSrvNode.CoreService.DatabaseManager).GetInstalledServerNames();
+                    List<string> servers = Setup.CoreSrvNode.CoreService.DatabaseManager.GetInstalledServerNames();
                     workArg.Result = servers;
                 }
                 catch (ThreadAbortException e)

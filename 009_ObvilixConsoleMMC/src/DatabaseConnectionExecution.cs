@@ -132,7 +132,7 @@ namespace Obvilix.Console.MMC
                 var loginAuthInfo = MakeAuthInfo(CoreClient.DatabaseManager, hostName);
                 // Only a sysadmin login is accepted as is. Any other login makes the user either
                 // supply admin credentials or see the check fail.
-                if (!(CoreClient.DatabaseManager as DatabaseManagerProxyClient).IsUserSysAdmin(hostName, instanceName, loginAuthInfo))
+                if (!CoreClient.DatabaseManager.IsUserSysAdmin(hostName, instanceName, loginAuthInfo))
                 {
                     // Set before the prompt, so callers learn admin rights were needed even when
                     // the user declines or cancels.
@@ -181,7 +181,7 @@ namespace Obvilix.Console.MMC
             var saveCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
 
-            TestConnectionResult res = (CoreClient.DatabaseManager as DatabaseManagerProxyClient).TestConnection(hostName, instanceName, authInfo);
+            TestConnectionResult res = CoreClient.DatabaseManager.TestConnection(hostName, instanceName, authInfo);
 
             Cursor.Current = saveCursor;
 

@@ -280,7 +280,7 @@ namespace Obvilix.Console.MMC
         private void linkLabelLearnMore_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             var coreService = Setup.CoreSrvNode.CoreService;
-            var loadin = ((LoadinManagerBase)coreService.LoadinManager).CoreLoadin;
+            var loadin = coreService.LoadinManager.CoreLoadin;
             string key = loadin.HelpContexts.GetHelpContext(ConsoleNode.CoreSetupProcess);
             coreService.ShowHelp(key);
         }

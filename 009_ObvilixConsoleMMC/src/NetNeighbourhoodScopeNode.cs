@@ -17,7 +17,7 @@ namespace Obvilix.Console.MMC
     internal class NetNeighbourhoodScopeNode : DiscoveredWorkstationsScopeNode
     {
         public NetNeighbourhoodScopeNode(CoreServerNode serverNode, bool bEnableGroupAction)
-            : base((ConsoleNode)ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, false /* allow group actions */)
+            : base(ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, false /* allow group actions */)
         {
             // The root node's group data stays null until RefreshNodeAndChildren fetches the root
             // network resource.
@@ -50,7 +50,7 @@ namespace Obvilix.Console.MMC
         /// GroupId.
         /// </summary>
         public NetNeighbourhoodScopeNode(CoreServerNode serverNode, NetNeighbourhoodGroupData netGroupData, bool bEnableGroupActions, NetNeighbourhoodScopeNode parentNode)
-            : base((ConsoleNode)ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, bEnableGroupActions)
+            : base(ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, bEnableGroupActions)
         {
             m_bAmRootNode = false;
             m_netGroupData = netGroupData;
@@ -231,7 +231,7 @@ namespace Obvilix.Console.MMC
             {
                 if (SnapIn.InvokeRequired) //Are we outside of the main thread?
                 {
-                    ((SnapInBase)SnapIn).Invoke(new System.Action<NetNeighbourhoodGroupData, bool>(SetGroupDataAndChildNodes), new object[] { newGroupData, bRediscoverChildren });
+                    SnapIn.Invoke(new System.Action<NetNeighbourhoodGroupData, bool>(SetGroupDataAndChildNodes), new object[] { newGroupData, bRediscoverChildren });
                 }
                 else
                 {

@@ -45,7 +45,7 @@ namespace Obvilix.Console.MMC
 
         private GroupInfo GetGroupInfo()
         {
-            return CoreClient.GroupsManager.GetGroupInfo((GroupId)ScopeNode.GroupId);
+            return CoreClient.GroupsManager.GetGroupInfo(ScopeNode.GroupId);
         }
     }
 }

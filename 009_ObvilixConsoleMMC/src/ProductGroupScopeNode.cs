@@ -28,9 +28,9 @@ namespace Obvilix.Console.MMC
         private Dictionary<FilterMatchReason, string> m_FilterMatchReasonIcons = new Dictionary<FilterMatchReason, string>();
 
         public ProductGroupScopeNode(GroupInfo info, ProductId productId, CoreServerNode serverNode, FilteredWorkstationsScopeNode parent)
-            : base((ConsoleNode)ConsoleNode.ProductGroup, serverNode, "ConsoleUI", true, true)
+            : base(ConsoleNode.ProductGroup, serverNode, "ConsoleUI", true, true)
         {
-            m_groupId = (GroupId)info.Id;
+            m_groupId = info.Id;
             Product = productId;
 
             m_FilterMatchReasonIcons = info.FilterMatchIcons;

@@ -16,7 +16,7 @@ namespace Obvilix.Console.MMC
     internal class ProductSpecificScopeNode : FilteredWorkstationsScopeNode
     {
         public ProductSpecificScopeNode(string sName, int iconIndex, ProductId productId, CoreServerNode serverNode, System.Collections.Generic.Dictionary<string, string>.KeyCollection mapLoadins)
-            : base((ConsoleNode)ConsoleNode.ProductGroup, serverNode, "ConsoleUI", true, true)
+            : base(ConsoleNode.ProductGroup, serverNode, "ConsoleUI", true, true)
         {
             m_tracer.Trace("Constructing ProductSpecificScopeNode for node: " + sName + " ProductId: " + productId.ToString());
 
@@ -35,7 +35,7 @@ namespace Obvilix.Console.MMC
                 EnabledStandardVerbs &= ~StandardVerbs.Refresh;
             }
 
-            GroupInfo groupInfo = CoreClient.GroupsManager.GetGroupInfo((GroupId)this.GroupId);
+            GroupInfo groupInfo = CoreClient.GroupsManager.GetGroupInfo(this.GroupId);
 
             Filter = groupInfo.Filter;
 

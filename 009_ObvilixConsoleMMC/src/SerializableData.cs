@@ -92,7 +92,7 @@ namespace Obvilix.Console.MMC
                 if (stream.Length != 0)
                 {
                     BinaryFormatter binFormat = new BinaryFormatter();
-                    retVal = (object)binFormat.Deserialize(stream);
+                    retVal = binFormat.Deserialize(stream);
                 }
 
                 if (stream != null)

@@ -100,7 +100,7 @@ namespace Obvilix.Console.MMC
                                                                               : EAddressMode.IPv4;
             }
 
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = false;
+            m_OwnerPropertyPage.Dirty = false;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace Obvilix.Console.MMC
 
                 SetAllowedServerActions();
 
-                ((PropertyPage)m_OwnerPropertyPage).Dirty = false;
+                m_OwnerPropertyPage.Dirty = false;
             }
 
             return bRet;
@@ -241,7 +241,7 @@ namespace Obvilix.Console.MMC
 
         private void numericUpDown_DeleteEventsOlderThanDays_ValueChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         /// <summary>
@@ -250,18 +250,18 @@ namespace Obvilix.Console.MMC
         /// </summary>
         private void numericUpDown_DeleteEventsOlderThanDays_KeyPress(object sender, KeyPressEventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         private void numericUpDown_DeleteTasksOlderThanDays_ValueChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
             m_bTaskHistoryExpiryModified = true;
         }
 
         private void numericUpDown_DeleteTasksOlderThanDays_KeyPress(object sender, KeyPressEventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
             m_bTaskHistoryExpiryModified = true;
         }
 
@@ -287,7 +287,7 @@ namespace Obvilix.Console.MMC
 
         private void radioButton_ConnectByName_CheckedChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
             // This writes into Configuration before Apply. Cancel undoes it through
             // RefreshData(true). Checking the IP radio unchecks this one, so this handler covers
             // both choices.
@@ -296,12 +296,12 @@ namespace Obvilix.Console.MMC
 
         private void checkbox_promptForActiveTime_CheckedChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         private void numericUpDown_ActiveTime_ValueChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         /// <summary>
@@ -318,17 +318,17 @@ namespace Obvilix.Console.MMC
 
         private void radioButton_None_CheckedChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         private void radioButton_AllExceptReboot_CheckedChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
 
         private void radioButton_All_CheckedChanged(object sender, EventArgs e)
         {
-            ((PropertyPage)m_OwnerPropertyPage).Dirty = true;
+            m_OwnerPropertyPage.Dirty = true;
         }
     }
 }

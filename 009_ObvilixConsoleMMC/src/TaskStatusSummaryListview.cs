@@ -204,11 +204,11 @@ namespace Obvilix.Console.MMC
             // With no machines, both percentages stay 0 instead of dividing by zero.
             if (totalWorkstationsRaw > 0)
             {
-                float totalWorkstationsFloat = (float)totalWorkstationsRaw;
+                float totalWorkstationsFloat = totalWorkstationsRaw;
                 // The cast to int truncates rather than rounds. With 2 succeeded out of 3, this
                 // shows 66%, so Succeeded and Failed can add up to less than 100.
-                succeedPercentageComplete = (int)((float)succeedWorkstationsRaw / totalWorkstationsFloat * 100);
-                failedPercentageComplete = (int)((float)failedWorkstationsRaw / totalWorkstationsFloat * 100);
+                succeedPercentageComplete = (int)(succeedWorkstationsRaw / totalWorkstationsFloat * 100);
+                failedPercentageComplete = (int)(failedWorkstationsRaw / totalWorkstationsFloat * 100);
             }
             bool invalidGroupId = false;
             string groupDisplayName = string.Empty;

@@ -55,7 +55,7 @@ namespace Obvilix.Console.MMC
             m_NodePreviousDates = null;
 
             m_eNodeTense = tense;
-            ((SnapIn)SnapIn).OnConfigurationChanged +=
+            SnapIn.OnConfigurationChanged +=
                 new ConfigurationChangedHandler(SnapIn_OnConfigurationChanged);
 
             if (m_eNodeTense == ETaskTense.History)
@@ -120,7 +120,7 @@ namespace Obvilix.Console.MMC
             if (args.Product == ObvilixCoreConstants.CoreLoadinProductId)
             {
                 CoreLoadinConsoleConfiguration loadinConfiguration =
-                    (CoreLoadinConsoleConfiguration)((SnapIn)this.ServerNode.SnapIn).GetConsoleLoadinConfiguration(
+                    (CoreLoadinConsoleConfiguration)this.ServerNode.SnapIn.GetConsoleLoadinConfiguration(
                     ObvilixCoreConstants.CoreLoadinProductId);
                 if (m_ShowSystemTaskAction != null) 
                 {
@@ -267,7 +267,7 @@ namespace Obvilix.Console.MMC
             // The Show System Tasks action is added for every tense, and for every user. Its
             // checked state mirrors the stored console configuration.
             CoreLoadinConsoleConfiguration loadinConfiguration =
-                (CoreLoadinConsoleConfiguration)((SnapIn)this.ServerNode.SnapIn).GetConsoleLoadinConfiguration(
+                (CoreLoadinConsoleConfiguration)this.ServerNode.SnapIn.GetConsoleLoadinConfiguration(
                 ObvilixCoreConstants.CoreLoadinProductId);
             // The action is kept in a field so that SnapIn_OnConfigurationChanged and
             // OnShowSystemTaskChanged can update its check mark later.
@@ -302,7 +302,7 @@ namespace Obvilix.Console.MMC
 
                 // Button2 makes No the default button, so pressing Enter does not delete anything.
                 if (
-                    ((SnapIn)SnapIn).ShowMessageBox(
+                    SnapIn.ShowMessageBox(
                         msg, title,
                         MessageBoxButtons.YesNo,
                         MessageBoxIcon.Question,
@@ -360,13 +360,13 @@ namespace Obvilix.Console.MMC
         private void SaveShowSystemTaskSetting(bool bShowLoadinOwnedTask)
         {
             CoreLoadinConsoleConfiguration loadinConfiguration =
-                (CoreLoadinConsoleConfiguration)((SnapIn)this.ServerNode.SnapIn).GetConsoleLoadinConfiguration(
+                (CoreLoadinConsoleConfiguration)this.ServerNode.SnapIn.GetConsoleLoadinConfiguration(
                 ObvilixCoreConstants.CoreLoadinProductId);
             loadinConfiguration.DisplayLoadinOwnedTasks = bShowLoadinOwnedTask;
             LockId configLock = ServerNode.SnapIn.Lock(loadinConfiguration);
             try
             {
-                ServerNode.SnapIn.SaveConfiguration(configLock, (LoadinConfiguration)loadinConfiguration);
+                ServerNode.SnapIn.SaveConfiguration(configLock, loadinConfiguration);
             }
             finally
             {
@@ -501,7 +501,7 @@ namespace Obvilix.Console.MMC
                     tasksOwnedByOtherUsers.Count);
                 sMessage = string.Format(ConsoleResourceMgr.GetString("tag_tn_CannotDeleteOtherUsersTasks"), sMessage);
                 sTitle = ConsoleResourceMgr.GetString("tag_tn_AskUserDeleteTasksTitle");
-                ((SnapIn)SnapIn).ShowMessageBox(sMessage, sTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                SnapIn.ShowMessageBox(sMessage, sTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             if (lockedTasks != null && lockedTasks.Count > 0)
             {
@@ -518,7 +518,7 @@ namespace Obvilix.Console.MMC
                         ConsoleResourceMgr.GetString("tag_tn_CannotDeleteLockedTasks"), sTasks);
                 }
                 sTitle = ConsoleResourceMgr.GetString("tag_tn_AskUserDeleteTasksTitle");
-                ((SnapIn)SnapIn).ShowMessageBox(sMessage, sTitle,
+                SnapIn.ShowMessageBox(sMessage, sTitle,
                    MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

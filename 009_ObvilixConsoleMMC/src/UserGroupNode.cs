@@ -56,11 +56,11 @@ namespace Obvilix.Console.MMC
       Tracing.Assert(this.IsRootNode, "IsRootNode must be true for root node ctor");
       SetupIcon(1, 1);
       this.Editing = false;
-      this.SetupScopeNode(ConsoleResourceMgr.GetString("tag_ugn_CustomWorkstationGroups"), (Type) null, (StandardVerbs) 0, true);
+      this.SetupScopeNode(ConsoleResourceMgr.GetString("tag_ugn_CustomWorkstationGroups"), null, 0, true);
       this.m_groupId = new GroupId(ConsoleConstants.CustomWorkstationsGroupId);
       this.m_dataStoreAccessEx = CoreClient.CreateFilteredDataStore();
       this.m_databaseDeletionHandlerDelegate = new DataStoreAccessHelper.DBChanged(this.OnDeleteFromDatabase);
-      ((DataStoreAccessHelper) this.m_dataStoreAccessEx).SubscribeToLksNotifications(this.m_databaseDeletionHandlerDelegate, (EnterpiseNotification) 1);
+      this.m_dataStoreAccessEx.SubscribeToLksNotifications(this.m_databaseDeletionHandlerDelegate, (EnterpiseNotification) 1);
     }
 
     public UserGroupNode(CoreServerNode serverNode, UserGroupNode parentNode, string groupName, GroupId groupId)
@@ -101,14 +101,14 @@ namespace Obvilix.Console.MMC
 
     public IEnumerator GetEnumerator()
     {
-      return (IEnumerator) new UserGroupNodeEnumerator(this);
+      return new UserGroupNodeEnumerator(this);
     }
 
     public ScopeNodeCollection GetSiblings()
     {
       if (this.m_parentNode != null)
         return this.m_parentNode.Children;
-      return (ScopeNodeCollection) null;
+      return null;
     }
 
     protected override void RefreshNodeActions()
@@ -118,23 +118,23 @@ namespace Obvilix.Console.MMC
       {
         if (!this.HasModifyPermission())
           return;
-        this.ActionsPaneItems.Add((ActionsPaneItem) new ActionSeparator());
-        this.ActionsPaneItems.Add((ActionsPaneItem) this.GenerateAction(this.m_cCreateSubgroupLabel));
+        this.ActionsPaneItems.Add(new ActionSeparator());
+        this.ActionsPaneItems.Add(this.GenerateAction(this.m_cCreateSubgroupLabel));
       }
       else
       {
         if (this.HasModifyPermission())
         {
-          this.ActionsPaneItems.Add((ActionsPaneItem) new ActionSeparator());
-          this.ActionsPaneItems.Add((ActionsPaneItem) this.GenerateAction(this.m_cCreateSubgroupLabel));
-          this.ActionsPaneItems.Add((ActionsPaneItem) this.GenerateAction(this.m_cAddActiveFilterLabel));
-          this.ActionsPaneItems.Add((ActionsPaneItem) this.GenerateAction(this.m_RenameGroupLabel));
+          this.ActionsPaneItems.Add(new ActionSeparator());
+          this.ActionsPaneItems.Add(this.GenerateAction(this.m_cCreateSubgroupLabel));
+          this.ActionsPaneItems.Add(this.GenerateAction(this.m_cAddActiveFilterLabel));
+          this.ActionsPaneItems.Add(this.GenerateAction(this.m_RenameGroupLabel));
           this.UpdatePasteDeleteVerbs();
         }
         else
         {
-          this.ActionsPaneItems.Add((ActionsPaneItem) new ActionSeparator());
-          this.ActionsPaneItems.Add((ActionsPaneItem) this.GenerateAction(this.m_ViewActiveFilterLabel));
+          this.ActionsPaneItems.Add(new ActionSeparator());
+          this.ActionsPaneItems.Add(this.GenerateAction(this.m_ViewActiveFilterLabel));
         }
       }
     }
@@ -206,7 +206,7 @@ namespace Obvilix.Console.MMC
           // The verb, origin group and workstation list are read here, while the shared data is
           // still available; the paste itself runs on the thread pool, and true is returned before
           // it finishes.
-          ThreadPool.QueueUserWorkItem((WaitCallback) (ignore => this.OnPasteHandler(pasteType, originGroupId, pastedWorkstations)));
+          ThreadPool.QueueUserWorkItem(ignore => this.OnPasteHandler(pasteType, originGroupId, pastedWorkstations));
           return true;
         }
         catch (Microsoft.ManagementConsole.Advanced.PrimarySnapInDataException)
@@ -215,7 +215,7 @@ namespace Obvilix.Console.MMC
         }
         catch (InvalidOperationException ex)
         {
-          this.m_tracer.Error("Got InvalidOperationException in UserGroupNode::OnPaste().", (Exception) ex);
+          this.m_tracer.Error("Got InvalidOperationException in UserGroupNode::OnPaste().", ex);
           return false;
         }
         catch (Exception ex)
@@ -243,7 +243,7 @@ namespace Obvilix.Console.MMC
       string label = ConsoleResourceMgr.GetString("tag_sgn_EnterGroupNameText");
       using (SetGroupName setGroupName = new SetGroupName(caption, label, snapIn, this.CoreClient, new ValidateName(this.IsNameOK)))
       {
-        if (DialogResult.OK != snapIn.ShowDialog((Form) setGroupName))
+        if (DialogResult.OK != snapIn.ShowDialog(setGroupName))
           return;
         string text = setGroupName.textBox_NewGroupName.Text.Trim();
         WorkstationFilter filter = this.CoreClient.GroupsManager.Factory.CreateFilter();
@@ -257,7 +257,7 @@ namespace Obvilix.Console.MMC
         // AddGroup returning false is treated as a name clash, and the user is told so.
         if (this.CoreClient.GroupsManager.AddGroup(groupInfo))
           return;
-        label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), (object) text);
+        label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), text);
         this.SnapIn.ShowMessageBox(label, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
     }
@@ -269,14 +269,14 @@ namespace Obvilix.Console.MMC
       // Opening the filter dialog needs the server-side group lock; if the lock is held elsewhere,
       // the user is told the group is in use and nothing changes.
       LockId groupIdLock = this.CoreClient.GroupsManager.Lock(this.GroupId);
-      if ((UniqueId) groupIdLock != (UniqueId) null)
+      if (groupIdLock != (UniqueId) null)
       {
         try
         {
           using (GroupWksFilterDlg groupWksFilterDlg = new GroupWksFilterDlg(this))
           {
-            ((Form) groupWksFilterDlg).StartPosition = FormStartPosition.CenterParent;
-            if (DialogResult.OK != snapIn.ShowDialog((Form) groupWksFilterDlg))
+            groupWksFilterDlg.StartPosition = FormStartPosition.CenterParent;
+            if (DialogResult.OK != snapIn.ShowDialog(groupWksFilterDlg))
               return;
             GroupInfo groupInfo = this.CoreClient.GroupsManager.GetGroupInfo(this.GroupId);
             groupInfo.Filter = groupWksFilterDlg.ResultFilter;
@@ -289,7 +289,7 @@ namespace Obvilix.Console.MMC
               // trailing separator is trimmed.
               if (!this.CoreClient.GroupsManager.AddPublicRule(newRule))
               {
-                groupInfo.Filter.RemoveRule((Rule) newRule);
+                groupInfo.Filter.RemoveRule(newRule);
                 empty = empty + newRule.Name + text1;
               }
             }
@@ -297,7 +297,7 @@ namespace Obvilix.Console.MMC
             if (!string.IsNullOrEmpty(empty))
             {
               empty = empty.Substring(0, empty.Length - text1.Length);
-              string text2 = string.Format(ConsoleResourceMgr.GetString("tag_ugn_RulesAlreadyExist"), (object) empty);
+              string text2 = string.Format(ConsoleResourceMgr.GetString("tag_ugn_RulesAlreadyExist"), empty);
               string caption = ConsoleResourceMgr.GetString("tag_ugn_AddRuleTitle");
               this.CoreClient.ShowMessageBox(text2, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
@@ -305,8 +305,8 @@ namespace Obvilix.Console.MMC
             {
               // Each rule is locked on its own; rules locked by someone else are skipped with a
               // trace rather than failing the whole save.
-              LockId ruleIdLock = this.CoreClient.GroupsManager.Lock(((Rule) rulesToUpdate).Id);
-              if ((UniqueId) ruleIdLock != (UniqueId) null)
+              LockId ruleIdLock = this.CoreClient.GroupsManager.Lock(rulesToUpdate.Id);
+              if (ruleIdLock != (UniqueId) null)
               {
                 try
                 {
@@ -314,28 +314,28 @@ namespace Obvilix.Console.MMC
                 }
                 finally
                 {
-                  this.CoreClient.GroupsManager.Unlock(ruleIdLock, ((Rule) rulesToUpdate).Id);
+                  this.CoreClient.GroupsManager.Unlock(ruleIdLock, rulesToUpdate.Id);
                 }
               }
               else
-                this.m_tracer.Trace("Cannot edit rule because it is locked: " + (object) ((Rule) rulesToUpdate).Id);
+                this.m_tracer.Trace("Cannot edit rule because it is locked: " + rulesToUpdate.Id);
             }
             foreach (PublicRule deletedRule in groupWksFilterDlg.DeletedRules)
             {
-              LockId ruleIdLock = this.CoreClient.GroupsManager.Lock(((Rule) deletedRule).Id);
-              if ((UniqueId) ruleIdLock != (UniqueId) null)
+              LockId ruleIdLock = this.CoreClient.GroupsManager.Lock(deletedRule.Id);
+              if (ruleIdLock != (UniqueId) null)
               {
                 try
                 {
-                  this.CoreClient.GroupsManager.RemovePublicRule(ruleIdLock, ((Rule) deletedRule).Id);
+                  this.CoreClient.GroupsManager.RemovePublicRule(ruleIdLock, deletedRule.Id);
                 }
                 finally
                 {
-                  this.CoreClient.GroupsManager.Unlock(ruleIdLock, ((Rule) deletedRule).Id);
+                  this.CoreClient.GroupsManager.Unlock(ruleIdLock, deletedRule.Id);
                 }
               }
               else
-                this.m_tracer.Trace("Cannot delete rule because it is locked: " + (object) ((Rule) deletedRule).Id);
+                this.m_tracer.Trace("Cannot delete rule because it is locked: " + deletedRule.Id);
             }
           }
         }
@@ -349,7 +349,7 @@ namespace Obvilix.Console.MMC
       {
         this.Editing = false;
         string caption = ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUseTitle");
-        int num = (int) snapIn.ShowMessageBox(string.Format(ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUse"), (object) this.GroupName), caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        int num = (int) snapIn.ShowMessageBox(string.Format(ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUse"), this.GroupName), caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
     }
 
@@ -357,10 +357,10 @@ namespace Obvilix.Console.MMC
     {
       this.Editing = true;
       LockId groupIdLock = this.CoreClient.GroupsManager.Lock(this.GroupId);
-      if ((UniqueId) groupIdLock == (UniqueId) null)
+      if (groupIdLock == (UniqueId) null)
       {
         string caption = ConsoleResourceMgr.GetString("tag_ugn_GroupInUseTitle");
-        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_GroupInUseMessage"), (object) this.GroupName);
+        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_GroupInUseMessage"), this.GroupName);
         this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
       else
@@ -371,7 +371,7 @@ namespace Obvilix.Console.MMC
         // duplicates; the comparison includes this node's own current name.
         using (SetGroupName setGroupName = new SetGroupName(this.DisplayName, caption, label, this.ServerNode.SnapIn, this.CoreClient, new ValidateName(((UserGroupNode) this.Parent).IsNameOK)))
         {
-          if (DialogResult.OK == this.ServerNode.SnapIn.ShowDialog((Form) setGroupName))
+          if (DialogResult.OK == this.ServerNode.SnapIn.ShowDialog(setGroupName))
           {
             string newName = setGroupName.TextResult;
             string oldName = this.GroupName;
@@ -383,7 +383,7 @@ namespace Obvilix.Console.MMC
             if (!this.CommitGroupChanges(true, groupIdLock))
             {
               this.DisplayName = oldName;
-              label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), (object) newName);
+              label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), newName);
               this.SnapIn.ShowMessageBox(label, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
               // Returns without resetting Editing here; CommitGroupChanges has already reset it in
               // its finally block.
@@ -415,25 +415,25 @@ namespace Obvilix.Console.MMC
       }
       // Names are limited to 255 characters and to characters valid in file names; duplicate names
       // are rejected case-insensitively.
-      if (grpName.Length > (int) byte.MaxValue)
+      if (grpName.Length > byte.MaxValue)
       {
         error = ConsoleResourceMgr.GetString("tag_sgn_GroupNameTooLong");
         return false;
       }
       if (grpName.IndexOfAny(Path.GetInvalidFileNameChars()) != -1)
       {
-        error = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameHasBadChar"), (object) grpName);
+        error = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameHasBadChar"), grpName);
         return false;
       }
       foreach (UserGroupNode child in (CollectionBase) this.Children)
       {
         if (child.DisplayName.Equals(grpName, StringComparison.OrdinalIgnoreCase))
         {
-          error = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), (object) grpName);
+          error = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), grpName);
           return false;
         }
       }
-      error = (string) null;
+      error = null;
       return true;
     }
 
@@ -480,16 +480,16 @@ namespace Obvilix.Console.MMC
       try
       {
         string caption = ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQueryTitle");
-        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQuery"), (object) this.GroupName);
-        if ((UniqueId) key == (UniqueId) null)
+        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQuery"), this.GroupName);
+        if (key == (UniqueId) null)
         {
           caption = ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroupTitle");
-          text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroup"), (object) this.GroupName);
+          text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroup"), this.GroupName);
           int num1 = (int) this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
         else
         {
-          List<TaskStatus> associatedWithGroup = ((TaskProcessorProxyClient) this.CoreClient.TaskProcessorHelper).GetTasksAssociatedWithGroup(this.GroupId);
+          List<TaskStatus> associatedWithGroup = this.CoreClient.TaskProcessorHelper.GetTasksAssociatedWithGroup(this.GroupId);
           foreach (TaskStatus taskStatus in associatedWithGroup)
           {
             // A task counts as tied to the group if its tense is 3, or tense 2 with process status
@@ -551,7 +551,7 @@ namespace Obvilix.Console.MMC
         {
           lock (userGroupNode.m_lockObj)
           {
-            if (userGroupNode.Filter != null && userGroupNode.Filter.RemoveWorkstations((IEnumerable<WorkstationId>) arg.DeletedWks))
+            if (userGroupNode.Filter != null && userGroupNode.Filter.RemoveWorkstations(arg.DeletedWks))
               userGroupNodeList.Add(userGroupNode);
           }
         }
@@ -566,9 +566,9 @@ namespace Obvilix.Console.MMC
       // condition only holds on the root node.
       if (this.m_dataStoreAccessEx != null && this.m_databaseDeletionHandlerDelegate != null)
       {
-        ((DataStoreAccessHelper) this.m_dataStoreAccessEx).UnsubscribeFromNotifications(this.m_databaseDeletionHandlerDelegate);
-        ((DataStoreAccessHelper) this.m_dataStoreAccessEx).Dispose();
-        this.m_dataStoreAccessEx = (ConsoleDataStoreAccessEx_Filter) null;
+        this.m_dataStoreAccessEx.UnsubscribeFromNotifications(this.m_databaseDeletionHandlerDelegate);
+        this.m_dataStoreAccessEx.Dispose();
+        this.m_dataStoreAccessEx = null;
       }
       base.OnCoreServerDisconnected();
     }

@@ -48,7 +48,7 @@ namespace Obvilix.Console.MMC
 
     public UserSerializedGroupData ConstructUserSerializedGroupDataObject()
     {
-      UserSerializedGroupData rootNode = new UserSerializedGroupData("", "", (UserSerializedGroupData) null);
+      UserSerializedGroupData rootNode = new UserSerializedGroupData("", "", null);
       this.CreateTree(rootNode);
       return rootNode;
     }
@@ -64,7 +64,7 @@ namespace Obvilix.Console.MMC
       }
       catch (XmlException ex)
       {
-        this.m_tracer.Error("Exception in CreateTree", (Exception) ex);
+        this.m_tracer.Error("Exception in CreateTree", ex);
         throw ex;
       }
       catch (Exception ex)
@@ -90,7 +90,7 @@ namespace Obvilix.Console.MMC
             SerializedWorkstationData workstation = new SerializedWorkstationData(wksListForGroup.ToString());
             group.AddWorkstation(workstation);
           }
-          inTreeNode.AddGroup((SerializedGroupData) group);
+          inTreeNode.AddGroup(group);
           // Nested group elements become subgroups, so the depth of recursion follows the depth of
           // the XML nesting.
           this.AddNode(childNode, group);
@@ -103,18 +103,18 @@ namespace Obvilix.Console.MMC
       if (this.m_doc == null)
       {
         this.m_tracer.Error("Method GetWksListForGroup: xml document object hasn't been initialized.");
-        return (List<WorkstationId>) null;
+        return null;
       }
       List<WorkstationId> workstationIdList = new List<WorkstationId>();
       // The id is inserted into the XPath unescaped, and only the first element with a matching id
       // anywhere in the document is used. An id containing an apostrophe makes the expression
       // invalid.
-      XmlNode xmlNode = this.m_doc.SelectSingleNode(string.Format("descendant-or-self::*[@{0}='{1}']", (object) "id", (object) groupId));
+      XmlNode xmlNode = this.m_doc.SelectSingleNode(string.Format("descendant-or-self::*[@{0}='{1}']", "id", groupId));
       if (xmlNode != null)
       {
         // Collects the text of direct "wks" children and "guid" children under "discoveredWks"; an
         // unknown id gives an empty list.
-        foreach (XmlNode selectNode in xmlNode.SelectNodes(string.Format("{0} | {1}/{2}", (object) "wks", (object) "discoveredWks", (object) "guid")))
+        foreach (XmlNode selectNode in xmlNode.SelectNodes(string.Format("{0} | {1}/{2}", "wks", "discoveredWks", "guid")))
         {
           string innerText = selectNode.InnerText;
           workstationIdList.Add(new WorkstationId(innerText));

@@ -29,7 +29,7 @@ namespace Obvilix.Common.Groups
         {
             StatusItem item = status[StatusItem];
             return Operation == EClauseOperations.IsNull ? base.Matches(status)
-                : Test((null == item || item.IsNull()) ? (object)false : item.Value);
+                : Test((null == item || item.IsNull()) ? false : item.Value);
         }
 
         protected override int Compare(object value)

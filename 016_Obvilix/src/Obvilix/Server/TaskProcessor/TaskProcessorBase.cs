@@ -716,12 +716,12 @@ namespace Obvilix.Server.TaskProcessor
             {
 
                 DailyTrigger dt = trigger as DailyTrigger;
-                info = new DailyTriggerInfo((int)dt.DaysInterval, dt.FireTime);
+                info = new DailyTriggerInfo(dt.DaysInterval, dt.FireTime);
             }
             else if(trigger is WeeklyTrigger)
             {
                 WeeklyTrigger wt = trigger as WeeklyTrigger;
-                info = new WeeklyTriggerInfo(wt.WeekDays, (int)wt.WeeklyInterval, wt.FireTime);
+                info = new WeeklyTriggerInfo(wt.WeekDays, wt.WeeklyInterval, wt.FireTime);
             }
             else if(trigger is MonthlyTrigger)
             {
