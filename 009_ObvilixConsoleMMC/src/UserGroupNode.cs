@@ -349,7 +349,7 @@ namespace Obvilix.Console.MMC
       {
         this.Editing = false;
         string caption = ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUseTitle");
-        int num = (int) snapIn.ShowMessageBox(string.Format(ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUse"), this.GroupName), caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        snapIn.ShowMessageBox(string.Format(ConsoleResourceMgr.GetString("tag_ugn_EditGroupInUse"), this.GroupName), caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
     }
 
@@ -485,7 +485,7 @@ namespace Obvilix.Console.MMC
         {
           caption = ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroupTitle");
           text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroup"), this.GroupName);
-          int num1 = (int) this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
         else
         {
@@ -508,7 +508,7 @@ namespace Obvilix.Console.MMC
             if (!this.CoreClient.DoesCurrentUserHaveCorePrivilege("canModifyGroup"))
             {
               string label = ConsoleResourceMgr.GetString("tag_csn_PermissionDenied");
-              int num = (int) this.SnapIn.ShowMessageBox(label, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+              this.SnapIn.ShowMessageBox(label, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             else
             {
