@@ -44,12 +44,12 @@ namespace Obvilix.Console.MMC
         // Filter.IsEmpty.
         base.Filter = value;
         SetupUserGroupsIcon();
-        PublishFilterChangedEvent(new FilterChangedEventArgs((FilterChangeType) 1));
+        PublishFilterChangedEvent(new FilterChangedEventArgs(FilterChangeType.Update));
       }
     }
 
     public UserGroupNode(CoreServerNode serverNode)
-      : base((ConsoleNode) 4, serverNode, "ConsoleUI", true, false)
+      : base(ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, false)
     {
       // Only the root constructor subscribes to deletion notifications; child nodes reach
       // OnDeleteFromDatabase through the root's enumeration.
@@ -60,11 +60,11 @@ namespace Obvilix.Console.MMC
       this.m_groupId = new GroupId(ConsoleConstants.CustomWorkstationsGroupId);
       this.m_dataStoreAccessEx = CoreClient.CreateFilteredDataStore();
       this.m_databaseDeletionHandlerDelegate = new DataStoreAccessHelper.DBChanged(this.OnDeleteFromDatabase);
-      this.m_dataStoreAccessEx.SubscribeToLksNotifications(this.m_databaseDeletionHandlerDelegate, (EnterpiseNotification) 1);
+      this.m_dataStoreAccessEx.SubscribeToLksNotifications(this.m_databaseDeletionHandlerDelegate, EnterpiseNotification.WorkstationsDeleted);
     }
 
     public UserGroupNode(CoreServerNode serverNode, UserGroupNode parentNode, string groupName, GroupId groupId)
-      : base((ConsoleNode) 4, serverNode, "ConsoleUI", true, true)
+      : base(ConsoleNode.WorkstationGroup, serverNode, "ConsoleUI", true, true)
     {
       Tracing.Assert(parentNode != null, "null != parentNode");
       this.m_parentNode = parentNode;
@@ -72,11 +72,11 @@ namespace Obvilix.Console.MMC
       this.m_groupId = groupId;
       this.Editing = false;
       this.SetupIcon(29, 30);
-      this.SetupScopeNode(groupName, typeof (FilteredWorkstationsListView), (StandardVerbs) 64, false);
+      this.SetupScopeNode(groupName, typeof (FilteredWorkstationsListView), StandardVerbs.Refresh, false);
       // Refresh verb 64 is turned off again when workstation view refresh is disabled in
       // configuration.
       if (!ConsoleConfig.EnableWorkstationViewRefresh)
-        this.EnabledStandardVerbs &= ~(StandardVerbs) 64;
+        this.EnabledStandardVerbs &= ~StandardVerbs.Refresh;
       this.UpdatePasteDeleteVerbs();
     }
 
@@ -85,15 +85,15 @@ namespace Obvilix.Console.MMC
       return new Dictionary<FilterMatchReason, int>()
       {
         {
-          (FilterMatchReason) 1,
+          FilterMatchReason.Workstation,
           53
         },
         {
-          (FilterMatchReason) 2,
+          FilterMatchReason.DomainOrWorkgroup,
           49
         },
         {
-          (FilterMatchReason) 3,
+          FilterMatchReason.Subnet,
           53
         }
       };
@@ -249,7 +249,7 @@ namespace Obvilix.Console.MMC
         WorkstationFilter filter = this.CoreClient.GroupsManager.Factory.CreateFilter();
         // A new group starts with a precondition that the IsDiscovered status must be false.
         StatusItemId statusId = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "IsDiscovered");
-        Clause clause = this.CoreClient.GroupsManager.Factory.CreateBoolClause(statusId, (EClauseOperations) 1, false);
+        Clause clause = this.CoreClient.GroupsManager.Factory.CreateBoolClause(statusId, EClauseOperations.Equals, false);
         Rule rule = this.CoreClient.GroupsManager.Factory.CreateRule();
         ((List<Clause>) rule).Add(clause);
         filter.AddPrecondition(rule);
@@ -403,7 +403,7 @@ namespace Obvilix.Console.MMC
     {
       if (!this.HasModifyPermission())
         return;
-      this.EnabledStandardVerbs = this.EnabledStandardVerbs | (StandardVerbs) 4 | (StandardVerbs) 8;
+      this.EnabledStandardVerbs = this.EnabledStandardVerbs | StandardVerbs.Paste | StandardVerbs.Delete;
     }
 
     private bool IsNameOK(string grpName, out string error)
@@ -495,7 +495,7 @@ namespace Obvilix.Console.MMC
             // A task counts as tied to the group if its tense is 3, or tense 2 with process status
             // 1; the same two cases are removed after deletion, where tense 2 tasks are cancelled
             // before being deleted.
-            if (taskStatus.Tense == (ETaskTense) 3 || taskStatus.Tense == (ETaskTense) 2 && taskStatus.ProcessStatus == (ETaskProcessStatus) 1)
+            if (taskStatus.Tense == ETaskTense.future || taskStatus.Tense == ETaskTense.present && taskStatus.ProcessStatus == ETaskProcessStatus.Running)
             {
               text = ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupWithTasksMessage");
               break;
@@ -517,9 +517,9 @@ namespace Obvilix.Console.MMC
               this.CoreClient.GroupsManager.RemoveGroup(key, this.GroupId);
               foreach (TaskStatus taskStatus in associatedWithGroup)
               {
-                if (taskStatus.Tense == (ETaskTense) 3)
+                if (taskStatus.Tense == ETaskTense.future)
                   this.CoreClient.TaskProcessor.DeleteTask(taskStatus.Id);
-                if (taskStatus.Tense == (ETaskTense) 2 && taskStatus.ProcessStatus == (ETaskProcessStatus) 1)
+                if (taskStatus.Tense == ETaskTense.present && taskStatus.ProcessStatus == ETaskProcessStatus.Running)
                 {
                   this.CoreClient.TaskProcessor.CancelTask(taskStatus.Id);
                   this.CoreClient.TaskProcessor.DeleteTask(taskStatus.Id);
@@ -557,7 +557,7 @@ namespace Obvilix.Console.MMC
         }
       }
       foreach (UserGroupNode userGroupNode in userGroupNodeList)
-        userGroupNode.PublishFilterChangedEvent(new FilterChangedEventArgs((FilterChangeType) 2));
+        userGroupNode.PublishFilterChangedEvent(new FilterChangedEventArgs(FilterChangeType.Deletion));
     }
 
     protected override void OnCoreServerDisconnected()
