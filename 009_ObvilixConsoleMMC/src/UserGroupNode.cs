@@ -245,7 +245,7 @@ namespace Obvilix.Console.MMC
       {
         if (DialogResult.OK != snapIn.ShowDialog(setGroupName))
           return;
-        string text = setGroupName.textBox_NewGroupName.Text.Trim();
+        string groupName = setGroupName.textBox_NewGroupName.Text.Trim();
         WorkstationFilter filter = this.CoreClient.GroupsManager.Factory.CreateFilter();
         // A new group starts with a precondition that the IsDiscovered status must be false.
         StatusItemId statusId = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "IsDiscovered");
@@ -253,11 +253,11 @@ namespace Obvilix.Console.MMC
         Rule rule = this.CoreClient.GroupsManager.Factory.CreateRule();
         ((List<Clause>) rule).Add(clause);
         filter.AddPrecondition(rule);
-        GroupInfo groupInfo = this.CoreClient.GroupsManagerReal.CreateGroup(this.GroupId, text, filter);
+        GroupInfo groupInfo = this.CoreClient.GroupsManagerReal.CreateGroup(this.GroupId, groupName, filter);
         // AddGroup returning false is treated as a name clash, and the user is told so.
         if (this.CoreClient.GroupsManager.AddGroup(groupInfo))
           return;
-        label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), text);
+        label = string.Format(ConsoleResourceMgr.GetString("tag_sgn_GroupNameAlreadyExists"), groupName);
         this.SnapIn.ShowMessageBox(label, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
     }
@@ -280,8 +280,8 @@ namespace Obvilix.Console.MMC
               return;
             GroupInfo groupInfo = this.CoreClient.GroupsManager.GetGroupInfo(this.GroupId);
             groupInfo.Filter = groupWksFilterDlg.ResultFilter;
-            string empty = string.Empty;
-            string text1 = ", ";
+            string rejectedRuleNames = string.Empty;
+            string separator = ", ";
             foreach (PublicRule newRule in groupWksFilterDlg.NewRules)
             {
               // Public rules the server rejects as duplicates are taken out of the saved filter
@@ -290,16 +290,16 @@ namespace Obvilix.Console.MMC
               if (!this.CoreClient.GroupsManager.AddPublicRule(newRule))
               {
                 groupInfo.Filter.RemoveRule(newRule);
-                empty = empty + newRule.Name + text1;
+                rejectedRuleNames = rejectedRuleNames + newRule.Name + separator;
               }
             }
             this.CoreClient.GroupsManager.SetGroupInfo(groupIdLock, this.GroupId, groupInfo);
-            if (!string.IsNullOrEmpty(empty))
+            if (!string.IsNullOrEmpty(rejectedRuleNames))
             {
-              empty = empty.Substring(0, empty.Length - text1.Length);
-              string text2 = string.Format(ConsoleResourceMgr.GetString("tag_ugn_RulesAlreadyExist"), empty);
+              rejectedRuleNames = rejectedRuleNames.Substring(0, rejectedRuleNames.Length - separator.Length);
+              string message = string.Format(ConsoleResourceMgr.GetString("tag_ugn_RulesAlreadyExist"), rejectedRuleNames);
               string caption = ConsoleResourceMgr.GetString("tag_ugn_AddRuleTitle");
-              this.CoreClient.ShowMessageBox(text2, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+              this.CoreClient.ShowMessageBox(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             foreach (PublicRule rulesToUpdate in groupWksFilterDlg.RulesToUpdate)
             {
@@ -360,8 +360,8 @@ namespace Obvilix.Console.MMC
       if (groupIdLock == (UniqueId) null)
       {
         string caption = ConsoleResourceMgr.GetString("tag_ugn_GroupInUseTitle");
-        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_GroupInUseMessage"), this.GroupName);
-        this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        string message = string.Format(ConsoleResourceMgr.GetString("tag_ugn_GroupInUseMessage"), this.GroupName);
+        this.SnapIn.ShowMessageBox(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
       }
       else
       {
@@ -480,12 +480,12 @@ namespace Obvilix.Console.MMC
       try
       {
         string caption = ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQueryTitle");
-        string text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQuery"), this.GroupName);
+        string message = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupQuery"), this.GroupName);
         if (key == (UniqueId) null)
         {
           caption = ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroupTitle");
-          text = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroup"), this.GroupName);
-          this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          message = string.Format(ConsoleResourceMgr.GetString("tag_ugn_DeleteLockedGroup"), this.GroupName);
+          this.SnapIn.ShowMessageBox(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         }
         else
         {
@@ -497,11 +497,11 @@ namespace Obvilix.Console.MMC
             // before being deleted.
             if (taskStatus.Tense == ETaskTense.future || taskStatus.Tense == ETaskTense.present && taskStatus.ProcessStatus == ETaskProcessStatus.Running)
             {
-              text = ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupWithTasksMessage");
+              message = ConsoleResourceMgr.GetString("tag_ugn_DeleteGroupWithTasksMessage");
               break;
             }
           }
-          if (this.SnapIn.ShowMessageBox(text, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
+          if (this.SnapIn.ShowMessageBox(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
           {
             // The privilege is checked only after the user confirms, so a user without it still
             // sees the confirmation prompt first.
