@@ -1027,17 +1027,12 @@ namespace Obvilix.Server.Common
                 }
                 Tracer.Trace("Done loading server config file");
             }
-            catch (System.Runtime.Serialization.SerializationException l_SE)
+            catch (Exception l_SE) when (l_SE is System.Runtime.Serialization.SerializationException || l_SE is InvalidOperationException)
             {
-                // The file is deleted and the method returns normally, so the retry loop counts
-                // the load as done and the in-memory values remain. The next Save recreates the
-                // file.
+                // XmlSerializer reports an unreadable file as InvalidOperationException. The file is
+                // deleted and the method returns normally, so the retry loop counts the load as done
+                // and the in-memory values remain. The next Save recreates the file.
                 Tracer.Error("Serialization exception loading server config xml. Deleting file.", l_SE);
-                File.Delete(FileFullName);
-            }
-            catch (InvalidOperationException l_IOE)
-            {
-                Tracer.Error("Serialization exception loading server config xml. Deleting file.", l_IOE);
                 File.Delete(FileFullName);
             }
             catch (IOException io)
