@@ -772,7 +772,7 @@ namespace Obvilix.Console.MMC
                 List<ProductInfo> currProductsList = (List<ProductInfo>)currProductListAsObject;
 
                 // Create web request and send it to the update server
-                WebRequest request = WebRequest.Create("http://upd.example/CheckFileXml.aspx");
+                WebRequest request = WebRequest.Create("https://upd.example/CheckFileXml.aspx");
                 request.Method = "POST";
                 request.ContentType = "text/xml; charset=utf-16";
 

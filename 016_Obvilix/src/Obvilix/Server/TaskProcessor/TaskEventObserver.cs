@@ -79,8 +79,8 @@ namespace Obvilix.Server.TaskProcessor
                     {
                         maskedEvents = m.eventMask & eventFlags;
                         // A null stored taskId matches every task; a non-null one is compared with
-                        // Equals, so tid must not be null here.
-                        if (null == m.taskId || tid.Equals(m.taskId))                // 通知所有任务，或者指定任务TaskID上的相关通知
+                        // Equals, which a null tid never matches.
+                        if (null == m.taskId || m.taskId.Equals(tid))                // 通知所有任务，或者指定任务TaskID上的相关通知
                         {
                             // Subscribers are called only when their mask shares at least one flag
                             // with the event, and they receive just the shared flags, e.g. mask
