@@ -20,10 +20,12 @@ namespace Obvilix.Console.Utils
             {
                 try
                 {
-                    // FileShare.None makes the open fail while any other process holds the file,
-                    // so appends from launchers run at the same moment never interleave; that
-                    // failure is what the retry loop waits out.
+                    // FileShare.None, and the lock where the runtime does not enforce sharing
+                    // between processes (Mono), make this fail while the scheduler or another
+                    // launcher holds the file, so no line is appended while the scheduler reads
+                    // and clears it; that failure is what the retry loop waits out.
                     fs = fileInfo.Open(FileMode.Append, FileAccess.Write, FileShare.None);
+                    fs.Lock(0, long.MaxValue);
 
                     DateTime now = DateTime.UtcNow;
                     string taskInfo = string.Format("{0}{1}," + "{2}{3}", ServerConstants.ScheduledTaskStringGuid, taskGuid,
@@ -37,6 +39,10 @@ namespace Obvilix.Console.Utils
                 }
                 catch
                 {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
                     System.Threading.Thread.Sleep(500);
                 }
             }

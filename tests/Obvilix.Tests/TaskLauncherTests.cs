@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Obvilix.Server.Common;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Obvilix.Tests
     /// </summary>
     public class TaskLauncherTests
     {
-        private static string RunLauncher(string argument, string dataFolder)
+        private static string RunLauncher(string argument, string dataFolder, Action whileRunning = null)
         {
             string l_WorkFolder = Path.Combine(dataFolder, "work");
             Directory.CreateDirectory(l_WorkFolder);
@@ -24,6 +25,7 @@ namespace Obvilix.Tests
             l_Info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process l_Process = Process.Start(l_Info))
             {
+                whileRunning?.Invoke();
                 Assert.True(l_Process.WaitForExit(60000));
             }
             return l_WorkFolder;
@@ -50,6 +52,24 @@ namespace Obvilix.Tests
             Assert.StartsWith(ServerConstants.ScheduledTaskStringTimeTicksUtc, l_Parts[1]);
             long l_Ticks = long.Parse(l_Parts[1].Substring(ServerConstants.ScheduledTaskStringTimeTicksUtc.Length));
             Assert.InRange(l_Ticks, l_Before, DateTime.UtcNow.Ticks);
+        }
+
+        [Fact]
+        public void GuidLineWaitsWhileTheSchedulerHoldsTheFile()
+        {
+            string l_Data = NewDataFolder();
+            string l_File = Path.Combine(l_Data, "ScheduledTasks.txt");
+            FileStream l_Scheduler = new FileStream(l_File, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            l_Scheduler.Lock(0, long.MaxValue);
+            RunLauncher("/guid=abc", l_Data, () =>
+            {
+                Thread.Sleep(2000);
+                long l_WhileHeld = new FileInfo(l_File).Length;
+                l_Scheduler.Dispose();
+                Assert.Equal(0, l_WhileHeld);
+            });
+
+            Assert.Single(File.ReadAllLines(l_File));
         }
 
         [Fact]

@@ -485,12 +485,18 @@ namespace Obvilix.Server.TaskProcessor
                         try
                         {
                             fileStream = fileInfo.Open(FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                            // Held until the file is cleared, also where sharing is not enforced between processes (Mono)
+                            fileStream.Lock(0, long.MaxValue);
                             fileReader = new StreamReader(fileStream);
                             fileOpen = true;
                         }
                         catch
                         {
                             // Could not open
+                            if(null != fileStream)
+                            {
+                                fileStream.Close();
+                            }
                             Thread.Sleep(500);
                         }
                     }
